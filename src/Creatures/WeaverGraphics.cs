@@ -1,0 +1,1076 @@
+using RWCustom;
+using UnityEngine;
+
+namespace BubbleWeavers.Creatures;
+
+/// <summary>
+/// Graphics module for a Weaver: owns 11 physics body parts (tail end, 2 mandibles, 8 legs),
+/// per-creature frill chains and a bubble shield, and maps them onto one sprite array whose layout
+/// is fixed by the index properties at the end of the class.
+/// </summary>
+public class WeaverGraphics : GraphicsModule
+{
+    public WeaverGraphics(PhysicalObject owner) : base(owner, false)
+    {
+
+        this.tailEnd = new GenericBodyPart(this, 3f, 0.5f, 0.99f, BW.Back);
+        this.mandibles = new GenericBodyPart[2];
+        for (int i = 0; i < this.mandibles.GetLength(0); i++)
+        {
+            this.mandibles[i] = new GenericBodyPart(this, 1f, 0.5f, 0.9f, BW.Head);
+        }
+        this.legs = new Limb[2, 4];
+        this.legFlips = new float[this.legs.GetLength(0), this.legs.GetLength(1), 2];
+        this.legsTravelDirs = new Vector2[this.legs.GetLength(0), this.legs.GetLength(1)];
+        for (int j = 0; j < this.legs.GetLength(0); j++)
+        {
+            for (int k = 0; k < this.legs.GetLength(1); k++)
+            {
+                // The limb number (j * 4) + k assumes 4 legs per side, matching the side * 12 +
+                // leg * 3 sprite layout in LegSprite.
+                this.legs[j, k] = new Limb(this, BW.Head, (j * 4) + k, 0.25f, 0.7f, 0.99f, 24f, 0.95f);
+            }
+        }
+
+        legLength = BW.Params.Body_LegLength;
+
+        // The 11 slots are 1 tail end + 2 mandibles + 2 by 4 legs; resizing legs or mandibles
+        // needs this count changed too.
+        this.bodyParts = new BodyPart[11];
+        this.bodyParts[0] = this.tailEnd;
+        this.bodyParts[1] = this.mandibles[0];
+        this.bodyParts[2] = this.mandibles[1];
+        int num = 3;
+        for (int l = 0; l < this.legs.GetLength(0); l++)
+        {
+            for (int m = 0; m < this.legs.GetLength(1); m++)
+            {
+                this.bodyParts[num] = this.legs[l, m];
+                num++;
+            }
+        }
+        this.legFooting = new bool[this.legs.Length];
+        this.totalScales = 0;
+        Random.State state = UnityEngine.Random.state;
+        // Seeding from the creature ID makes frill count, frill layout, leg and body thickness and
+        // the dead leg identical every time this creature is built; the caller's random state is
+        // saved first and restored afterwards so other systems see an unchanged sequence.
+        UnityEngine.Random.InitState(this.BW.abstractCreature.ID.RandomSeed);
+        // Nested Range gives 12 up to 26 frills: the inner call picks an upper bound of 20 to 27,
+        // and the outer call is exclusive of it, so lower counts are more likely than higher ones.
+        this.scales = new Vector2[UnityEngine.Random.Range(12, UnityEngine.Random.Range(20, 28))][,];
+        this.scaleStuckPositions = new Vector2[this.scales.Length];
+        this.scaleSpecs = new Vector2[this.scales.Length, 2];
+        legsThickness = BW.Params.Body_LegWidth + Mathf.Lerp(-0.25f, 0.25f, Mathf.Pow(Random.value, 0.8f));
+        bodyThickness = Mathf.Lerp(0.9f, 1.2f, Random.value);
+
+        int cnt = 0;
+        for (int n = 0; n < this.scales.Length; n++)
+        {
+            this.scales[n] = new Vector2[3, 4];
+            // totalScales must be final before any sprite index is read, because FirstLegSprite
+            // and everything after it are offset by it.
+            this.totalScales += this.scales[n].GetLength(0);
+            for (int p = 0; p < this.scales[n].GetLength(0); p++)
+            {
+                // Slot 3 of each segment is not physics; its x holds that segment's running sprite
+                // offset from FirstScaleSprite, so DrawSprites and RefreshScaleColors can find the
+                // sprite without recomputing the sum of earlier chains.
+                this.scales[n][p, 3].x = cnt;
+                cnt++;
+            }
+            this.scaleStuckPositions[n] = new Vector2(UnityEngine.Random.Range(-1f, 1f), UnityEngine.Random.Range(-1f, 1f));
+            this.scaleSpecs[n, 0] = new Vector2(0.3f + (0.3f * UnityEngine.Random.value), 5f);
+            this.scaleSpecs[n, 1] = RWCustom.Custom.RNV() * 0.5f;
+        }
+        // About one creature in three gets one permanently dangling leg; when this branch is
+        // skipped, deadLeg keeps its default of (0, 0), so leg [0,0] is treated as the dead leg.
+        if (UnityEngine.Random.value < 0.33333334f)
+        {
+            this.deadLeg = new IntVector2(UnityEngine.Random.Range(0, this.legs.GetLength(0)), UnityEngine.Random.Range(0, this.legs.GetLength(1)));
+        }
+        UnityEngine.Random.state = state;
+        // Reset needs scales and Head.pos to exist, so it runs last.
+        this.Reset();
+    }
+
+    /// <summary>
+    /// Snaps every frill segment onto the head and clears its velocity so chains do not whip in
+    /// from stale positions after placement.
+    /// </summary>
+    public override void Reset()
+    {
+        base.Reset();
+        for (int i = 0; i < this.scales.Length; i++)
+        {
+            for (int j = 0; j < this.scales[i].GetLength(0); j++)
+            {
+                this.scales[i][j, 0] = BW.Head.pos;
+                this.scales[i][j, 1] = BW.Head.pos;
+                this.scales[i][j, 2] *= 0f;
+            }
+        }
+    }
+
+
+    public override void Update()
+    {
+        base.Update();
+        this.lastBreathCounter = this.breathCounter;
+        if (!this.BW.dead)
+        {
+            // Breathing advances by a random 0 to 1 per tick, so the scale and body pulse that
+            // read breathCounter / 10 drift rather than tick in lockstep; it stops once dead.
+            this.breathCounter += UnityEngine.Random.value;
+        }
+        if (!this.BW.Consious || !this.BW.Footing)
+        {
+            // Unconscious or without footing, legs are forced to dangle for 30 more ticks after
+            // footing returns, unless the tile check below ends that early.
+            this.legsDangleCounter = 30;
+        }
+        else if (this.legsDangleCounter > 0)
+        {
+            this.legsDangleCounter--;
+            if (BW.Footing && BW.CanTraverseOverTile(new Vector2(0, 0)))
+            {
+                this.legsDangleCounter = 0;
+            }
+        }
+        this.lastFlip = this.bodyFlip;
+        this.TailEndUpdate();
+        this.BodyRotationsUpdate();
+        // spikesDir is cleared here, summed over 8 legs inside BodyflipAndLegsUpdate, then divided
+        // by 8 to give an average; it must be reset before that call or it would grow every tick.
+        this.spikesDir *= 0f;
+        this.BodyflipAndLegsUpdate();
+        this.spikesDir /= 8f;
+        if (!base.culled)
+        {
+            // Frill physics is skipped while culled; DrawSprites also returns early when culled,
+            // so nothing visible is lost.
+            this.ScaleUpdate();
+        }
+        this.BubbleShieldUpdate();
+        if (BW.Params.Glows)
+        {
+            UpdateGlow();
+        }
+    }
+
+    public virtual void TailEndUpdate()
+    {
+        this.tailEnd.Update();
+        // The tail end trails 5 units behind the back along the body and is pushed up to 10 units
+        // sideways by bodyFlip, so turning the body swings the tail.
+        this.tailEnd.ConnectToPoint(this.BW.Back.pos - this.BW.BodyDir * 5f + RWCustom.Custom.PerpendicularVector(-this.BW.BodyDir) * this.bodyFlip * 10f, 3f, false, 0.2f, this.BW.Back.vel, 0.5f, 0.1f);
+        this.tailEnd.vel.y -= 0.4f;
+        this.tailEnd.vel -= this.BW.BodyDir * 0.8f;
+        if (!this.BW.dead)
+        {
+            this.tailEnd.vel += this.breathDir * 0.7f;
+            if (UnityEngine.Random.value < 0.1f)
+            {
+                this.breathDir = RWCustom.Custom.RNV() * UnityEngine.Random.value;
+            }
+        }
+    }
+
+    public virtual void BodyRotationsUpdate()
+    {
+        this.lastMandiblesCharge = this.mandiblesCharge;
+        // mandibleCharge below 0.1 gives 0 and above 0.7 gives 1; for example 0.4 maps to 0.5.
+        this.mandiblesCharge = Mathf.InverseLerp(0.1f, 0.7f, this.BW.mandibleCharge);
+        Vector2 vector = RWCustom.Custom.DirVec(this.BW.Back.pos, this.BW.Head.pos);
+        BodyChunk bodyChunk = (this.BW.Grip != null) ? this.BW.Grip.grabbedChunk : null;
+        for (int i = 0; i < this.mandibles.Length; i++)
+        {
+            this.mandibles[i].Update();
+            // As the charge rises the anchor pulls back from 10 units ahead of the head onto the
+            // head itself, and the allowed distance grows from 10 to 20, so the mandibles spread
+            // open.
+            this.mandibles[i].ConnectToPoint(this.BW.Head.pos + (vector * 10f) * (1f - this.mandiblesCharge), 10f + 10f * this.mandiblesCharge, false, 0f, this.BW.Head.vel, 0.3f, 0.05f);
+            // Each mandible starts on its own side (-1 or +1) and is pulled toward the body flip;
+            // at full charge the flip term is inverted, so charged mandibles splay the opposite
+            // way.
+            float p = Mathf.Lerp(i == 0 ? -1f : 1f, this.bodyFlip * (1f - 2f * this.mandiblesCharge), Mathf.Abs(this.bodyFlip * (1f - 2f * this.mandiblesCharge)) * 0.85f);
+            this.mandibles[i].vel += Vector2.Lerp((vector + (Custom.PerpendicularVector(vector) * p * Mathf.Lerp(2.2f, 1.1f, Mathf.Abs(this.bodyFlip)))).normalized * (1f - this.mandiblesCharge), (this.BW.Head.pos + (Custom.PerpendicularVector(vector) * p + vector * Mathf.Lerp(2f, 0.5f, this.BW.mandibleCharge)).normalized * 20f - this.mandibles[i].pos) / 7f, this.mandiblesCharge);
+            if (bodyChunk != null)
+            {
+                // A grabbed chunk pulls both mandibles halfway onto it each tick and damps their
+                // speed, so they visibly clamp the prey.
+                this.mandibles[i].pos = Vector2.Lerp(this.mandibles[i].pos, bodyChunk.pos, 0.5f);
+                this.mandibles[i].vel *= 0.7f;
+            }
+            if (this.BW.Consious)
+            {
+                this.mandibles[i].vel += RWCustom.Custom.RNV() * UnityEngine.Random.value;
+            }
+        }
+    }
+
+    public virtual void BodyflipAndLegsUpdate()
+    {
+        Vector2 b = RWCustom.Custom.PerpendicularVector(this.BW.Head.pos, this.BW.Back.pos);
+        // The average is a running halfway blend seeded with the bubble position, so later legs
+        // weigh more (the last leg counts 1/2, the first 1/256); it only needs a rough side of the
+        // body for the flip.
+        Vector2 vector = this.BW.Bubble.pos;
+        for (int i = 0; i < this.legs.GetLength(0); i++)
+        {
+            for (int j = 0; j < this.legs.GetLength(1); j++)
+            {
+                vector = Vector2.Lerp(vector, this.legs[i, j].pos, 0.5f);
+            }
+        }
+        vector = RWCustom.Custom.DirVec(this.BW.Bubble.pos, vector);
+        float num = Vector2.Dot(vector, this.BW.BodyDir);
+        // Squaring the dot product means legs along the body axis leave the flip near 0, while
+        // legs off to one side push it toward -1 or +1.
+        num = Mathf.Pow(Mathf.Abs(num), 2f);
+        if (Vector2.Dot(vector, -b) > Vector2.Dot(vector, b))
+        {
+            this.bodyFlip = RWCustom.Custom.LerpAndTick(this.bodyFlip, num - 1f, 0.075f, 0.05f);
+        }
+        else
+        {
+            this.bodyFlip = RWCustom.Custom.LerpAndTick(this.bodyFlip, 1f - num, 0.075f, 0.05f);
+        }
+        float num2 = 0f;
+        if (this.BW.Consious)
+        {
+            // v is already an absolute point, so Head.pos + v lands roughly twice the head
+            // position away; these probes depend on that sum as written.
+            Vector2 v = this.BW.Head.pos + RWCustom.Custom.PerpendicularVector(this.BW.Head.pos, this.BW.Back.pos) * 20f;
+            if (this.BW.room.GetTile(this.BW.Head.pos + v).Solid)
+            {
+                // A solid tile on one side biases the flip toward that side; the near probe weighs
+                // 0.8 and the far one 0.4, and the opposite side subtracts the same amounts so
+                // walls on both sides cancel.
+                num2 += 0.8f;
+            }
+            else if (this.BW.room.GetTile(this.BW.Head.pos + v * 2f).Solid)
+            {
+                num2 += 0.4f;
+            }
+            else if (!BW.CanTraverseOverTile(new Vector2(0, 0)))
+            {
+                // Here the nearer accessible tile gives 0.4 and the farther one 0.8, the reverse
+                // of the solid-tile weights above.
+                if (this.BW.TileAccessibleAndNotOverAir(this.BW.Head.pos + v, this.BW.Template))
+                {
+                    num2 += 0.4f;
+                }
+                else if (this.BW.TileAccessibleAndNotOverAir(this.BW.Head.pos + v * 2f, this.BW.Template))
+                {
+                    num2 += 0.8f;
+                }
+            }
+            if (this.BW.room.GetTile(this.BW.Head.pos - v).Solid)
+            {
+                num2 -= 0.8f;
+            }
+            else if (this.BW.room.GetTile(this.BW.Head.pos - v * 2f).Solid)
+            {
+                num2 -= 0.4f;
+            }
+            else if (!BW.CanTraverseOverTile(new Vector2(0, 0)))
+            {
+                if (this.BW.TileAccessibleAndNotOverAir(this.BW.Head.pos - v, this.BW.Template))
+                {
+                    num2 -= 0.4f;
+                }
+                else if (this.BW.TileAccessibleAndNotOverAir(this.BW.Head.pos - v * 2f, this.BW.Template))
+                {
+                    num2 -= 0.8f;
+                }
+            }
+        }
+        if (num2 != 0f)
+        {
+            this.bodyFlip = RWCustom.Custom.LerpAndTick(this.bodyFlip, num2, 0.07f, 0.05f);
+        }
+        float num3 = RWCustom.Custom.AimFromOneVectorToAnother(this.BW.Back.pos, this.BW.Head.pos);
+        int num4 = 0;
+        // Footing is rebuilt from scratch each tick; a leg counts only if it passes the full test
+        // at the end of this loop.
+        this.legFooting = new bool[this.legs.Length];
+        for (int k = 0; k < this.legs.GetLength(0); k++)
+        {
+            for (int l = 0; l < this.legs.GetLength(1); l++)
+            {
+                float num5 = Mathf.InverseLerp(0f, (float)(this.legs.GetLength(1) - 1), (float)l);
+                // Each leg's step phase is offset by a quarter of runCycle, so with 8 legs the
+                // cycle staggers; num6 runs 0 to 1 and marks how far into its swing this leg is.
+                float num6 = 0.5f + 0.5f * Mathf.Sin((this.BW.runCycle + (float)num4 * 0.25f) * 3.1415927f);
+                // Front legs (num5 = 0) add their full direction and back legs add none, so
+                // spikesDir leans toward where the front legs are.
+                this.spikesDir += RWCustom.Custom.DirVec(this.BW.Head.pos, this.legs[k, l].pos) * (1f - num5);
+                this.legFlips[k, l, 1] = this.legFlips[k, l, 0];
+                // Step direction and knee flip only change while the leg is actually moving more
+                // than 2 units per tick, so standing legs do not twitch.
+                if (UnityEngine.Random.value < num6 * 0.5f && !RWCustom.Custom.DistLess(this.legs[k, l].lastPos, this.legs[k, l].pos, 2f))
+                {
+                    if (UnityEngine.Random.value < num6)
+                    {
+                        this.legFlips[k, l, 0] = RWCustom.Custom.LerpAndTick(this.legFlips[k, l, 0], Mathf.Lerp(k == 0 ? -1f : 1f, this.bodyFlip, Mathf.Abs(this.bodyFlip)), 0.01f, UnityEngine.Random.value / 6f);
+                    }
+                    if (UnityEngine.Random.value < num6)
+                    {
+                        this.legsTravelDirs[k, l] = Vector2.Lerp(this.legsTravelDirs[k, l], this.BW.travelDir, Mathf.Pow(UnityEngine.Random.value, 1f - (0.9f * num6)));
+                    }
+                }
+                if (!this.BW.Consious && UnityEngine.Random.value < this.BW.deathConvulsions)
+                {
+                    this.legsTravelDirs[k, l] = RWCustom.Custom.RNV() * UnityEngine.Random.value;
+                }
+                else if (!this.BW.Consious && this.BW.jump_charge > 0f)
+                {
+                    this.legsTravelDirs[k, l] *= 0f;
+                }
+                this.legs[k, l].Update();
+                // A leg in HuntRelativePosition mode is switched to Dangle, so while this runs
+                // legs only ever hunt absolute positions or dangle.
+                if (this.legsDangleCounter > 0 || this.legs[k, l].mode == Limb.Mode.HuntRelativePosition || (this.deadLeg.x == k && this.deadLeg.y == l))
+                {
+                    this.legs[k, l].mode = Limb.Mode.Dangle;
+                }
+                // When num3 is exactly 0 the side sign comes from k instead; otherwise the angle
+                // is multiplied by -num3, so the fan angle scales with the body's own aim angle.
+                Vector2 vector2 = RWCustom.Custom.DegToVec(num3 + Mathf.Lerp(40f, 160f, num5) * ((num3 != 0f) ? (-num3) : ((k == 0) ? 1f : -1f)));
+                Vector2 vector3 = this.BW.Head.pos + (Vector2)Vector3.Slerp(this.legsTravelDirs[k, l], vector2, 0.1f) * this.legLength * 0.85f * Mathf.Pow(num6, 0.5f);
+                // Two ConnectToPoint calls keep the foot within one leg length of both the step
+                // target and the head, so the leg cannot stretch off the body.
+                this.legs[k, l].ConnectToPoint(vector3, this.legLength, false, 0f, this.BW.Head.vel, 0.1f, 0f);
+                this.legs[k, l].ConnectToPoint(this.BW.Head.pos, this.legLength, false, 0f, this.BW.Head.vel, 0.1f, 0f);
+                // Near the bottom of its cycle (num6 < 0.1), while dangling, or for the dead leg,
+                // the foot just drifts toward a hanging point and falls instead of seeking a grip.
+                if (this.legsDangleCounter > 0 || num6 < 0.1f || (this.deadLeg.x == k && this.deadLeg.y == l))
+                {
+                    Vector2 target = vector3 + vector2 * this.legLength * 0.5f;
+                    if (!this.BW.Consious)
+                    {
+                        target = vector3 + this.legsTravelDirs[k, l] * this.legLength * 0.5f;
+                    }
+                    this.legs[k, l].vel = Vector2.Lerp(this.legs[k, l].vel, target - this.legs[k, l].pos, 0.05f);
+                    this.legs[k, l].vel.y -= 0.4f;
+                    if (this.BW.Consious && (this.deadLeg.x != k || this.deadLeg.y != l))
+                    {
+                        this.legs[k, l].vel += RWCustom.Custom.RNV() * 3f;
+                    }
+                }
+                else
+                {
+                    Vector2 vector4 = vector3 + vector2 * this.legLength;
+                    for (int m = 0; m < this.legs.GetLength(0); m++)
+                    {
+                        for (int n = 0; n < this.legs.GetLength(1); n++)
+                        {
+                            // Pushes this foot's target off any other leg's target within 10% of a
+                            // leg length so two feet do not grab the same spot; legs sharing a
+                            // side or a row index are not compared.
+                            if (m != k && n != l && RWCustom.Custom.DistLess(vector4, this.legs[m, n].absoluteHuntPos, this.legLength * 0.1f))
+                            {
+                                vector4 = this.legs[m, n].absoluteHuntPos + RWCustom.Custom.DirVec(this.legs[m, n].absoluteHuntPos, vector4) * this.legLength * 0.1f;
+                            }
+                        }
+                    }
+                    float num7 = 1.2f;
+                    if (!this.legs[k, l].reachedSnapPosition)
+                    {
+                        this.legs[k, l].FindGrip(this.BW.room, vector3, vector3, this.legLength * num7, vector4, -2, -2, true);
+                    }
+                    else if (!RWCustom.Custom.DistLess(vector3, this.legs[k, l].absoluteHuntPos, this.legLength * num7 * Mathf.Pow(1f - num6, 0.2f)))
+                    {
+                        this.legs[k, l].mode = Limb.Mode.Dangle;
+                    }
+                }
+                // A leg gives footing only when conscious, not jumping, not the dead leg, hunting
+                // a grip, overlapping its target, and either snapped or on an accessible tile that
+                // is not open air unless underwater.
+                if (this.BW.Consious && !this.BW.jump_ing && this.deadLeg != new IntVector2(k, l) && this.legs[k, l].mode == Limb.Mode.HuntAbsolutePosition && ((this.legs[k, l].reachedSnapPosition || (this.BW.room.aimap.TileAccessibleToCreature(this.legs[k, l].pos, this.BW.Template) && (this.BW.room.aimap.getAItile(this.legs[k, l].pos).acc != AItile.Accessibility.Air || this.BW.room.PointSubmerged(this.legs[k, l].pos)))) && this.legs[k, l].OverLappingHuntPos))
+                {
+                    this.legFooting[k * this.legs.GetLength(1) + l] = true;
+                }
+                num4++;
+            }
+        }
+
+    }
+
+    public virtual void ScaleUpdate()
+    {
+        Vector2 bodyDir = this.BW.BodyDir;
+        float num = RWCustom.Custom.VecToDeg(bodyDir);
+        for (int i = 0; i < this.scales.Length; i++)
+        {
+            Vector2 gravity = this.ScaleDir(i) * 0.6f;
+            Vector2 b = RWCustom.Custom.RotateAroundOrigo(this.scaleSpecs[i, 1], num);
+            Vector2 vector = Vector2.Lerp(b, -bodyDir, 0.2f);
+            for (int j = 0; j < this.scales[i].GetLength(0); j++)
+            {
+                this.scales[i][j, 1] = this.scales[i][j, 0];
+                this.scales[i][j, 0] += this.scales[i][j, 2];
+                this.scales[i][j, 2] *= 0.9f;
+                this.scales[i][j, 2].y = this.scales[i][j, 2].y - 0.9f;
+                // Scale chains are made with 3 segments, so this collision block does not run for
+                // them.
+                if (this.scales[i].GetLength(0) > 4)
+                {
+                    var sharedPhysics = scratchTerrainCollisionData.Set(scales[i][j, 0], scales[i][j, 1], scales[i][j, 2], 1f, new IntVector2(0, 0), BW.GoThroughFloors);
+                    sharedPhysics = SharedPhysics.HorizontalCollision(this.BW.room, sharedPhysics);
+                    sharedPhysics = SharedPhysics.VerticalCollision(this.BW.room, sharedPhysics);
+                    sharedPhysics = SharedPhysics.SlopesVertically(this.BW.room, sharedPhysics);
+                    this.scales[i][j, 0] = sharedPhysics.pos;
+                    this.scales[i][j, 2] = sharedPhysics.vel;
+                }
+                // Pull along ScaleDir is strongest at the root (4 at j = 0) and fades to 0 by j =
+                // 8, so the root sets the frill direction and the tip flows freely.
+                this.scales[i][j, 2] += gravity * RWCustom.Custom.LerpMap((float)j, 0f, 8f, 4f, 0f, 0.5f);
+                // Only the back half of the chain feels the body-relative drift; for 3 segments
+                // the ramp is 0 at j = 1 and 1 at j = 2, adding up to 2 units.
+                this.scales[i][j, 2] += vector * Mathf.InverseLerp((float)(this.scales[i].GetLength(0) / 2), (float)(this.scales[i].GetLength(0) - 1), (float)j) * 2f;
+                if (j == 0)
+                {
+                    Vector2 v = this.ScaleAttachPos(i, 1f);
+                    // The root is pulled to twice the segment length from its attach point; after
+                    // a shield pop the pull is up to 60% stronger, so frills snap outward.
+                    Vector2 a = RWCustom.Custom.DirVec(this.scales[i][j, 0], v) * (Vector2.Distance(this.scales[i][j, 0], v) - this.scaleSpecs[i, 0].y * 2f);
+                    if (BW.shield_JustPoppedVisualCues > 0f)
+                    {
+                        a *= 1f + BW.shield_JustPoppedVisualCues * 0.6f;
+                    }
+                    this.scales[i][j, 2] += a;
+                    this.scales[i][j, 0] += a;
+                }
+                else
+                {
+                    // Half of the stretch is applied to each neighbour in opposite directions,
+                    // keeping segments about one length apart without shifting the chain's center.
+                    Vector2 a2 = RWCustom.Custom.DirVec(this.scales[i][j, 0], this.scales[i][j - 1, 0]) * (Vector2.Distance(this.scales[i][j, 0], this.scales[i][j - 1, 0]) - this.scaleSpecs[i, 0].y) * 0.5f;
+                    if (BW.shield_JustPoppedVisualCues > 0f)
+                    {
+                        a2 *= 1f + BW.shield_JustPoppedVisualCues * 0.3f;
+                    }
+                    this.scales[i][j, 2] += a2;
+                    this.scales[i][j, 0] += a2;
+                    this.scales[i][j - 1, 2] -= a2;
+                    this.scales[i][j - 1, 0] -= a2;
+                }
+                if (j > 1)
+                {
+                    // Pushes apart segments two and three apart so the chain resists folding back
+                    // on itself.
+                    Vector2 a3 = RWCustom.Custom.DirVec(this.scales[i][j, 0], this.scales[i][j - 2, 0]) * 2f;
+                    this.scales[i][j, 2] -= a3;
+                    this.scales[i][j - 2, 2] += a3;
+                }
+                if (j > 2)
+                {
+                    Vector2 a4 = RWCustom.Custom.DirVec(this.scales[i][j, 0], this.scales[i][j - 3, 0]) * 1f;
+                    this.scales[i][j, 2] -= a4;
+                    this.scales[i][j - 3, 2] += a4;
+                }
+            }
+        }
+    }
+
+    public virtual void BubbleShieldUpdate()
+    {
+        this.shield_lastAmbientSquash = this.shield_AmbientSquash;
+        // One full squash cycle over 2 units at 1/120 per tick is 240 ticks; it wraps to stay in
+        // range for the sine in DrawSprites.
+        this.shield_AmbientSquash += 0.008333334f;
+        if (this.shield_AmbientSquash > 2f)
+        {
+            this.shield_AmbientSquash -= 2f;
+        }
+        this.shield_lastBoioioing = this.shield_Boioioing;
+        this.shield_Boioioing += this.shield_BoioioingSpeed;
+        // A damped spring: velocity decays 15% per tick and is pulled back by 1/20 of the
+        // displacement, clamped to ±15 before and after bubble motion is added.
+        this.shield_BoioioingSpeed *= 0.85f;
+        this.shield_BoioioingSpeed -= this.shield_Boioioing / 20f;
+        this.shield_Boioioing = Mathf.Clamp(this.shield_Boioioing, -15f, 15f);
+        // Horizontal and vertical bubble motion push the wobble in opposite directions, so moving
+        // sideways and moving vertically squash the bubble along different axes.
+        this.shield_Boioioing += (this.BW.Bubble.lastPos.x - this.BW.Bubble.pos.x) / 15f;
+        this.shield_Boioioing -= (this.BW.Bubble.lastPos.y - this.BW.Bubble.pos.y) / 15f;
+        this.shield_Boioioing = Mathf.Clamp(this.shield_Boioioing, -15f, 15f);
+    }
+
+    public virtual void UpdateGlow()
+    {
+        if (glow != null)
+        {
+            glow.stayAlive = true;
+            glow.setPos = new Vector2?(BW.Bubble.pos);
+            // Glow radius is ten times the shield's max radius, grown by up to 20% of FinalSize
+            // and scaled by Glow_SizeMult.
+            glow.setRad = new float?(BW.Shield_MaxRadius * (1f + BW.Shield_FinalSize * 0.2f) * 10f * BW.Params.Glow_SizeMult);
+            glow.setAlpha = new float?(darkness * 0.2f + BW.Shield_FinalSize * 0.2f * BW.Params.Glow_Strength);
+            // The glow is dropped once the light is deleted or the room is fully lit at the head;
+            // a new one is made only where the bubble sits in darkness.
+            if (glow.slatedForDeletetion || darkness == 0)
+            {
+                glow = null;
+            }
+        }
+        else if (BW.room.Darkness(this.BW.Bubble.pos) > 0f)
+        {
+            // requireUpKeep means the light dies unless stayAlive is set each tick, so it vanishes
+            // when Params.Glows stops this method being called.
+            glow = new LightSource(BW.Bubble.pos, false, this.BubbleColor, BW)
+            {
+                requireUpKeep = true,
+                submersible = true,
+                affectedByPaletteDarkness = 0
+            };
+            BW.room.AddObject(glow);
+        }
+    }
+
+    public Vector2 ScaleAttachPos(int S, float timeStacker)
+    {
+        // Frills shift against 75% of the body flip so they lean away from the side the body turns
+        // to.
+        float num = Mathf.Lerp(this.lastFlip, this.bodyFlip, timeStacker) * 0.75f;
+        Vector2 vector = Vector2.Lerp(this.BW.Head.lastPos, this.BW.Head.pos, timeStacker);
+        Vector2 a = Vector2.Lerp(this.BW.Back.lastPos, this.BW.Back.pos, timeStacker);
+        vector += RWCustom.Custom.RNV() * UnityEngine.Random.value * this.BW.Head.rad * Mathf.Lerp(this.lastMandiblesCharge, this.mandiblesCharge, timeStacker);
+        a += RWCustom.Custom.RNV() * UnityEngine.Random.value * this.BW.Back.rad * Mathf.Lerp(this.lastMandiblesCharge, this.mandiblesCharge, timeStacker);
+        // scaleStuckPositions.y in -1..1 places the frill along the body: -1 at the back, +1 at
+        // 70% of the way to the head.
+        Vector2 a2 = Vector2.Lerp(a, vector, Mathf.InverseLerp(-1f, 1f, this.scaleStuckPositions[S].y) * 0.7f);
+        Vector2 b = RWCustom.Custom.DirVec(a2, this.BW.Head.pos);
+        a = Vector2.Lerp(this.tailEnd.lastPos, this.tailEnd.pos, timeStacker);
+        // Frills with y from -0.5 to -1 slide up to a quarter of the way toward the tail end.
+        float t = Mathf.InverseLerp(-0.5f, -1f, this.scaleStuckPositions[S].y);
+        a2 = Vector2.Lerp(a2, a, t * 0.25f);
+        // The sideways offset is zero at y = -1, 0 and 1 (sin squared), largest at y = ±0.5, and
+        // at most 3.5 units per unit of x minus flip.
+        return a2 + RWCustom.Custom.PerpendicularVector(b) * (this.scaleStuckPositions[S].x - num) * Mathf.Pow(Mathf.Clamp01(Mathf.Sin(this.scaleStuckPositions[S].y * 3.1415927f)), 2f) * 3.5f;
+    }
+
+    public Vector2 ScaleDir(int S)
+    {
+        Vector2 b = this.BW.Head.pos + RWCustom.Custom.RNV() * UnityEngine.Random.value * this.BW.Head.rad * this.mandiblesCharge;
+        Vector2 a = this.BW.Back.pos + RWCustom.Custom.RNV() * UnityEngine.Random.value * this.BW.Back.rad * this.mandiblesCharge;
+        Vector2 a2 = Vector2.Lerp(a, b, Mathf.InverseLerp(-1f, 1f, this.scaleStuckPositions[S].y) * 0.7f);
+        Vector2 a3 = RWCustom.Custom.DirVec(a2, this.BW.Head.pos);
+        float t = Mathf.InverseLerp(-0.5f, -1f, this.scaleStuckPositions[S].y);
+        a3 = Vector3.Slerp(a3, RWCustom.Custom.DirVec(this.tailEnd.pos, a2), t);
+        Vector2 v = this.ScaleAttachPos(S, 1f);
+        Vector2 a4 = RWCustom.Custom.DirVec(a2, v) / 2f - this.spikesDir * this.scaleStuckPositions[S].y;
+        Vector2 vector = a4.normalized;
+        vector = RWCustom.Custom.RotateAroundOrigo(vector, RWCustom.Custom.VecToDeg(a3));
+        // Stretching x in the body frame before rotating back widens the frill spread with
+        // breathing and mandible charge.
+        vector.x *= 1f + 3f * this.scaleStuckPositions[S].y * (0.5f + 0.5f * Mathf.Sin(this.breathCounter / 10f)) + 3f * this.mandiblesCharge;
+        vector = RWCustom.Custom.RotateAroundOrigo(vector, -RWCustom.Custom.VecToDeg(a3));
+        return vector.normalized;
+    }
+
+    public override void InitiateSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam)
+    {
+        sLeaser.sprites = new FSprite[this.TotalSprites];
+        // A 7-segment long mesh gives 28 vertices; DrawSprites walks them in quads of four, one
+        // per segment.
+        sLeaser.sprites[this.MeshSprite] = TriangleMesh.MakeLongMesh(7, false, false);
+        sLeaser.sprites[this.MeshSprite].shader = rCam.game.rainWorld.Shaders["JaggedSquare"];
+        sLeaser.sprites[this.MeshSprite].alpha = 1f;
+        sLeaser.sprites[this.HeadSprite] = new FSprite("Circle20", true);
+        sLeaser.sprites[this.HeadSprite].scale = 0.3f;
+        for (int i = 0; i < this.legs.GetLength(0); i++)
+        {
+            for (int j = 0; j < this.legs.GetLength(1); j++)
+            {
+                // Each leg uses 3 sprites (base, upper, lower); the front leg's last piece uses a
+                // distinct end sprite.
+                sLeaser.sprites[this.LegSprite(i, j, 0)] = new VertexColorSprite("BubbleWeaverLegBase");
+                sLeaser.sprites[this.LegSprite(i, j, 1)] = new VertexColorSprite(string.Format("BubbleWeaverLeg{0}A", j));
+                sLeaser.sprites[this.LegSprite(i, j, 2)] = new VertexColorSprite((j == 0) ? "BubbleWeaverFrontLegEnd" : string.Format("BubbleWeaverLeg{0}B", j));
+                sLeaser.sprites[this.LegSprite(i, j, 0)].anchorY = 0f;
+                sLeaser.sprites[this.LegSprite(i, j, 1)].anchorY = 0f;
+                sLeaser.sprites[this.LegSprite(i, j, 2)].anchorY = 0f;
+            }
+        }
+        for (int k = 0; k < this.mandibles.Length; k++)
+        {
+            sLeaser.sprites[this.MandibleSprite(k, 0)] = new VertexColorSprite("BubbleWeaverLeg0A");
+            // The second mandible piece is a CustomFSprite so its four corners can be placed
+            // freely in DrawSprites.
+            sLeaser.sprites[this.MandibleSprite(k, 1)] = new CustomFSprite("BubbleWeaverLeg0B");
+            sLeaser.sprites[this.MandibleSprite(k, 0)].anchorY = 0f;
+        }
+        for (int l = 0; l < this.totalScales; l++)
+        {
+            sLeaser.sprites[this.FirstScaleSprite + l] = new VertexColorSprite("BubbleWeaverFrill");
+            sLeaser.sprites[this.FirstScaleSprite + l].anchorY = 0f;
+        }
+        sLeaser.sprites[this.BubbleSprite] = new FSprite("Futile_White", true);
+        sLeaser.sprites[this.BubbleSprite].shader = rCam.game.rainWorld.Shaders["WaterNut"];
+        if (Void)
+        {
+            sLeaser.sprites[this.DistortionSprite] = new FSprite("Futile_White", true);
+            sLeaser.sprites[this.DistortionSprite].shader = rCam.game.rainWorld.Shaders["GravityDisruptor"];
+        }
+        // AddToContainer runs before base.InitiateSprites; the bubble sprite ends up in
+        // GrabShaders and the Void distortion in HUD.
+        this.AddToContainer(sLeaser, rCam, null);
+        base.InitiateSprites(sLeaser, rCam);
+    }
+
+    public override void ApplyPalette(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, RoomPalette palette)
+    {
+        this.BlackColor = palette.blackColor;
+        BodyColor = BW.BodyColor;
+        AccentColor = BW.AccentColor;
+        FeetColor = Sapphiric ? AccentColor : BlackColor;
+        MandibleBaseColor = this.BlackColor;
+        // The water-based default bubble colour is computed once, only while it is still the
+        // default colour.
+        if (BW.DefaultBubbleColor == default(Color) && BW.Params.Shield_ColorAffectedByWater)
+        {
+            BW.DefaultBubbleColor = Color.Lerp(palette.waterColor1, palette.waterColor2, 0.5f);
+        }
+        if (Void)
+        {
+            this.FeetColor = this.AccentColor;
+        }
+        if (Winter)
+        {
+            // Winter tints body, black and mandibles toward a lightened palette colour read from
+            // pixel (16, 2) of the palette texture, and feet turn white.
+            Color color = Color.Lerp(palette.texture.GetPixel(16, 2), Color.white, 0.4f);
+            this.BodyColor = Color.Lerp(this.BodyColor, color, 0.7f);
+            this.BlackColor = Color.Lerp(this.BlackColor, color, 0.2f);
+            this.FeetColor = Color.white;
+            this.MandibleBaseColor = color;
+        }
+        this.RefreshColors(sLeaser, rCam);
+        this.RefreshScaleColors(sLeaser, rCam);
+        this.RefreshMandibleColors(sLeaser, rCam, 0f);
+        this.RefreshBubbleColor(sLeaser, rCam);
+    }
+
+    public override void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner)
+    {
+        base.AddToContainer(sLeaser, rCam, newContatiner);
+        // The bubble is added after base so it is moved out of the default container into
+        // GrabShaders, where its shader can sample the screen.
+        rCam.ReturnFContainer("GrabShaders").AddChild(sLeaser.sprites[this.BubbleSprite]);
+        if (Void)
+        {
+            rCam.ReturnFContainer("HUD").AddChild(sLeaser.sprites[this.DistortionSprite]);
+        }
+    }
+
+    public override void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos)
+    {
+        base.DrawSprites(sLeaser, rCam, timeStacker, camPos);
+        if (base.culled)
+        {
+            return;
+        }
+        float num = Mathf.Lerp(this.lastFlip, this.bodyFlip, timeStacker);
+        Vector2 vector = Vector2.Lerp(this.BW.Head.lastPos, this.BW.Head.pos, timeStacker);
+        // lastDarkness starts at -1, so the first draw always counts as changed and every colour
+        // refresh runs once.
+        lastDarkness = darkness;
+        this.darkness = rCam.room.Darkness(vector);
+        if (this.darkness > 0.5f)
+        {
+            // Above 0.5, darkness is reduced by up to half of local light exposure, so lamps
+            // partly reveal the creature.
+            this.darkness = Mathf.Lerp(this.darkness, 0f, rCam.room.LightSourceExposure(vector) * 0.5f);
+        }
+        float mandibleCharge = Mathf.Lerp(this.lastMandiblesCharge, this.mandiblesCharge, timeStacker);
+        if (darkness != lastDarkness)
+        {
+            this.RefreshColors(sLeaser, rCam);
+        }
+        if (darkness != lastDarkness || BW.shield_JustPoppedVisualCues > 0)
+        {
+            this.RefreshScaleColors(sLeaser, rCam);
+        }
+        if (darkness != lastDarkness || this.mandiblesCharge != this.lastMandiblesCharge)
+        {
+            this.RefreshMandibleColors(sLeaser, rCam, mandibleCharge);
+        }
+        // Comparing against the sprite's current colour means the bubble refreshes almost every
+        // frame, since the sprite holds the darkness-blended colour, not BubbleColor itself.
+        if (darkness != lastDarkness || BubbleColor != sLeaser.sprites[this.BubbleSprite].color)
+        {
+            this.RefreshBubbleColor(sLeaser, rCam);
+        }
+        Vector2 a = Vector2.Lerp(this.BW.Back.lastPos, this.BW.Back.pos, timeStacker) + RWCustom.Custom.RNV() * UnityEngine.Random.value * 3.5f * mandibleCharge;
+        Vector2 vector2 = RWCustom.Custom.DirVec(a, vector);
+        Vector2 a2 = RWCustom.Custom.PerpendicularVector(vector2);
+        Vector2 vector3 = Vector2.Lerp(this.tailEnd.lastPos, this.tailEnd.pos, timeStacker);
+        float breathCounter = Mathf.Lerp(this.lastBreathCounter, this.breathCounter, timeStacker);
+        sLeaser.sprites[this.HeadSprite].x = vector.x - camPos.x;
+        sLeaser.sprites[this.HeadSprite].y = vector.y - camPos.y;
+        sLeaser.sprites[this.HeadSprite].rotation = RWCustom.Custom.VecToDeg(vector2);
+        Vector2 a3 = vector + vector2;
+        float num2 = 0f;
+        TriangleMesh triangleMesh = sLeaser.sprites[this.MeshSprite] as TriangleMesh;
+        for (int i = 0; i < triangleMesh.vertices.Length / 4; i++)
+        {
+            float t = Mathf.InverseLerp(0f, 6f, (float)i);
+            Vector2 vector4 = RWCustom.Custom.Bezier(vector + vector2 * 3f, a, vector3, a, t);
+            // Width runs 2.5 at the ends to about 15 in the middle (sin of sqrt t peaks at t =
+            // 0.25), breathing ±1, times bodyThickness.
+            float num3 = Mathf.Lerp(2.5f, 15f + Mathf.Sin(breathCounter / 10f), Mathf.Sin(Mathf.Pow(t, 0.5f) * 3.1415927f)) * this.bodyThickness;
+            Vector2 a4 = RWCustom.Custom.PerpendicularVector(vector4, a3);
+            // The first two vertices of each quad reuse the previous segment's end and width so
+            // adjacent quads share edges without gaps.
+            triangleMesh.MoveVertice(i * 4, (a3 + vector4) / 2f - a4 * (num3 + num2) / 2f - camPos);
+            triangleMesh.MoveVertice(i * 4 + 1, (a3 + vector4) / 2f + a4 * (num3 + num2) / 2f - camPos);
+            triangleMesh.MoveVertice(i * 4 + 2, vector4 - a4 * num3 - camPos);
+            triangleMesh.MoveVertice(i * 4 + 3, vector4 + a4 * num3 - camPos);
+            a3 = vector4;
+            num2 = num3;
+        }
+        for (int j = 0; j < this.legs.GetLength(0); j++)
+        {
+            for (int k = 0; k < this.legs.GetLength(1); k++)
+            {
+                float t2 = Mathf.InverseLerp(0f, (float)(this.legs.GetLength(1) - 1), (float)k);
+                Vector2 vector5 = Vector2.Lerp(vector, a, 0.3f);
+                // Leg roots spread ±3 units sideways, less when the body is flipped, and run from
+                // 10 ahead to 6 behind the hip point front to back.
+                vector5 += a2 * ((j == 0) ? (-1f) : 1f) * 3f * (1f - Mathf.Abs(num));
+                vector5 += vector2 * Mathf.Lerp(10f, -6f, t2);
+                Vector2 vector6 = Vector2.Lerp(this.legs[j, k].lastPos, this.legs[j, k].pos, timeStacker);
+                float num4 = Mathf.Lerp(this.legFlips[j, k, 1], this.legFlips[j, k, 0], timeStacker);
+                Vector2 vector7 = RWCustom.Custom.InverseKinematic(vector5, vector6, this.legLength * 0.7f, this.legLength * 0.7f, num4);
+                // When the body is side-on the knee bends toward the midpoint, with more bend the
+                // shorter the leg is stretched.
+                vector7 = Vector2.Lerp(vector7, (vector5 + vector6) * 0.5f - a2 * num * RWCustom.Custom.LerpMap(Vector2.Distance(vector5, vector6), 0f, this.legLength * 1.3f, this.legLength * 0.7f, 0f, 3f), Mathf.Abs(num));
+                Vector2 vector8 = Vector2.Lerp(vector5, vector7, 0.5f);
+                Vector2 vector9 = Vector2.Lerp(vector7, vector6, 0.5f);
+                float num5 = this.legLength / 8f;
+                Vector2 a5 = Vector2.Lerp(vector8, vector9, 0.5f);
+                vector8 = a5 + RWCustom.Custom.DirVec(a5, vector8) * num5;
+                vector9 = a5 + RWCustom.Custom.DirVec(a5, vector9) * num5;
+                sLeaser.sprites[this.LegSprite(j, k, 0)].x = vector5.x - camPos.x;
+                sLeaser.sprites[this.LegSprite(j, k, 0)].y = vector5.y - camPos.y;
+                sLeaser.sprites[this.LegSprite(j, k, 0)].rotation = RWCustom.Custom.AimFromOneVectorToAnother(vector5, vector8);
+                // The extra 3, 2 and 1 units on leg part lengths overlap the joints to hide seams.
+                sLeaser.sprites[this.LegSprite(j, k, 0)].scaleY = (Vector2.Distance(vector5, vector8) + 3f) / sLeaser.sprites[this.LegSprite(j, k, 0)].element.sourcePixelSize.y;
+                // The knee flip sign mirrors the leg sprites; the later /4 shrinks all three
+                // parts' width to a quarter.
+                sLeaser.sprites[this.LegSprite(j, k, 0)].scaleX = -Mathf.Sign(num4) * 1.5f * legsThickness;
+                sLeaser.sprites[this.LegSprite(j, k, 1)].x = vector8.x - camPos.x;
+                sLeaser.sprites[this.LegSprite(j, k, 1)].y = vector8.y - camPos.y;
+                sLeaser.sprites[this.LegSprite(j, k, 1)].rotation = RWCustom.Custom.AimFromOneVectorToAnother(vector8, vector9);
+                sLeaser.sprites[this.LegSprite(j, k, 1)].scaleY = (Vector2.Distance(vector8, vector9) + 2f) / sLeaser.sprites[this.LegSprite(j, k, 1)].element.sourcePixelSize.y;
+                sLeaser.sprites[this.LegSprite(j, k, 1)].scaleX = -Mathf.Sign(num4) * 1.4f * legsThickness;
+                sLeaser.sprites[this.LegSprite(j, k, 2)].scaleX = -Mathf.Sign(num4) * 1.2f * legsThickness;
+                sLeaser.sprites[this.LegSprite(j, k, 2)].x = vector9.x - camPos.x;
+                sLeaser.sprites[this.LegSprite(j, k, 2)].y = vector9.y - camPos.y;
+                sLeaser.sprites[this.LegSprite(j, k, 2)].rotation = RWCustom.Custom.AimFromOneVectorToAnother(vector9, vector6);
+                sLeaser.sprites[this.LegSprite(j, k, 2)].scaleY = (Vector2.Distance(vector9, vector6) + 1f) / sLeaser.sprites[this.LegSprite(j, k, 2)].element.sourcePixelSize.y;
+                sLeaser.sprites[this.LegSprite(j, k, 0)].scaleX /= 4f;
+                sLeaser.sprites[this.LegSprite(j, k, 1)].scaleX /= 4f;
+                sLeaser.sprites[this.LegSprite(j, k, 2)].scaleX /= 4f;
+            }
+        }
+        for (int l = 0; l < this.mandibles.Length; l++)
+        {
+            float num6 = Mathf.Lerp((l == 0) ? 1f : -1f, num, Mathf.Pow(Mathf.Abs(num), 2f));
+            Vector2 vector10 = vector + vector2 * 2f + a2 * num6 * -2f;
+            Vector2 a6 = Vector2.Lerp(this.mandibles[l].lastPos, this.mandibles[l].pos, timeStacker) + RWCustom.Custom.RNV() * UnityEngine.Random.value * 4f * mandibleCharge;
+            Vector2 vector11 = RWCustom.Custom.InverseKinematic(vector10, a6, 13f, 12f, num6);
+            sLeaser.sprites[this.MandibleSprite(l, 0)].x = vector10.x - camPos.x;
+            sLeaser.sprites[this.MandibleSprite(l, 0)].y = vector10.y - camPos.y;
+            sLeaser.sprites[this.MandibleSprite(l, 0)].rotation = RWCustom.Custom.AimFromOneVectorToAnother(vector10, vector11);
+            sLeaser.sprites[this.MandibleSprite(l, 0)].scaleY = Vector2.Distance(vector10, vector11) / sLeaser.sprites[this.MandibleSprite(l, 0)].element.sourcePixelSize.y;
+            sLeaser.sprites[this.MandibleSprite(l, 0)].scaleX = -Mathf.Sign(num6);
+            FSprite fsprite = sLeaser.sprites[this.MandibleSprite(l, 0)];
+            fsprite.scaleX /= 4f;
+            Vector2 a7 = RWCustom.Custom.PerpendicularVector(vector11, a6);
+            float d = 4.6f * Mathf.Sign(num6) * Mathf.Lerp(0.5f, 1f, Mathf.Abs(num6));
+            (sLeaser.sprites[this.MandibleSprite(l, 1)] as CustomFSprite).MoveVertice(0, a6 + a7 * d - camPos);
+            (sLeaser.sprites[this.MandibleSprite(l, 1)] as CustomFSprite).MoveVertice(1, a6 - a7 * d - camPos);
+            d = Mathf.Lerp(d, 2.5f * Mathf.Sign(num6), 0.5f);
+            (sLeaser.sprites[this.MandibleSprite(l, 1)] as CustomFSprite).MoveVertice(2, vector11 - a7 * d - camPos);
+            (sLeaser.sprites[this.MandibleSprite(l, 1)] as CustomFSprite).MoveVertice(3, vector11 + a7 * d - camPos);
+        }
+        for (int m = 0; m < this.scales.Length; m++)
+        {
+            Vector2 vector12 = this.ScaleAttachPos(m, timeStacker);
+            for (int n = 0; n < this.scales[m].GetLength(0); n++)
+            {
+                Vector2 vector13 = Vector2.Lerp(this.scales[m][n, 1], this.scales[m][n, 0], timeStacker);
+                float t3 = Mathf.InverseLerp(0f, (float)(this.scales[m].GetLength(0) - 1), (float)n);
+                // Each frill segment is drawn from the previous point to this one, so the chain
+                // renders as joined strips.
+                sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].SetPosition(vector12 - camPos);
+                sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].rotation = RWCustom.Custom.AimFromOneVectorToAnother(vector12, vector13);
+                sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].scaleY = Vector2.Distance(vector13, vector12) / sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].element.sourcePixelSize.y;
+                sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].scaleX = Mathf.Lerp(0.6f, 1f, Mathf.Pow(t3, 0.6f));
+                vector12 = vector13;
+            }
+        }
+        sLeaser.sprites[this.BubbleSprite].isVisible = BW.shield_Active;
+        if (Void)
+        {
+            sLeaser.sprites[this.DistortionSprite].isVisible = BW.shield_Active;
+        }
+        if (BW.shield_Active)
+        {
+            sLeaser.sprites[this.BubbleSprite].SetPosition(Vector2.Lerp(vector, a, 0.5f) - camPos);
+            // Bubble alpha falls with darkness (to 25% at full dark) and with submersion, reaching
+            // a quarter when fully underwater.
+            sLeaser.sprites[this.BubbleSprite].alpha = (1f - (darkness * 0.75f)) * RWCustom.Custom.LerpMap(BW.Submersion, 0.5f, 1f, 1f, 0.25f);
+            float num7 = this.BW.Bubble.rad / 6f;
+            float num8 = Mathf.Lerp(this.shield_lastAmbientSquash, this.shield_AmbientSquash, timeStacker);
+            num8 = 0.07f * Mathf.Sin(num8 * 3.1415927f);
+            float num9 = Mathf.Lerp(this.shield_lastBoioioing, this.shield_Boioioing, timeStacker) / 10f;
+            float num10 = BW.shield_Inflate;
+            // Squash and wobble raise scaleX and lower scaleY by the same factors, so the bubble
+            // deforms while keeping roughly its size; inflate 0 hides it.
+            sLeaser.sprites[this.BubbleSprite].scaleX = num7 * (1f + num8) * (1f + num9) * num10;
+            sLeaser.sprites[this.BubbleSprite].scaleY = num7 * (1f - num8) * (1f - num9) * num10;
+            if (Void)
+            {
+                sLeaser.sprites[this.DistortionSprite].SetPosition(BW.Bubble.pos - camPos);
+                sLeaser.sprites[this.DistortionSprite].scaleX = num7 * (1f + num8) * (1f + num9) * num10 * 2f;
+                sLeaser.sprites[this.DistortionSprite].scaleY = num7 * (1f - num8) * (1f - num9) * num10 * 2f;
+                sLeaser.sprites[this.DistortionSprite].alpha = BW.Shield_FinalSize * 0.5f;
+            }
+        }
+    }
+
+    public virtual void RefreshColors(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam)
+    {
+        // Every sprite, bubble included, gets body colour first; later loops and refreshes
+        // overwrite parts with their own colours.
+        Color a = Color.Lerp(this.BodyColor, this.BlackColor, this.darkness);
+        for (int i = 0; i < sLeaser.sprites.Length; i++)
+        {
+            sLeaser.sprites[i].color = a;
+        }
+        Color color = Sapphiric ? FeetColor : Color.Lerp(this.FeetColor, this.BlackColor, this.darkness);
+        // Sapphiric feet skip darkening and use a factor of 2, so the leg tip colour is pushed
+        // beyond the foot colour (Lerp is clamped at 1).
+        float num = Sapphiric ? 2f : 0.5f;
+        for (int j = 0; j < this.legs.GetLength(0); j++)
+        {
+            for (int k = 0; k < this.legs.GetLength(1); k++)
+            {
+                (sLeaser.sprites[this.LegSprite(j, k, 0)] as VertexColorSprite).verticeColors[3] = a;
+                (sLeaser.sprites[this.LegSprite(j, k, 0)] as VertexColorSprite).verticeColors[2] = a;
+                (sLeaser.sprites[this.LegSprite(j, k, 0)] as VertexColorSprite).verticeColors[1] = a;
+                (sLeaser.sprites[this.LegSprite(j, k, 0)] as VertexColorSprite).verticeColors[0] = a;
+                (sLeaser.sprites[this.LegSprite(j, k, 1)] as VertexColorSprite).verticeColors[3] = a;
+                (sLeaser.sprites[this.LegSprite(j, k, 1)] as VertexColorSprite).verticeColors[2] = a;
+                (sLeaser.sprites[this.LegSprite(j, k, 1)] as VertexColorSprite).verticeColors[1] = Color.Lerp(a, color, num / 4f);
+                (sLeaser.sprites[this.LegSprite(j, k, 1)] as VertexColorSprite).verticeColors[0] = Color.Lerp(a, color, num / 4f);
+                (sLeaser.sprites[this.LegSprite(j, k, 2)] as VertexColorSprite).verticeColors[3] = Color.Lerp(a, color, num / 4f);
+                (sLeaser.sprites[this.LegSprite(j, k, 2)] as VertexColorSprite).verticeColors[2] = Color.Lerp(a, color, num / 4f);
+                (sLeaser.sprites[this.LegSprite(j, k, 2)] as VertexColorSprite).verticeColors[1] = Color.Lerp(a, color, num);
+                (sLeaser.sprites[this.LegSprite(j, k, 2)] as VertexColorSprite).verticeColors[0] = Color.Lerp(a, color, num);
+            }
+        }
+    }
+
+    public virtual void RefreshScaleColors(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam)
+    {
+        Color a = Color.Lerp(this.BodyColor, this.BlackColor, this.darkness);
+        for (int i = 0; i < this.scales.Length; i++)
+        {
+            for (int j = 0; j < this.scales[i].GetLength(0); j++)
+            {
+                int num = this.FirstScaleSprite + (int)this.scales[i][j, 3].x;
+                Color b = Sapphiric ? Color.Lerp(a, this.BlackColor, 0.5f) : this.AccentColor;
+                b = Color.Lerp(b, this.BlackColor, this.darkness * 0.5f);
+                float d = Mathf.InverseLerp(0f, (float)(this.scales[i].GetLength(0) - 1), (float)j);
+                float t = Mathf.InverseLerp(0f, (float)(this.scales[i].GetLength(0) - 1), (float)(j + 1));
+                // Right after a shield pop the accent fades out of the frills, scaled back by
+                // shield_JustPoppedVisualCues.
+                float t2 = 1f - BW.shield_JustPoppedVisualCues;
+                (sLeaser.sprites[num] as VertexColorSprite).verticeColors[3] = Color.Lerp(a, b, Mathf.Pow(d, 1.33f) * t2);
+                (sLeaser.sprites[num] as VertexColorSprite).verticeColors[2] = Color.Lerp(a, b, Mathf.Pow(d, 1.33f) * t2);
+                (sLeaser.sprites[num] as VertexColorSprite).verticeColors[1] = Color.Lerp(a, b, Mathf.Pow(t, 1.33f) * t2);
+                (sLeaser.sprites[num] as VertexColorSprite).verticeColors[0] = Color.Lerp(a, b, Mathf.Pow(t, 1.33f) * t2);
+            }
+        }
+    }
+
+    public virtual void RefreshMandibleColors(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float mandibleCharge)
+    {
+        Color color = Color.Lerp(this.MandibleBaseColor, this.BlackColor, this.darkness * 0.5f);
+        for (int i = 0; i < this.mandibles.Length; i++)
+        {
+            (sLeaser.sprites[this.MandibleSprite(i, 0)] as VertexColorSprite).verticeColors[3] = color;
+            (sLeaser.sprites[this.MandibleSprite(i, 0)] as VertexColorSprite).verticeColors[2] = color;
+            (sLeaser.sprites[this.MandibleSprite(i, 0)] as VertexColorSprite).verticeColors[1] = Color.Lerp(color, this.AccentColor, mandibleCharge * 0.33f);
+            (sLeaser.sprites[this.MandibleSprite(i, 0)] as VertexColorSprite).verticeColors[0] = Color.Lerp(color, this.AccentColor, mandibleCharge * 0.33f);
+            (sLeaser.sprites[this.MandibleSprite(i, 1)] as CustomFSprite).verticeColors[3] = Color.Lerp(color, this.AccentColor, mandibleCharge * 0.33f);
+            (sLeaser.sprites[this.MandibleSprite(i, 1)] as CustomFSprite).verticeColors[2] = Color.Lerp(color, this.AccentColor, mandibleCharge * 0.33f);
+            (sLeaser.sprites[this.MandibleSprite(i, 1)] as CustomFSprite).verticeColors[1] = Color.Lerp(color, this.AccentColor, mandibleCharge * 0.5f + 0.5f);
+            (sLeaser.sprites[this.MandibleSprite(i, 1)] as CustomFSprite).verticeColors[0] = Color.Lerp(color, this.AccentColor, mandibleCharge * 0.5f + 0.5f);
+        }
+    }
+
+    public virtual void RefreshBubbleColor(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam)
+    {
+        sLeaser.sprites[this.BubbleSprite].color = Color.Lerp(BubbleColor, this.BlackColor, this.darkness * 0.5f);
+        if (Void)
+        {
+            sLeaser.sprites[this.DistortionSprite].color = sLeaser.sprites[BubbleSprite].color;
+        }
+        if (BW.BubbleColorAffectedByWater && (BW.Submersion > 0))
+        {
+            // Submerged bubbles slowly drift toward the water colour at 1% per tick times
+            // submersion.
+            BW.DefaultBubbleColor = Color.Lerp(BW.DefaultBubbleColor, Color.Lerp(rCam.currentPalette.waterColor1, rCam.currentPalette.waterColor2, 0.5f), 0.01f * BW.Submersion);
+        }
+    }
+
+    public virtual void Boioioing(BodyChunk source, Vector2 dirAndMomentum)
+    {
+        float num = dirAndMomentum.magnitude;
+        if (source?.owner != null)
+        {
+            // Heavier sources wobble the bubble more, up to 3 times at mass 10 and above.
+            num *= RWCustom.Custom.LerpMap(source.owner.TotalMass, 0f, 10f, 1f, 3f);
+        }
+        // Any hit with a vertical component pushes the wobble positive, and only purely horizontal
+        // hits push it negative.
+        if (dirAndMomentum.normalized.y != 0f)
+        {
+            this.shield_Boioioing += num;
+            this.shield_BoioioingSpeed += num / 10f;
+        }
+        else
+        {
+            this.shield_Boioioing -= num;
+            this.shield_BoioioingSpeed -= num / 10f;
+        }
+        this.shield_Boioioing = Mathf.Clamp(this.shield_Boioioing, -15f, 15f);
+    }
+
+    public Weaver BW => base.owner as Weaver;
+
+    public WeaverAI SRSAI => BW?.AI;
+
+    public float bodyFlip;
+
+    public float lastFlip;
+
+    public Vector2 spikesDir;
+
+    public float darkness;
+
+    public Limb[,] legs;
+
+    public float[,,] legFlips;
+
+    public Vector2[,] legsTravelDirs;
+
+    public int legsDangleCounter;
+
+    public float legLength;
+
+    public float legsThickness;
+
+    public IntVector2 deadLeg;
+
+    public bool[] legFooting;
+
+    private Vector2 breathDir;
+
+    private float breathCounter;
+
+    private float lastBreathCounter;
+
+    public int totalScales;
+
+    public Vector2[][,] scales;
+
+    public Vector2[] scaleStuckPositions;
+
+    public Vector2[,] scaleSpecs;
+
+    public GenericBodyPart[] mandibles;
+
+    public float lastMandiblesCharge;
+
+    public float mandiblesCharge;
+
+    public GenericBodyPart tailEnd;
+
+    public float bodyThickness;
+
+    private SharedPhysics.TerrainCollisionData scratchTerrainCollisionData;
+
+    public float shield_lastAmbientSquash;
+
+    public float shield_AmbientSquash;
+
+    public float shield_lastBoioioing;
+
+    public float shield_Boioioing;
+
+    public float shield_BoioioingSpeed;
+
+    public Color BlackColor;
+
+    public Color BodyColor;
+
+    public Color AccentColor;
+
+    public Color FeetColor;
+
+    public Color MandibleBaseColor;
+
+    public LightSource glow;
+
+    public int MeshSprite => 0;
+
+    public int HeadSprite => this.MeshSprite + 1;
+
+    public int LegSprite(int side, int leg, int part)
+    {
+        // Layout is 12 sprites per side and 3 per leg, so it assumes 4 legs of 3 parts each.
+        return this.FirstLegSprite + (side * 12) + (leg * 3) + part;
+    }
+
+    public int MandibleSprite(int side, int part)
+    {
+        return this.FirstMandibleSprite + (side * 2) + part;
+    }
+
+    public int FirstScaleSprite => this.HeadSprite + 1;
+
+    public int FirstLegSprite => this.FirstScaleSprite + this.totalScales;
+
+    public int TotalLegSprites => this.legs.GetLength(0) * this.legs.GetLength(1) * 3;
+
+    public int FirstMandibleSprite => this.FirstLegSprite + this.TotalLegSprites;
+
+    public int BubbleSprite => this.FirstMandibleSprite + this.mandibles.Length * 2;
+
+    /// <summary>
+    /// DistortionSprite equals BubbleSprite when the creature is not Void, so TotalSprites gains
+    /// exactly one slot only in the Void case; every use of DistortionSprite is guarded by Void so
+    /// the bubble sprite is never overwritten.
+    /// </summary>
+    public int DistortionSprite => this.BubbleSprite + (Void ? 1 : 0);
+
+    public int TotalSprites => this.DistortionSprite + 1;
+
+    public bool Winter => BW.Winterized;
+
+    public bool Void => BW.Voided;
+
+    public Color BubbleColor => BW.currentBubbleColor;
+
+    private float lastDarkness = -1f;
+
+    public virtual bool Sapphiric => BW.SapphiricWeaver;
+}
