@@ -1,0 +1,33 @@
+// Replacement for the Fisobs library's core (Fisobs.Core): content that a mod registers through
+// Content.Register, and the kill icon a critob shows.
+using System.Linq;
+using UnityEngine;
+using Fisobs.Creatures;
+
+namespace Fisobs.Core
+{
+    /// <summary>Anything a mod can register with Content.Register.</summary>
+    public interface IContent { }
+
+    public static class Content
+    {
+        /// <summary>Keeps each critob and builds its template, unlocks and relationships (see Critob.Register).</summary>
+        public static void Register(params IContent[] content) => Critob.Register(content.OfType<Critob>());
+    }
+
+    /// <summary>The icon drawn for a creature: an atlas element and its colour.</summary>
+    public abstract class Icon
+    {
+        public abstract string SpriteName(int data);
+        public abstract Color SpriteColor(int data);
+    }
+
+    public sealed class SimpleIcon : Icon
+    {
+        readonly string elementName;
+        readonly Color color;
+        public SimpleIcon(string elementName, Color color) { this.elementName = elementName; this.color = color; }
+        public override string SpriteName(int data) => elementName;
+        public override Color SpriteColor(int data) => color;
+    }
+}

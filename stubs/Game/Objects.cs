@@ -1,0 +1,408 @@
+// Stand-in for the game's realized objects: UpdatableAndDeletable, PhysicalObject and BodyChunk
+// physics at their plainest (velocity, gravity, friction, buoyancy, collision against solid tiles
+// and between chunks), and Creature (grasps, stun, death, violence scaled by the template's
+// resistances) with the breathing and insect kinds that the plug-in tells apart.
+using System;
+using System.Collections.Generic;
+using RWCustom;
+using UnityEngine;
+
+public abstract class UpdatableAndDeletable
+{
+    public Room room;
+    public bool slatedForDeletetion;
+    public bool evenUpdate;
+    public virtual void Update(bool eu) { evenUpdate = eu; }
+    public virtual void Destroy() { slatedForDeletetion = true; }
+    public virtual void RemoveFromRoom() { room?.RemoveObject(this); }
+}
+
+public class BodyChunk
+{
+    public PhysicalObject owner;
+    public int index;
+    public Vector2 pos, lastPos, lastLastPos, vel;
+    public float rad, mass, terrainSqueeze = 1f;
+    public bool collideWithTerrain = true, collideWithObjects = true, collideWithSlopes = true, goThroughFloors;
+    public IntVector2 contactPoint, lastContactPoint;
+    public IntVector2 ContactPoint => contactPoint;
+    public BodyChunk rotationChunk;
+
+    public BodyChunk(PhysicalObject owner, int index, Vector2 pos, float rad, float mass)
+    {
+        this.owner = owner; this.index = index; this.pos = lastPos = lastLastPos = pos; this.rad = rad; this.mass = mass;
+    }
+
+    public float submersion
+    {
+        get
+        {
+            Room r = owner?.room;
+            if (r == null || r.waterObject == null) return 0f;
+            float level = r.FloatWaterLevel(pos.x);
+            return Mathf.InverseLerp(pos.y + rad, pos.y - rad, level);
+        }
+    }
+
+    public void HardSetPosition(Vector2 newPos) { pos = lastPos = lastLastPos = newPos; vel = Vector2.zero; }
+    public void MoveFromOutsideMyUpdate(bool eu, Vector2 moveTo) { pos = moveTo; }
+
+    public virtual void Update()
+    {
+        lastLastPos = lastPos;
+        lastPos = pos;
+        PhysicalObject o = owner;
+        float sub = submersion;
+        vel.y -= o.gravity * (1f - sub * o.buoyancy);
+        vel *= Mathf.Lerp(o.airFriction, o.waterFriction, sub);
+        pos += vel;
+        lastContactPoint = contactPoint;
+        contactPoint = new IntVector2(0, 0);
+        if (collideWithTerrain && o.room != null) CheckTerrain();
+    }
+
+    /// <summary>Pushes the chunk out of solid tiles axis by axis, bouncing and rubbing as the owner says.</summary>
+    private void CheckTerrain()
+    {
+        Room r = owner.room;
+        float b = owner.bounce, f = owner.surfaceFriction;
+        for (int axis = 0; axis < 2; axis++)
+        {
+            float v = axis == 0 ? vel.x : vel.y;
+            if (v == 0f) continue;
+            int dir = v > 0f ? 1 : -1;
+            Vector2 edge = pos + (axis == 0 ? new Vector2(dir * rad, 0f) : new Vector2(0f, dir * rad));
+            IntVector2 t = r.GetTilePosition(edge);
+            if (!r.GetTile(t).Solid && !(axis == 1 && dir < 0 && !goThroughFloors && r.GetTile(t).Terrain == Room.Tile.TerrainType.Floor && pos.y - rad < r.MiddleOfTile(t).y + 10f)) continue;
+            float speed = Mathf.Abs(v);
+            if (axis == 0)
+            {
+                pos.x = dir > 0 ? t.x * 20f - rad : (t.x + 1) * 20f + rad;
+                vel.x = -vel.x * b;
+                vel.y *= Mathf.Clamp01(1f - f);
+                contactPoint.x = dir;
+            }
+            else
+            {
+                pos.y = dir > 0 ? t.y * 20f - rad : (t.y + 1) * 20f + rad;
+                vel.y = -vel.y * b;
+                vel.x *= Mathf.Clamp01(1f - f);
+                contactPoint.y = dir;
+            }
+            owner.TerrainImpact(index, axis == 0 ? new IntVector2(dir, 0) : new IntVector2(0, dir), speed, lastContactPoint.x == 0 && lastContactPoint.y == 0);
+        }
+    }
+}
+
+public abstract class PhysicalObject : UpdatableAndDeletable
+{
+    public class BodyChunkConnection
+    {
+        public enum Type { Normal, Pull, Push }
+        public BodyChunk chunk1, chunk2;
+        public float distance, elasticity, weightSymmetry;
+        public Type type;
+        public bool active = true;
+        public BodyChunkConnection(BodyChunk chunk1, BodyChunk chunk2, float distance, Type type, float elasticity, float weightSymmetry)
+        {
+            this.chunk1 = chunk1; this.chunk2 = chunk2; this.distance = distance; this.type = type; this.elasticity = elasticity;
+            this.weightSymmetry = weightSymmetry < 0f ? chunk2.mass / (chunk1.mass + chunk2.mass) : weightSymmetry;
+        }
+        public void Update()
+        {
+            if (!active) return;
+            float dist = Vector2.Distance(chunk1.pos, chunk2.pos);
+            if (type == Type.Pull && dist < distance || type == Type.Push && dist > distance) return;
+            Vector2 dir = Custom.DirVec(chunk1.pos, chunk2.pos);
+            Vector2 fix = dir * (dist - distance) * elasticity;
+            chunk1.pos += fix * weightSymmetry; chunk1.vel += fix * weightSymmetry;
+            chunk2.pos -= fix * (1f - weightSymmetry); chunk2.vel -= fix * (1f - weightSymmetry);
+        }
+    }
+
+    public class Appendage
+    {
+        public class Pos
+        {
+            public Appendage appendage;
+            public int prevSegment;
+            public float distanceToNext;
+            public Pos(Appendage appendage, int prevSegment, float distanceToNext) { this.appendage = appendage; this.prevSegment = prevSegment; this.distanceToNext = distanceToNext; }
+        }
+        public PhysicalObject owner;
+        public Vector2[] segments = new Vector2[0];
+    }
+
+    public AbstractPhysicalObject abstractPhysicalObject;
+    public BodyChunk[] bodyChunks = new BodyChunk[0];
+    public BodyChunkConnection[] bodyChunkConnections = new BodyChunkConnection[0];
+    public List<Appendage> appendages;
+    public GraphicsModule graphicsModule;
+    public List<Creature.Grasp> grabbedBy = new List<Creature.Grasp>();
+    public int collisionLayer;
+    public float gravity = 0.9f, airFriction = 0.999f, waterFriction = 0.95f, surfaceFriction = 0.5f, bounce = 0.2f, buoyancy = 0.9f, waterRetardationImmunity;
+    public bool canBeHitByWeapons = true, CollideWithObjects = true, CollideWithTerrain = true, CollideWithSlopes = true, GoThroughFloors;
+
+    protected PhysicalObject(AbstractPhysicalObject abstractPhysicalObject) { this.abstractPhysicalObject = abstractPhysicalObject; }
+
+    public BodyChunk firstChunk => bodyChunks[0];
+    public float TotalMass { get { float m = 0f; foreach (var c in bodyChunks) m += c.mass; return m; } }
+    public float Submersion { get { float s = 0f; foreach (var c in bodyChunks) s += c.submersion; return bodyChunks.Length > 0 ? s / bodyChunks.Length : 0f; } }
+    public virtual bool IsTileSolid(int bChunk, int relativeX, int relativeY)
+        => room != null && room.GetTile(room.GetTilePosition(bodyChunks[bChunk].pos) + new IntVector2(relativeX, relativeY)).Solid;
+
+    public virtual void PlaceInRoom(Room placeRoom)
+    {
+        if (placeRoom == null) return;
+        if (room != placeRoom) placeRoom.AddObject(this);
+        Vector2 p = placeRoom.MiddleOfTile(abstractPhysicalObject.pos.Tile);
+        foreach (var c in bodyChunks) c.HardSetPosition(p);
+        NewRoom(placeRoom);
+    }
+    public virtual void NewRoom(Room newRoom) { }
+    public virtual void InitiateGraphicsModule() { }
+    public virtual void RemoveGraphicsModule() { graphicsModule = null; }
+    public virtual void Collide(PhysicalObject otherObject, int myChunk, int otherChunk) { }
+    public virtual void TerrainImpact(int chunk, IntVector2 direction, float speed, bool firstContact) { }
+    public virtual void HitByWeapon(Weapon weapon) { }
+    public virtual void PushOutOf(Vector2 pos, float rad, int exceptedChunk)
+    {
+        foreach (var c in bodyChunks)
+        {
+            if (c.index == exceptedChunk || !Custom.DistLess(c.pos, pos, rad + c.rad)) continue;
+            float d = Vector2.Distance(c.pos, pos);
+            Vector2 dir = Custom.DirVec(pos, c.pos);
+            c.pos += dir * (rad + c.rad - d);
+            c.vel += dir * (rad + c.rad - d);
+        }
+    }
+    public void ChangeCollisionLayer(int newLayer)
+    {
+        if (room != null && newLayer != collisionLayer) { room.physicalObjects[collisionLayer].Remove(this); room.physicalObjects[newLayer].Add(this); }
+        collisionLayer = newLayer;
+    }
+    public void AllGraspsLetGoOfThisObject(bool evenMe)
+    {
+        for (int i = grabbedBy.Count - 1; i >= 0; i--) grabbedBy[i].Release();
+    }
+    public void WeightedPush(int A, int B, Vector2 dir, float frc)
+    {
+        float m = bodyChunks[A].mass / (bodyChunks[A].mass + bodyChunks[B].mass);
+        bodyChunks[A].vel += dir * frc * (1f - m);
+        bodyChunks[B].vel -= dir * frc * m;
+    }
+
+    public override void Update(bool eu)
+    {
+        base.Update(eu);
+        foreach (var c in bodyChunks) c.Update();
+        foreach (var c in bodyChunkConnections) c.Update();
+        if (CollideWithObjects && room != null) CollideWithOthers();
+    }
+
+    private void CollideWithOthers()
+    {
+        foreach (var other in room.physicalObjects[collisionLayer].ToArray())
+        {
+            if (other == this || !other.CollideWithObjects || other.GetHashCode() < GetHashCode()) continue;
+            foreach (var a in bodyChunks)
+            {
+                if (!a.collideWithObjects) continue;
+                foreach (var b in other.bodyChunks)
+                {
+                    if (!b.collideWithObjects || !Custom.DistLess(a.pos, b.pos, a.rad + b.rad)) continue;
+                    float dist = Vector2.Distance(a.pos, b.pos), w = b.mass / (a.mass + b.mass);
+                    Vector2 dir = dist > 0.01f ? Custom.DirVec(b.pos, a.pos) : Custom.RNV();
+                    float push = a.rad + b.rad - dist;
+                    a.pos += dir * push * w; a.vel += dir * push * w;
+                    b.pos -= dir * push * (1f - w); b.vel -= dir * push * (1f - w);
+                    Collide(other, a.index, b.index);
+                    other.Collide(this, b.index, a.index);
+                }
+            }
+        }
+    }
+}
+
+/// <summary>A plain item for object types the game stand-in has no class of its own for.</summary>
+public class PlainItem : PhysicalObject
+{
+    public PlainItem(AbstractPhysicalObject abstractPhysicalObject) : base(abstractPhysicalObject)
+    {
+        bodyChunks = new[] { new BodyChunk(this, 0, default, 5f, 0.1f) };
+    }
+}
+
+public class Creature : PhysicalObject
+{
+    public class DamageType : ExtEnum<DamageType>
+    {
+        public DamageType(string value, bool register = false) : base(value, register) { }
+        public static readonly DamageType None = new DamageType("None", true);
+        public static readonly DamageType Blunt = new DamageType("Blunt", true);
+        public static readonly DamageType Stab = new DamageType("Stab", true);
+        public static readonly DamageType Bite = new DamageType("Bite", true);
+        public static readonly DamageType Water = new DamageType("Water", true);
+        public static readonly DamageType Explosion = new DamageType("Explosion", true);
+        public static readonly DamageType Electric = new DamageType("Electric", true);
+    }
+
+    public class Grasp
+    {
+        public enum Shareability { CanOnlyShareWithNonExclusive, CanNotShare, NonExclusive }
+        public Creature grabber;
+        public PhysicalObject grabbed;
+        public int graspUsed, chunkGrabbed;
+        public Shareability shareability;
+        public float dominance;
+        public bool pacifying, discontinued;
+        public Grasp(Creature grabber, PhysicalObject grabbed, int graspUsed, int chunkGrabbed, Shareability shareability, float dominance, bool pacifying)
+        {
+            this.grabber = grabber; this.grabbed = grabbed; this.graspUsed = graspUsed; this.chunkGrabbed = chunkGrabbed;
+            this.shareability = shareability; this.dominance = dominance; this.pacifying = pacifying;
+        }
+        public BodyChunk grabbedChunk => grabbed.bodyChunks[chunkGrabbed];
+        public void Release()
+        {
+            if (discontinued) return;
+            discontinued = true;
+            grabbed.grabbedBy.Remove(this);
+            if (grabber.grasps[graspUsed] == this) grabber.grasps[graspUsed] = null;
+            foreach (var s in grabber.abstractCreature.stuckObjects.ToArray())
+                if (s is AbstractPhysicalObject.CreatureGripStick g && g.B == grabbed.abstractPhysicalObject && g.grasp == graspUsed) g.Deactivate();
+        }
+    }
+
+    public AbstractCreature abstractCreature;
+    public Grasp[] grasps;
+    public int stun, blind, shortcutDelay, killTagCounter;
+    public bool dead;
+    public float deathConvulsions;
+    public AbstractCreature killTag;
+    public IntVector2? enteringShortCut;
+    public WorldCoordinate? NPCTransportationDestination;
+    public Player.InputPackage? inputWithDiagonals, lastInputWithDiagonals;
+    public bool safariControlled;
+    public float Hypothermia, impactTreshhold = 1f;
+
+    public Creature(AbstractCreature abstractCreature, World world) : base(abstractCreature)
+    {
+        this.abstractCreature = abstractCreature;
+        grasps = new Grasp[Math.Max(0, abstractCreature.creatureTemplate.grasps)];
+        dead = abstractCreature.state != null && abstractCreature.state.dead;
+    }
+
+    public CreatureTemplate Template => abstractCreature.creatureTemplate;
+    public CreatureState State => abstractCreature.state;
+    public bool Consious => !dead && stun < 1;
+    public BodyChunk mainBodyChunk => bodyChunks[0];
+    public virtual Vector2 VisionPoint => mainBodyChunk.pos;
+    public virtual float VisibilityBonus => 0f;
+    public bool Blinded => blind > 0;
+
+    public virtual void Stun(int st) { stun = Math.Max(stun, st); LoseAllGrasps(); }
+    public virtual void Die()
+    {
+        if (dead) return;
+        dead = true;
+        abstractCreature.state?.Die();
+        LoseAllGrasps();
+    }
+    public virtual Color ShortCutColor() => Color.white;
+    public virtual bool CanBeGrabbed(Creature grabber) => true;
+    public virtual void GrabbedObjectSnatched(PhysicalObject grabbedObject, Creature thief) { }
+    public virtual void SpitOutOfShortCut(IntVector2 pos, Room newRoom, bool spitOutAllSticks)
+    {
+        newRoom.AddObject(this);
+        foreach (var c in bodyChunks) c.HardSetPosition(newRoom.MiddleOfTile(pos));
+        shortcutDelay = 20;
+    }
+
+    public void SetKillTag(AbstractCreature killer) { killTag = killer; killTagCounter = 200; }
+
+    /// <summary>Damage and stun are divided by the template's resistances for the damage type.</summary>
+    public virtual void Violence(BodyChunk source, Vector2? directionAndMomentum, BodyChunk hitChunk, PhysicalObject.Appendage.Pos hitAppendage, DamageType type, float damage, float stunBonus)
+    {
+        if (source?.owner is Creature killer) SetKillTag(killer.abstractCreature);
+        if (directionAndMomentum.HasValue && hitChunk != null) hitChunk.vel += Vector2.ClampMagnitude(directionAndMomentum.Value / hitChunk.mass, 10f);
+        int i = type == null ? -1 : type.Index;
+        float dRes = Template.baseDamageResistance * (i > -1 && i < Template.damageRestistances.Length && Template.damageRestistances[i] > 0f ? Template.damageRestistances[i] : 1f);
+        float sRes = Template.baseStunResistance * (i > -1 && i < Template.stunResistances.Length && Template.stunResistances[i] > 0f ? Template.stunResistances[i] : 1f);
+        damage /= dRes;
+        int st = (int)((damage * 30f + stunBonus) / sRes);
+        if (State is HealthState hs) hs.health -= damage;
+        if (st > 0) Stun(st);
+        if (damage >= Template.instantDeathDamageLimit || State is HealthState h && h.health <= 0f && !dead) Die();
+    }
+
+    public bool Grab(PhysicalObject obj, int graspUsed, int chunkGrabbed, Grasp.Shareability shareability, float dominance, bool overrideEquallyDominant, bool pacifying)
+    {
+        if (graspUsed < 0 || graspUsed >= grasps.Length || obj == null) return false;
+        foreach (var g in obj.grabbedBy.ToArray())
+        {
+            if (g.grabber == this) continue;
+            if (shareability == Grasp.Shareability.CanNotShare || g.shareability == Grasp.Shareability.CanNotShare)
+            {
+                if (g.dominance > dominance || g.dominance == dominance && !overrideEquallyDominant) return false;
+                g.grabber.GrabbedObjectSnatched(obj, this);
+                g.Release();
+            }
+        }
+        grasps[graspUsed]?.Release();
+        grasps[graspUsed] = new Grasp(this, obj, graspUsed, chunkGrabbed, shareability, dominance, pacifying);
+        obj.grabbedBy.Add(grasps[graspUsed]);
+        new AbstractPhysicalObject.CreatureGripStick(abstractCreature, obj.abstractPhysicalObject, graspUsed, true);
+        return true;
+    }
+    public void ReleaseGrasp(int grasp) => grasps[grasp]?.Release();
+    public void LoseAllGrasps() { for (int i = 0; i < grasps.Length; i++) ReleaseGrasp(i); }
+
+    public override void Update(bool eu)
+    {
+        if (stun > 0) stun--;
+        if (blind > 0) blind--;
+        if (shortcutDelay > 0) shortcutDelay--;
+        if (killTagCounter > 0 && --killTagCounter == 0) killTag = null;
+        base.Update(eu);
+        for (int i = 0; i < grasps.Length; i++)
+        {
+            var g = grasps[i];
+            if (g == null) continue;
+            BodyChunk held = g.grabbedChunk;
+            if (!Custom.DistLess(held.pos, mainBodyChunk.pos, mainBodyChunk.rad + held.rad + 40f)) { g.Release(); continue; }
+            held.pos = Vector2.Lerp(held.pos, mainBodyChunk.pos, 0.5f);
+            held.vel = mainBodyChunk.vel;
+        }
+        if (State is HealthState hs && hs.health <= 0f && !dead) Die();
+    }
+
+    public override void Destroy()
+    {
+        LoseAllGrasps();
+        base.Destroy();
+    }
+}
+
+/// <summary>A creature with lungs that drowns slowly under water and recovers in air.</summary>
+public class AirBreatherCreature : Creature
+{
+    public float lungs = 1f;
+    public AirBreatherCreature(AbstractCreature abstractCreature, World world) : base(abstractCreature, world)
+    {
+        float size = Mathf.Max(0.5f, abstractCreature.creatureTemplate.bodySize);
+        bodyChunks = new[] { new BodyChunk(this, 0, default, 8f * size, 0.7f * size) };
+    }
+    public override void Update(bool eu)
+    {
+        base.Update(eu);
+        if (dead) return;
+        if (mainBodyChunk.submersion > 0.9f) lungs = Mathf.Max(-1f, lungs - 1f / Mathf.Max(1f, Template.lungCapacity));
+        else lungs = Mathf.Min(1f, lungs + 0.02f);
+        if (lungs < 0f && room != null && UnityEngine.Random.value < 0.01f) Die();
+    }
+}
+
+public class InsectoidCreature : Creature
+{
+    public InsectoidCreature(AbstractCreature abstractCreature, World world) : base(abstractCreature, world) { }
+}
