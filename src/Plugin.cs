@@ -1,7 +1,6 @@
 using System;
 using BepInEx;
 using BepInEx.Logging;
-using BubbleWeavers.CreatureScripts;
 using BubbleWeavers.Fisobs;
 using Fisobs.Core;
 namespace BubbleWeavers

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using RWCustom;
 using BubbleWeavers.Trackers;
 using BubbleWeavers.Objects;
-using BubbleWeavers.Objects.Misc;
 using DevInterface;
 using UnityEngine;
 

@@ -61,12 +61,12 @@ namespace Fisobs.Creatures
             var t = new CreatureTemplate(Type, a, Name) { AI = HasAI };
 
             var tr = TileResistances;
-            t.pathingPreferencesTiles = Costs(a?.pathingPreferencesTiles, PathCost.Legality.IllegalTile, AItile.Accessibility.values,
+            t.pathingPreferencesTiles = Costs<AItile.Accessibility>(a?.pathingPreferencesTiles, PathCost.Legality.IllegalTile,
                 (AItile.Accessibility.Air, tr.Air), (AItile.Accessibility.Climb, tr.Climb), (AItile.Accessibility.Wall, tr.Wall),
                 (AItile.Accessibility.Floor, tr.Floor), (AItile.Accessibility.Ceiling, tr.Ceiling), (AItile.Accessibility.Corridor, tr.Corridor),
                 (AItile.Accessibility.OffScreen, tr.OffScreen));
             var cr = ConnectionResistances;
-            t.pathingPreferencesConnections = Costs(a?.pathingPreferencesConnections, PathCost.Legality.IllegalConnection, MovementConnection.MovementType.values,
+            t.pathingPreferencesConnections = Costs<MovementConnection.MovementType>(a?.pathingPreferencesConnections, PathCost.Legality.IllegalConnection,
                 (MovementConnection.MovementType.Standard, cr.Standard), (MovementConnection.MovementType.ReachOverGap, cr.ReachOverGap),
                 (MovementConnection.MovementType.ReachUp, cr.ReachUp), (MovementConnection.MovementType.ReachDown, cr.ReachDown),
                 (MovementConnection.MovementType.SemiDiagonalReach, cr.SemiDiagonalReach), (MovementConnection.MovementType.DropToFloor, cr.DropToFloor),
@@ -77,8 +77,7 @@ namespace Fisobs.Creatures
                 (MovementConnection.MovementType.BetweenRooms, cr.BetweenRooms), (MovementConnection.MovementType.OffScreenMovement, cr.OffScreenMovement),
                 (MovementConnection.MovementType.OffScreenUnallowed, cr.OffScreenUnallowed));
 
-            t.damageRestistances = Resists(a?.damageRestistances, DamageResistances);
-            t.stunResistances = Resists(a?.stunResistances, StunResistances);
+            t.damageRestistances = Resists(a?.damageRestistances, DamageResistances, StunResistances);
             t.baseDamageResistance = DamageResistances.Base > 0f ? DamageResistances.Base : a?.baseDamageResistance ?? 1f;
             t.baseStunResistance = StunResistances.Base > 0f ? StunResistances.Base : a?.baseStunResistance ?? 1f;
             t.instantDeathDamageLimit = InstantDeathDamage ?? a?.instantDeathDamageLimit ?? float.MaxValue;
@@ -93,27 +92,35 @@ namespace Fisobs.Creatures
             return t;
         }
 
-        /// <summary>The ancestor's costs (or unset ones, illegal) for every registered value, with the given costs set over them.</summary>
-        static PathCost[] Costs(PathCost[] from, PathCost.Legality unset, ExtEnumType values, params (ExtEnumBase key, PathCost cost)[] set)
+        /// <summary>The ancestor's costs (or unset ones, illegal) for every value of the enum, with the given costs set over them.</summary>
+        static PathCost[] Costs<T>(PathCost[] from, PathCost.Legality unset, params (T key, PathCost cost)[] set) where T : System.Enum
         {
-            var costs = new PathCost[values.Count];
+            var costs = new PathCost[System.Enum.GetValues(typeof(T)).Length];
             for (int i = 0; i < costs.Length; i++)
                 costs[i] = from != null && i < from.Length ? new PathCost(from[i].resistance, from[i].legality) : new PathCost(0f, unset);
             foreach (var (key, cost) in set)
-                if (cost != null && key.Index > -1) costs[key.Index] = cost;
+                if (cost != null) costs[System.Convert.ToInt32(key)] = cost;
             return costs;
         }
 
-        /// <summary>The ancestor's resistances (or 0) for every damage type, with the ones set in resist over them.</summary>
-        static float[] Resists(float[] from, AttackResist resist)
+        /// <summary>
+        /// The ancestor's resistances (or 0, none) for every damage type, [type index, 0] against damage and
+        /// [type index, 1] against stun, with the ones set in damage and stun over them.
+        /// </summary>
+        static float[,] Resists(float[,] from, AttackResist damage, AttackResist stun)
         {
-            var set = new (Creature.DamageType type, float value)[] { (Creature.DamageType.Blunt, resist.Blunt), (Creature.DamageType.Stab, resist.Stab),
-                (Creature.DamageType.Bite, resist.Bite), (Creature.DamageType.Water, resist.Water), (Creature.DamageType.Explosion, resist.Explosion),
-                (Creature.DamageType.Electric, resist.Electric) };
-            var r = new float[Creature.DamageType.values.Count];
-            if (from != null) System.Array.Copy(from, r, System.Math.Min(from.Length, r.Length));
-            foreach (var (type, value) in set)
-                if (value > 0f && type.Index > -1) r[type.Index] = value;
+            var types = new[] { Creature.DamageType.Blunt, Creature.DamageType.Stab, Creature.DamageType.Bite, Creature.DamageType.Water, Creature.DamageType.Explosion, Creature.DamageType.Electric };
+            var d = new[] { damage.Blunt, damage.Stab, damage.Bite, damage.Water, damage.Explosion, damage.Electric };
+            var s = new[] { stun.Blunt, stun.Stab, stun.Bite, stun.Water, stun.Explosion, stun.Electric };
+            var r = new float[Creature.DamageType.values.Count, 2];
+            for (int i = 0; from != null && i < from.GetLength(0) && i < r.GetLength(0); i++) { r[i, 0] = from[i, 0]; r[i, 1] = from[i, 1]; }
+            for (int k = 0; k < types.Length; k++)
+            {
+                int i = types[k].Index;
+                if (i < 0) continue;
+                if (d[k] > 0f) r[i, 0] = d[k];
+                if (s[k] > 0f) r[i, 1] = s[k];
+            }
             return r;
         }
     }

@@ -103,3 +103,16 @@ public class TriangleMesh : FSprite
         return new TriangleMesh("Futile_White", tris, customColor);
     }
 }
+
+/// <summary>Futile's random helpers: a list shuffled in place with the game's Random.</summary>
+public static class RXRandom
+{
+    public static void Shuffle<T>(System.Collections.Generic.List<T> list)
+    {
+        for (int i = list.Count - 1; i > 0; i--)
+        {
+            int j = UnityEngine.Random.Range(0, i + 1);
+            T t = list[i]; list[i] = list[j]; list[j] = t;
+        }
+    }
+}

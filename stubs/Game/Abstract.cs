@@ -37,6 +37,7 @@ public class AbstractPhysicalObject : AbstractWorldEntity
         public static readonly AbstractObjectType SlimeMold = new AbstractObjectType("SlimeMold", true);
         public static readonly AbstractObjectType PuffBall = new AbstractObjectType("PuffBall", true);
         public static readonly AbstractObjectType DangleFruit = new AbstractObjectType("DangleFruit", true);
+        public static readonly AbstractObjectType SeedCob = new AbstractObjectType("SeedCob", true);
     }
 
     public abstract class AbstractObjectStick
@@ -61,6 +62,8 @@ public class AbstractPhysicalObject : AbstractWorldEntity
         public float angle;
         public AbstractSpearStick(AbstractPhysicalObject spear, AbstractPhysicalObject stuckIn, int chunk, int bodyPart, float angle) : base(spear, stuckIn)
         { this.chunk = chunk; this.bodyPart = bodyPart; this.angle = angle; }
+        public AbstractPhysicalObject Spear => A;
+        public AbstractPhysicalObject LodgedIn => B;
     }
 
     public class CreatureGripStick : AbstractObjectStick
@@ -123,11 +126,10 @@ public class AbstractCreature : AbstractPhysicalObject
     public Creature realizedCreature;
     public int remainInDenCounter = -1;
     public bool voidCreature, HypothermiaImmune, lavaImmune, Winterized, ignoreCycle;
-    public CreatureTemplate.Relationship.Type personality;
     public float Hypothermia;
     public WorldCoordinate spawnDen;
     public bool tentacleImmune;
-    public Personality personalityData;
+    public Personality personality;
 
     public struct Personality
     {
@@ -147,7 +149,7 @@ public class AbstractCreature : AbstractPhysicalObject
     {
         this.creatureTemplate = creatureTemplate;
         this.realizedCreature = realizedCreature;
-        personalityData = new Personality(ID);
+        personality = new Personality(ID);
         var critob = Fisobs.Creatures.Critob.ForType(creatureTemplate.type);
         state = critob != null ? critob.CreateState(this) : (creatureTemplate.type == CreatureTemplate.Type.Slugcat ? new PlayerState(this, 0) : new HealthState(this));
         if (creatureTemplate.AI)

@@ -129,6 +129,14 @@ public class RoomCamera
     /// <summary>Gives a drawable object its sprites; from now on every DrawUpdate draws it.</summary>
     public void NewObjectInRoom(IDrawable obj) => spriteLeasers.Add(new SpriteLeaser(obj, this));
 
+    /// <summary>The host's way in for a physical object: it makes its graphics module, if it has one,
+    /// and that module is drawn from now on (once, however often the object is handed in).</summary>
+    public void NewObjectInRoom(PhysicalObject obj)
+    {
+        obj.InitiateGraphicsModule();
+        if (obj.graphicsModule != null && !spriteLeasers.Exists(s => s.drawableObject == obj.graphicsModule)) NewObjectInRoom(obj.graphicsModule);
+    }
+
     /// <summary>Draws every leaser at the camera position and forgets those whose object let its sprites go.</summary>
     public void DrawUpdate(float timeStacker, float timeSpeed)
     {

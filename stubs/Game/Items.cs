@@ -248,6 +248,9 @@ public class SwollenWaterNut : PhysicalObject
         bodyChunks = new[] { new BodyChunk(this, 0, default, 8f, 0.2f) };
         if (abstractPhysicalObject is WaterNut.AbstractWaterNut n) n.swollen = true;
     }
+    public float plop, lastPlop;
+    public Vector2 rotation, lastRotation;
+    public bool addAbstractEntity;
     public AbstractConsumable AbstrConsumable => abstractPhysicalObject as AbstractConsumable;
 }
 

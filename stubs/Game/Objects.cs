@@ -146,6 +146,7 @@ public abstract class PhysicalObject : UpdatableAndDeletable
     protected PhysicalObject(AbstractPhysicalObject abstractPhysicalObject) { this.abstractPhysicalObject = abstractPhysicalObject; }
 
     public BodyChunk firstChunk => bodyChunks[0];
+    public BodyChunk RandomChunk => bodyChunks[UnityEngine.Random.Range(0, bodyChunks.Length)];
     public float TotalMass { get { float m = 0f; foreach (var c in bodyChunks) m += c.mass; return m; } }
     public float Submersion { get { float s = 0f; foreach (var c in bodyChunks) s += c.submersion; return bodyChunks.Length > 0 ? s / bodyChunks.Length : 0f; } }
     public virtual bool IsTileSolid(int bChunk, int relativeX, int relativeY)
@@ -295,7 +296,10 @@ public class Creature : PhysicalObject
     public CreatureTemplate Template => abstractCreature.creatureTemplate;
     public CreatureState State => abstractCreature.state;
     public bool Consious => !dead && stun < 1;
-    public BodyChunk mainBodyChunk => bodyChunks[0];
+    public int mainBodyChunkIndex;
+    public BodyChunk mainBodyChunk => bodyChunks[mainBodyChunkIndex];
+    public virtual Vector2 DangerPos => mainBodyChunk.pos;
+    public Player LickedByPlayer;
     public virtual Vector2 VisionPoint => mainBodyChunk.pos;
     public virtual float VisibilityBonus => 0f;
     public bool Blinded => blind > 0;
@@ -310,6 +314,8 @@ public class Creature : PhysicalObject
     }
     public virtual Color ShortCutColor() => Color.white;
     public virtual bool CanBeGrabbed(Creature grabber) => true;
+    /// <summary>Whether a spear that hit this chunk stays stuck in it.</summary>
+    public virtual bool SpearStick(Weapon source, float dmg, BodyChunk chunk, PhysicalObject.Appendage.Pos appPos, Vector2 direction) => true;
     public virtual void GrabbedObjectSnatched(PhysicalObject grabbedObject, Creature thief) { }
     public virtual void SpitOutOfShortCut(IntVector2 pos, Room newRoom, bool spitOutAllSticks)
     {
@@ -326,8 +332,9 @@ public class Creature : PhysicalObject
         if (source?.owner is Creature killer) SetKillTag(killer.abstractCreature);
         if (directionAndMomentum.HasValue && hitChunk != null) hitChunk.vel += Vector2.ClampMagnitude(directionAndMomentum.Value / hitChunk.mass, 10f);
         int i = type == null ? -1 : type.Index;
-        float dRes = Template.baseDamageResistance * (i > -1 && i < Template.damageRestistances.Length && Template.damageRestistances[i] > 0f ? Template.damageRestistances[i] : 1f);
-        float sRes = Template.baseStunResistance * (i > -1 && i < Template.stunResistances.Length && Template.stunResistances[i] > 0f ? Template.stunResistances[i] : 1f);
+        bool known = i > -1 && i < Template.damageRestistances.GetLength(0);
+        float dRes = Template.baseDamageResistance * (known && Template.damageRestistances[i, 0] > 0f ? Template.damageRestistances[i, 0] : 1f);
+        float sRes = Template.baseStunResistance * (known && Template.damageRestistances[i, 1] > 0f ? Template.damageRestistances[i, 1] : 1f);
         damage /= dRes;
         int st = (int)((damage * 30f + stunBonus) / sRes);
         if (State is HealthState hs) hs.health -= damage;
@@ -402,7 +409,7 @@ public class AirBreatherCreature : Creature
     }
 }
 
-public class InsectoidCreature : Creature
+public class InsectoidCreature : AirBreatherCreature
 {
     public InsectoidCreature(AbstractCreature abstractCreature, World world) : base(abstractCreature, world) { }
 }

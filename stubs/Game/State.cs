@@ -49,6 +49,7 @@ public class HealthState : CreatureState
 {
     public float health = 1f;
     public HealthState(AbstractCreature creature) : base(creature) { }
+    public float ClampedHealth => Mathf.Clamp01(health);
     public string HealthBaseSaveString() => BaseSaveString() + "<cB>Health<cC>" + health.ToString(CultureInfo.InvariantCulture);
     public override string ToString() => HealthBaseSaveString();
     public override void LoadFromString(string[] saveData)
@@ -104,7 +105,7 @@ public class CreatureCommunities
     public Dictionary<string, float[]> playerOpinions = new Dictionary<string, float[]>();
     public float LikeOfPlayer(CommunityID commID, int region, int playerNumber)
         => commID != null && playerOpinions.TryGetValue(commID.value, out float[] likes) && playerNumber >= 0 && playerNumber < likes.Length ? likes[playerNumber] : 0f;
-    public void InfluenceLikeOfPlayer(CommunityID commID, int region, int playerNumber, float influence)
+    public void InfluenceLikeOfPlayer(CommunityID commID, int region, int playerNumber, float influence, float interRegionBleed, float interCommunityBleed)
     {
         if (commID == null) return;
         if (!playerOpinions.TryGetValue(commID.value, out float[] likes)) playerOpinions[commID.value] = likes = new float[4];
@@ -162,4 +163,10 @@ public class Noise
             this.pos = pos; this.strength = strength; this.sourceObject = sourceObject; this.interesting = interesting;
         }
     }
+}
+
+namespace HUD
+{
+    /// <summary>The game's heads-up display; the plug-in only imports its namespace.</summary>
+    public class HUD { }
 }

@@ -13,7 +13,7 @@ public class PathCost
     public enum Legality { Allowed, Unwanted, Unallowed, IllegalTile, IllegalConnection, SolidTile, Unwalkable }
     public float resistance;
     public Legality legality;
-    public PathCost(float resistance, Legality legality) { this.resistance = resistance; this.legality = legality; }
+    public PathCost(float resistance, Legality legality = Legality.Allowed) { this.resistance = resistance; this.legality = legality; }
     public bool Allowed => legality == Legality.Allowed || legality == Legality.Unwanted;
     public static PathCost operator +(PathCost a, PathCost b) => new PathCost(a.resistance + b.resistance, (Legality)Mathf.Max((int)a.legality, (int)b.legality));
 }
@@ -100,14 +100,17 @@ public class CreatureTemplate
     public BreedParameters breedParameters;
     public PathCost[] pathingPreferencesTiles;
     public PathCost[] pathingPreferencesConnections;
-    public float[] damageRestistances = new float[8];
-    public float[] stunResistances = new float[8];
+    /// <summary>Per damage type (by Index): [i, 0] damage resistance, [i, 1] stun resistance; 0 means none set.</summary>
+    public float[,] damageRestistances = new float[8, 2];
     public float baseDamageResistance = 1f, baseStunResistance = 1f, instantDeathDamageLimit = float.MaxValue;
     public bool AI, canSwim, quickDeath, virtualCreature, wormGrassImmune, forbidStandardShortcutEntry, usesCreatureHoles = true,
-        usesNPCTransportation, usesRegionTransportation, smallCreature, stowFoodInDen, BlizzardAdapted, BlizzardWanderer, socialMemory, jumpAction, pickupAction, throwAction;
+        usesNPCTransportation, usesRegionTransportation, smallCreature, stowFoodInDen, BlizzardAdapted, BlizzardWanderer, socialMemory;
     public float bodySize = 1f, dangerousToPlayer, communityInfluence, visualRadius = 800f, movementBasedVision, throughSurfaceVision, waterVision,
         lungCapacity = 520f, waterPathingResistance = 1f, offScreenSpeed = 1f, roamInRoomChance, roamBetweenRoomsChance,
-        interestInOtherAncestorsCatches, interestInOtherCreaturesCatches, scaryness, deliciousness, NPCTravelAversion, wormgrassTilesIgnored;
+        interestInOtherAncestorsCatches, interestInOtherCreaturesCatches, scaryness, deliciousness;
+    public PathCost NPCTravelAversion = new PathCost(0f);
+    public bool wormgrassTilesIgnored;
+    public string jumpAction, pickupAction, throwAction;
     public int shortcutSegments = 1, meatPoints, grasps, abstractedLaziness, countsAsAKill = 1;
     public CreatureCommunities.CommunityID communityID = CreatureCommunities.CommunityID.None;
     public WaterRelationship waterRelationship = WaterRelationship.AirOnly;
@@ -130,6 +133,7 @@ public class CreatureTemplate
     public CreatureTemplate TopAncestor() => ancestor == null ? this : ancestor.TopAncestor();
 
     public Relationship CreatureRelationship(CreatureTemplate crit) => CreatureRelationship(crit.type);
+    public Relationship CreatureRelationship(Creature crit) => CreatureRelationship(crit.Template.type);
     public Relationship CreatureRelationship(Type crit)
     {
         int i = crit.Index;

@@ -15,7 +15,7 @@ public class RainWorld
     public RainWorld()
     {
         foreach (string name in new[] { "Basic", "WaterNut", "JaggedSquare", "GravityDisruptor", "LightSource", "FlatLight", "Hologram" })
-            Shaders[name] = FShader.CreateShader(name);
+            Shaders[name] = new FShader(name);
     }
 
     public void OnModsInit() => On.RainWorld.InvokeOnModsInit(this, self => { });
@@ -53,9 +53,13 @@ public class RainWorldGame
 
     public EntityID GetNewID() => new EntityID(-1, nextID++);
 
+    /// <summary>Whether the creature gets its full AI this tick: here, while its room is on camera.</summary>
+    public static bool RequestHeavyAi(Creature crit) => crit.room != null && crit.room.BeingViewed;
+
     /// <summary>One tick: every abstract creature updates, then every realized room.</summary>
     public void Update()
     {
+        world.rainCycle.Update();
         foreach (var ar in world.abstractRooms)
         {
             foreach (var c in ar.creatures.ToArray()) c.Update(1);
@@ -71,7 +75,8 @@ public class World
     public int firstRoomIndex, RegionNumber;
     public bool singleRoomWorld = true;
     public string name;
-    public World(RainWorldGame game, string name) { this.game = game; this.name = name; }
+    public RainCycle rainCycle;
+    public World(RainWorldGame game, string name, int cycleLength) { this.game = game; this.name = name; rainCycle = new RainCycle(this, cycleLength); }
     public int NumberOfRooms => abstractRooms.Length;
     public AbstractRoom GetAbstractRoom(int room)
     {
@@ -85,6 +90,16 @@ public class World
         abstractRooms = list.ToArray();
         return ar;
     }
+}
+
+/// <summary>The cycle's timer: it counts up each tick, and the rain comes when it reaches the cycle's length.</summary>
+public class RainCycle
+{
+    public World world;
+    public int timer, cycleLength;
+    public RainCycle(World world, int cycleLength) { this.world = world; this.cycleLength = cycleLength; }
+    public int TimeUntilRain => cycleLength - timer;
+    public void Update() => timer++;
 }
 
 public class AbstractRoom
@@ -181,7 +196,7 @@ public class SoundID : ExtEnum<SoundID>
     public static readonly SoundID Water_Nut_Swell = new SoundID("Water_Nut_Swell", true);
 }
 
-public class ChunkSoundEmitter
+public class ChunkSoundEmitter : UpdatableAndDeletable
 {
     public SoundID sound;
     public BodyChunk chunk;
