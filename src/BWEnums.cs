@@ -60,12 +60,11 @@ namespace BubbleWeavers
         }
 
         /// <summary>
-        /// Although readonly, reflection can still null this field, so unregistering treats it like
-        /// the others.
+        /// Not readonly, so that unregistering can null this field like the others.
         /// </summary>
         public static class Communities
         {
-            public static readonly CreatureCommunities.CommunityID BubbleWeavers = new CreatureCommunities.CommunityID("BubbleWeavers", true);
+            public static CreatureCommunities.CommunityID BubbleWeavers = new CreatureCommunities.CommunityID("BubbleWeavers", true);
         }
     }
 }

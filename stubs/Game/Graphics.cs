@@ -321,8 +321,9 @@ public class Limb : BodyPart
         }
     }
 
-    /// <summary>Looks through the 3 by 3 tiles around searchFromPos for the point of an open solid-tile face nearest
-    /// goalPos (goalPos kept within reach of attachedPos) and hunts it; with none in reach the limb goes on as it was.
+    /// <summary>Looks through the 3 by 3 tiles around searchFromPos for the grip point nearest goalPos (goalPos kept
+    /// within reach of attachedPos): on a solid tile's face that opens onto free space, on a beam, or anywhere on a
+    /// background wall when behindWalls is set; then hunts it. With none in reach the limb goes on as it was.
     /// Tile offsets equal to forbiddenXDirs or forbiddenYDirs are skipped.</summary>
     public void FindGrip(Room room, Vector2 attachedPos, Vector2 searchFromPos, float maximumRadiusFromAttachedPos, Vector2 goalPos, int forbiddenXDirs, int forbiddenYDirs, bool behindWalls)
     {
@@ -337,20 +338,34 @@ public class Limb : BodyPart
             {
                 if (x == forbiddenXDirs || y == forbiddenYDirs) continue;
                 Vector2 mid = new Vector2((tx + x) * 20f + 10f, (ty + y) * 20f + 10f);
-                if (!room.GetTile(mid).Solid) continue;
-                foreach (IntVector2 d in Custom.fourDirections)
+                Room.Tile tile = room.GetTile(mid);
+                Vector2 inTile = new Vector2(Mathf.Clamp(goalPos.x, mid.x - 10f, mid.x + 10f), Mathf.Clamp(goalPos.y, mid.y - 10f, mid.y + 10f));
+                if (tile.Solid)
                 {
-                    // Only faces that open onto a free tile can be gripped.
-                    if (room.GetTile(mid + d.ToVector2() * 20f).Solid) continue;
-                    Vector2 p = d.x != 0 ? new Vector2(mid.x + d.x * 10f, Mathf.Clamp(goalPos.y, mid.y - 10f, mid.y + 10f)) : new Vector2(Mathf.Clamp(goalPos.x, mid.x - 10f, mid.x + 10f), mid.y + d.y * 10f);
-                    float dist = Vector2.Distance(p, goalPos);
-                    if (dist < bestDist && Custom.DistLess(p, attachedPos, maximumRadiusFromAttachedPos)) { bestDist = dist; best = p; }
+                    foreach (IntVector2 d in Custom.fourDirections)
+                    {
+                        // Only faces that open onto a free tile can be gripped.
+                        if (room.GetTile(mid + d.ToVector2() * 20f).Solid) continue;
+                        Consider(d.x != 0 ? new Vector2(mid.x + d.x * 10f, inTile.y) : new Vector2(inTile.x, mid.y + d.y * 10f));
+                    }
+                }
+                else if (behindWalls && tile.wallbehind) Consider(inTile);
+                else
+                {
+                    if (tile.verticalBeam) Consider(new Vector2(mid.x, inTile.y));
+                    if (tile.horizontalBeam) Consider(new Vector2(inTile.x, mid.y));
                 }
             }
         }
         if (bestDist == float.MaxValue) return;
         absoluteHuntPos = best;
         mode = Mode.HuntAbsolutePosition;
+
+        void Consider(Vector2 p)
+        {
+            float dist = Vector2.Distance(p, goalPos);
+            if (dist < bestDist && Custom.DistLess(p, attachedPos, maximumRadiusFromAttachedPos)) { bestDist = dist; best = p; }
+        }
     }
 }
 

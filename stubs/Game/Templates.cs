@@ -126,7 +126,13 @@ public class CreatureTemplate
         if (ancestor != null)
         {
             for (int i = 0; i < ancestor.relationships.Length && i < relationships.Length; i++) relationships[i] = ancestor.relationships[i];
-            quickDeath = ancestor.quickDeath; bodySize = ancestor.bodySize; visualRadius = ancestor.visualRadius;
+            // A descendant starts as a copy of its ancestor's properties.
+            foreach (var f in typeof(CreatureTemplate).GetFields())
+            {
+                if (f.IsStatic || f.Name == nameof(this.type) || f.Name == nameof(this.name) || f.Name == nameof(this.ancestor) || f.Name == nameof(relationships)) continue;
+                object v = f.GetValue(ancestor);
+                f.SetValue(this, v is System.Array arr ? arr.Clone() : v);
+            }
         }
     }
 
@@ -148,6 +154,7 @@ public static class StaticWorld
     /// <summary>Builds a plain template for every registered type that has none yet.</summary>
     public static void InitStaticWorld()
     {
+        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(MoreSlugcats.MoreSlugcatsEnums.CreatureTemplateType).TypeHandle);
         var list = new List<CreatureTemplate>();
         for (int i = 0; i < CreatureTemplate.Type.values.Count; i++)
         {

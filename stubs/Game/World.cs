@@ -16,6 +16,7 @@ public class RainWorld
     {
         foreach (string name in new[] { "Basic", "WaterNut", "JaggedSquare", "GravityDisruptor", "LightSource", "FlatLight", "Hologram" })
             Shaders[name] = new FShader(name);
+        StaticWorld.InitStaticWorld();
     }
 
     public void OnModsInit() => On.RainWorld.InvokeOnModsInit(this, self => { });
@@ -355,6 +356,7 @@ public class Room
         {
             if (obj.slatedForDeletetion || obj.room != this) { RemoveObject(obj); continue; }
             obj.Update(evenUpdate);
+            if (obj is PhysicalObject drawn && drawn.room == this) drawn.graphicsModule?.Update();
             if (obj is PhysicalObject po && po.abstractPhysicalObject != null && po.room == this && po.bodyChunks.Length > 0)
             {
                 po.abstractPhysicalObject.pos = GetWorldCoordinate(po.firstChunk.pos);
