@@ -37,17 +37,17 @@ string ModTypes() => "creature types of the mod: " + string.Join(", ", CreatureT
 // One room: walls and floor, water in its lower part, a den in the left wall.
 var game = new RainWorldGame(rainWorld);
 game.world = new World(game, "Example", 40 * 60 * 10);
-var rows = new List<string> { new string('#', 48) };
-for (int y = 0; y < 9; y++) rows.Add("#" + new string('.', 46) + "#");
-for (int y = 0; y < 8; y++) rows.Add((y == 7 ? "D" : "#") + new string('~', 46) + "#");
-rows.Add(new string('#', 48));
+var rows = new List<string> { new string('#', 72) };
+for (int y = 0; y < 5; y++) rows.Add("#" + new string('.', 70) + "#");
+for (int y = 0; y < 8; y++) rows.Add((y == 7 ? "D" : "#") + new string('~', 70) + "#");
+rows.Add(new string('#', 72));
 AbstractRoom abstractRoom = game.world.AddRoom("EXAMPLE_ROOM", rows.ToArray());
 
 int spawnX = 6;
 foreach (string name in names)
 {
-    var pos = new WorldCoordinate(abstractRoom.index, spawnX, 12, -1);
-    spawnX += 8;
+    var pos = new WorldCoordinate(abstractRoom.index, spawnX, 4, -1);
+    spawnX += 14;
     CreatureTemplate.Type critType = Fisobs.Creatures.Critob.TypeForWorldFileName(name)
         ?? (CreatureTemplate.Type.values.entries.Contains(name) ? new CreatureTemplate.Type(name) : null);
     if (critType != null && StaticWorld.GetCreatureTemplate(critType) != null)
@@ -94,6 +94,8 @@ void Report(int tick)
         if (c is Weaver w) line += $" behaviour {w.AI?.behavior} shield {w.BWState.bubbleSize:0.000} bubbles to spit {w.bubbles_toSpit}";
         Console.WriteLine(line);
     }
+    foreach (var ac in abstractRoom.entitiesInDens.OfType<AbstractCreature>())
+        Console.WriteLine($"{ac.creatureTemplate.type,-16} in its den, health {(ac.state is HealthState dh ? dh.health.ToString("0.00") : "-")}");
     var bubbles = room.updateList.OfType<ImpactBubble>().ToList();
     Console.WriteLine($"Impact Bubbles in the room: {bubbles.Count}" + string.Concat(bubbles.Select(b => $" [{b.Bubble.pos} rad {b.Bubble.rad:0.0}]")));
 }

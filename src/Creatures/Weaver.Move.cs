@@ -67,9 +67,10 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
             return;
         }
 
-        MovementConnection connection = AI.Pathfinder.FollowPath(room.GetWorldCoordinate(Bubble.pos), true);
+        // The path is followed from the leading chunk, which Run moves, then from the bubble.
+        MovementConnection connection = AI.Pathfinder.FollowPath(room.GetWorldCoordinate(FrontChunk.pos), true);
         if (connection == default)
-            connection = AI.Pathfinder.FollowPath(room.GetWorldCoordinate(FrontChunk.pos), true);
+            connection = AI.Pathfinder.FollowPath(room.GetWorldCoordinate(Bubble.pos), true);
         if (connection == default)
         {
             sitting = true;

@@ -192,9 +192,11 @@ public class AbstractCreature : AbstractPhysicalObject
     });
 
     /// <summary>Called when the creature reaches its den tile: carried items go in with it.</summary>
+    /// <summary>Called when the creature reaches a den: it goes in while it should stay there, or when it brings prey home.</summary>
     public void OpportunityToEnterDen(WorldCoordinate den) => On.AbstractCreature.InvokeOpportunityToEnterDen(this, den, (self, d) =>
     {
-        if (self.remainInDenCounter > -1 || self.abstractAI?.WantToStayInDenUntilEndOfCycle() == true) self.Room?.MoveEntityToDen(self);
+        if (self.remainInDenCounter > -1 || self.stuckObjects.Exists(s => s is CreatureGripStick g && g.A == self && g.B is AbstractCreature))
+            self.Room?.MoveEntityToDen(self);
     });
 
     public void IsEnteringDen(WorldCoordinate den) => On.AbstractCreature.InvokeIsEnteringDen(this, den, (self, d) =>

@@ -40,7 +40,7 @@ public class BodyChunk
             Room r = owner?.room;
             if (r == null || r.waterObject == null) return 0f;
             float level = r.FloatWaterLevel(pos.x);
-            return Mathf.InverseLerp(pos.y + rad, pos.y - rad, level);
+            return Mathf.InverseLerp(pos.y - rad, pos.y + rad, level);
         }
     }
 
@@ -157,7 +157,7 @@ public abstract class PhysicalObject : UpdatableAndDeletable
         if (placeRoom == null) return;
         if (room != placeRoom) placeRoom.AddObject(this);
         Vector2 p = placeRoom.MiddleOfTile(abstractPhysicalObject.pos.Tile);
-        foreach (var c in bodyChunks) c.HardSetPosition(p);
+        foreach (var c in bodyChunks) c.HardSetPosition(p + Custom.RNV() * UnityEngine.Random.value);
         NewRoom(placeRoom);
     }
     public virtual void NewRoom(Room newRoom) { }

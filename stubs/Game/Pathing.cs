@@ -267,12 +267,31 @@ public class StandardPather : PathFinder
         }
         else
         {
-            // Off the searched tiles (in the air, say): step onto the neighbouring tile nearest the goal.
-            float best = float.MaxValue;
-            foreach (IntVector2 d in Custom.eightDirections)
+            // Off the searched tiles (where the travel preference forbids being, say): the first step toward the
+            // nearest tile, over tiles the creature can be on, from which the search leads on.
+            int w = r.TileWidth, h = r.TileHeight;
+            var from = new int[w * h];
+            for (int i = 0; i < from.Length; i++) from[i] = -1;
+            var queue = new Queue<IntVector2>();
+            queue.Enqueue(o);
+            from[o.x * h + o.y] = o.x * h + o.y;
+            while (queue.Count > 0 && connection == default)
             {
-                IntVector2 t = o + d;
-                if (r.IsPositionInsideBoundries(t) && cost[t.x, t.y] < best) { best = cost[t.x, t.y]; connection = Connection(r, o, t); }
+                IntVector2 t = queue.Dequeue();
+                foreach (IntVector2 d in Custom.fourDirections)
+                {
+                    IntVector2 u = t + d;
+                    if (!r.IsPositionInsideBoundries(u) || from[u.x * h + u.y] > -1 || !r.aimap.TileAccessibleToCreature(u, creature.creatureTemplate)) continue;
+                    from[u.x * h + u.y] = t.x * h + t.y;
+                    if (cost[u.x, u.y] < float.MaxValue)
+                    {
+                        IntVector2 step = u;
+                        while (from[step.x * h + step.y] != o.x * h + o.y) step = new IntVector2(from[step.x * h + step.y] / h, from[step.x * h + step.y] % h);
+                        connection = Connection(r, o, step);
+                        break;
+                    }
+                    queue.Enqueue(u);
+                }
             }
         }
         if (actuallyFollowingThisPath && connection != default)

@@ -64,6 +64,7 @@ public class RainWorldGame
         foreach (var ar in world.abstractRooms)
         {
             foreach (var c in ar.creatures.ToArray()) c.Update(1);
+            foreach (var c in ar.entitiesInDens.ToArray()) c.Update(1);
             ar.realizedRoom?.Update();
         }
     }
@@ -360,9 +361,14 @@ public class Room
             if (obj is PhysicalObject po && po.abstractPhysicalObject != null && po.room == this && po.bodyChunks.Length > 0)
             {
                 po.abstractPhysicalObject.pos = GetWorldCoordinate(po.firstChunk.pos);
-                if (po is Creature c && !c.dead && c.abstractCreature.abstractAI?.RealAI != null) c.abstractCreature.abstractAI.RealAI.Update();
-                if (po is Creature c2 && GetTile(c2.mainBodyChunk.pos).Terrain == Tile.TerrainType.ShortcutEntrance && c2.Consious)
-                    c2.abstractCreature.OpportunityToEnterDen(po.abstractPhysicalObject.pos);
+                // A creature that goes into a den entrance, or stands in one, gets its chance to enter the den.
+                if (po is Creature c2 && c2.Consious && (c2.enteringShortCut.HasValue || GetTile(c2.mainBodyChunk.pos).Terrain == Tile.TerrainType.ShortcutEntrance))
+                {
+                    IntVector2 entrance = c2.enteringShortCut ?? GetTilePosition(c2.mainBodyChunk.pos);
+                    c2.enteringShortCut = null;
+                    if (System.Array.Exists(shortcuts, sc => sc.StartTile == entrance && sc.shortCutType == ShortcutData.Type.CreatureHole))
+                        c2.abstractCreature.OpportunityToEnterDen(GetWorldCoordinate(entrance));
+                }
             }
         }
         for (int i = updateList.Count - 1; i >= 0; i--) if (updateList[i].slatedForDeletetion) RemoveObject(updateList[i]);
