@@ -74,10 +74,12 @@ var camera = new RoomCamera(game, abstractRoom.realizedRoom, palette);
 game.camerasList.Add(camera);
 foreach (var obj in abstractRoom.realizedRoom.updateList.OfType<PhysicalObject>().ToArray()) camera.NewObjectInRoom(obj);
 
+var bubblesSeen = new HashSet<AbstractCreature>();
 for (int tick = 1; tick <= ticks; tick++)
 {
     game.Update();
     camera.DrawUpdate(0.5f, 1f);
+    foreach (var b in abstractRoom.realizedRoom.updateList.OfType<ImpactBubble>()) bubblesSeen.Add(b.abstractCreature);
     if (tick % 100 == 0 || tick == ticks) Report(tick);
 }
 
@@ -101,7 +103,7 @@ void Report(int tick)
 }
 
 // Saved states, loaded back into fresh states.
-foreach (var ac in abstractRoom.creatures.Concat(abstractRoom.entitiesInDens.OfType<AbstractCreature>()).ToArray())
+foreach (var ac in abstractRoom.creatures.Concat(abstractRoom.entitiesInDens.OfType<AbstractCreature>()).Concat(bubblesSeen).Distinct().ToArray())
 {
     if (!(ac.state is WeaverState) && !(ac.state is ImpactBubbleState)) continue;
     string saved = ac.state.ToString();

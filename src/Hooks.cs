@@ -118,7 +118,7 @@ namespace BubbleWeavers
 
                 if (grs.grabbedBy.Count > 0 && grs.grabbedBy[0]?.grabbed != null)
                 {
-                    Relationship relationship = weaver.BWState.socialMemory.GetOrInitiateRelationship(grs.grabbedBy[0].grabbed.abstractPhysicalObject.ID);
+                    Relationship relationship = weaver.BWState.socialMemory.GetOrInitiateRelationship(grs.grabbedBy[0].grabber.abstractPhysicalObject.ID);
                     float boomf = 0.00025f;
                     // Reduce fear from grabbers
                     if (relationship.tempFear > -1)

@@ -2129,7 +2129,7 @@ namespace BubbleWeavers.Creatures
             float valueOfItem = Mathf.Clamp01(ObjectRelationship(item?.abstractPhysicalObject).intensity / 2f);
             if (valueOfItem <= 0f)
             {
-                State.OfferedGifts[State.GetGiftIndex(item.abstractPhysicalObject.ID)] = null;
+                State.OfferedGifts.RemoveAt(State.GetGiftIndex(item.abstractPhysicalObject.ID));
             }
             else
             {

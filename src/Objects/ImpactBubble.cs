@@ -218,6 +218,7 @@ public class ImpactBubble : Creature
         if (grasps != null && grasps.Length > 0) ManageTrappedObjects(eu);
         bblState.radius = Bubble.rad;
         UpdateBubbleDisplayColor();
+        lastTangible = Tangible;
     }
 
     public virtual void Float()

@@ -55,17 +55,17 @@ public class ImpactBubbleState : CreatureState
 
     public virtual string BubbleBaseSaveString()
     {
-        // Entries take the form <cB>key<cC>value;. Flags carry an empty value, and their presence
+        // Entries take the form <cB>key<cC>value. Flags carry an empty value, and their presence
         // alone sets them when loading.
-        string output = "<cB>maxRad<cC>" + MaxRadius + ";";
-        output += "<cB>Rad<cC>" + radius + ";";
+        string output = "<cB>maxRad<cC>" + MaxRadius;
+        output += "<cB>Rad<cC>" + radius;
         if (canGrow)
             output += "<cB>canGrow<cC>;";
         if (detachAfterGrowing)
             output += "<cB>dechAfGrow<cC>;";
         // Written only when positive. If absent, loading keeps the value the constructor computed.
         if (BaseGrowRate > 0)
-            output += "<cB>growRate<cC>" + BaseGrowRate + ";";
+            output += "<cB>growRate<cC>" + BaseGrowRate;
         if (reinflatable)
             output += "<cB>reinfl<cC>;";
         if (sapphiric)
@@ -173,6 +173,7 @@ public class ImpactBubbleState : CreatureState
         unrecognizedSaveStrings.Remove("floats");
         unrecognizedSaveStrings.Remove("cold");
         unrecognizedSaveStrings.Remove("voided");
+        unrecognizedSaveStrings.Remove("colAffByWater");
         unrecognizedSaveStrings.Remove("R");
         unrecognizedSaveStrings.Remove("G");
         unrecognizedSaveStrings.Remove("B");
