@@ -173,6 +173,7 @@ public class AbstractCreature : AbstractPhysicalObject
         var critob = Fisobs.Creatures.Critob.ForType(creatureTemplate.type);
         if (critob != null) realizedCreature = critob.CreateRealizedCreature(this);
         else if (creatureTemplate.type == CreatureTemplate.Type.Slugcat) realizedCreature = new Player(this, world);
+        else if (creatureTemplate.type == CreatureTemplate.Type.Vulture || creatureTemplate.type == CreatureTemplate.Type.KingVulture) realizedCreature = new Vulture(this, world);
         else realizedCreature = new AirBreatherCreature(this, world);
         realizedObject = realizedCreature;
         InitiateAI();

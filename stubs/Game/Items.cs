@@ -337,29 +337,48 @@ public class GarbageWorm : Creature
 
 public class Vulture : Creature
 {
+    public KingTusks kingTusks;
     public Vulture(AbstractCreature abstractCreature, World world) : base(abstractCreature, world)
     {
         bodyChunks = new[] { new BodyChunk(this, 0, default, 12f, 1f), new BodyChunk(this, 1, default, 8f, 0.3f) };
+        if (abstractCreature.creatureTemplate.type == CreatureTemplate.Type.KingVulture) kingTusks = new KingTusks(this);
     }
     public BodyChunk Head() => bodyChunks[1];
+    public override void Update(bool eu)
+    {
+        base.Update(eu);
+        kingTusks?.Update();
+    }
 }
 
+/// <summary>A king vulture's two tusks: a shot tusk flies for a few ticks along its direction.</summary>
 public class KingTusks
 {
+    public Vulture vulture;
+    public Tusk[] tusks;
+    public KingTusks(Vulture vulture) { this.vulture = vulture; tusks = new[] { new Tusk(vulture), new Tusk(vulture) }; }
+    public void Update()
+    {
+        foreach (var t in tusks) if (t.flying > 0) { t.flying--; t.room = vulture.room; t.ShootUpdate(30f); }
+    }
+
     public class Tusk
     {
         public Vulture vulture;
         public Room room;
         public Vector2[,] chunkPoints = new Vector2[2, 3];
         public Vector2 shootDir;
+        public int flying;
         public Tusk(Vulture vulture) { this.vulture = vulture; room = vulture.room; }
+        public void Shoot(Vector2 dir) { shootDir = dir.normalized; chunkPoints[0, 0] = vulture.Head().pos; flying = 20; }
 
-        /// <summary>One tick of a shot tusk: it moves along shootDir and hits the first chunk on its way.</summary>
+        /// <summary>One tick of a shot tusk: it moves along shootDir and stops in the first chunk or wall on its way.</summary>
         public void ShootUpdate(float speed) => On.KingTusks.Tusk.InvokeShootUpdate(this, speed, (self, s) =>
         {
             Vector2 a = self.chunkPoints[0, 0], b = a + self.shootDir * s;
+            if (SharedPhysics.ExactTerrainRayTrace(self.room, a, b).HasValue) { self.flying = 0; return; }
             var res = SharedPhysics.TraceProjectileAgainstBodyChunks(null, self.room, a, ref b, 5f, 1, self.vulture, false);
-            if (res.obj is Creature c) c.Violence(null, self.shootDir * 10f, res.chunk, null, Creature.DamageType.Stab, 1.5f, 30f);
+            if (res.obj is Creature c) { c.Violence(self.vulture.Head(), self.shootDir * 10f, res.chunk, null, Creature.DamageType.Stab, 1.5f, 30f); self.flying = 0; }
             self.chunkPoints[0, 0] = b;
         });
     }

@@ -340,6 +340,8 @@ public class Creature : PhysicalObject
         if (State is HealthState hs) hs.health -= damage;
         if (st > 0) Stun(st);
         if (damage >= Template.instantDeathDamageLimit || State is HealthState h && h.health <= 0f && !dead) Die();
+        Creature attacker = source?.owner as Creature ?? (source?.owner as Weapon)?.thrownBy;
+        if (attacker != null && attacker != this) room?.socialEventRecognizer.CreatureViolence(attacker, this, dead);
     }
 
     public bool Grab(PhysicalObject obj, int graspUsed, int chunkGrabbed, Grasp.Shareability shareability, float dominance, bool overrideEquallyDominant, bool pacifying)

@@ -145,7 +145,7 @@ public class SocialEventRecognizer
         }
     }
 
-    /// <summary>A creature hurt another: the attack is reported to those that saw it.</summary>
+    /// <summary>A creature hurt another (reported by Creature.Violence): lethal when the victim died of it.</summary>
     public void CreatureViolence(Creature attacker, Creature victim, bool lethal)
         => SocialEvent(lethal ? EventID.LethalAttack : EventID.NonLethalAttack, attacker, victim, null);
     public void ItemOffered(Creature gifter, Creature offeredTo, PhysicalObject item) => SocialEvent(EventID.ItemOffering, gifter, offeredTo, item);
