@@ -242,7 +242,7 @@ namespace BubbleWeavers.Creatures
                                 num2 = Mathf.Pow(Mathf.Abs(num), 0.8f) * num2;
                                 // With like 0 and num 1, the target becomes 0.25 of the way toward
                                 // num.
-                                this.socialMemory.relationShips[i].InfluenceLike(Mathf.Lerp(this.socialMemory.relationShips[i].like, num, num2 * 0.25f));
+                                this.socialMemory.relationShips[i].InfluenceLike(Mathf.Lerp(this.socialMemory.relationShips[i].like, num, num2 * 0.25f) - this.socialMemory.relationShips[i].like);
                             }
                         }
                     }

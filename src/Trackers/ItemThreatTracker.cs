@@ -18,7 +18,7 @@ namespace BubbleWeavers.Trackers
         public List<ThreatItem> threats = new List<ThreatItem>();
         public int maxRemembered;
         public ItemTracker.ItemRepresentation mostThreateningItem;
-        public WorldCoordinate fleeTo;
+        public WorldCoordinate fleeTo = new WorldCoordinate(-1, -1, -1, -1);
         /// <summary>
         /// Tiles over which an item's threat fades from its intensity to nothing.
         /// </summary>
