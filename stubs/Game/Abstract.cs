@@ -123,7 +123,7 @@ public class AbstractCreature : AbstractPhysicalObject
     public CreatureTemplate creatureTemplate;
     public CreatureState state;
     public AbstractCreatureAI abstractAI;
-    public Creature realizedCreature;
+    public Creature realizedCreature { get => realizedObject as Creature; set => realizedObject = value; }
     public int remainInDenCounter = -1;
     public bool voidCreature, HypothermiaImmune, lavaImmune, Winterized, ignoreCycle;
     public float Hypothermia;
@@ -148,7 +148,6 @@ public class AbstractCreature : AbstractPhysicalObject
         : base(world, AbstractObjectType.Creature, realizedCreature, pos, ID)
     {
         this.creatureTemplate = creatureTemplate;
-        this.realizedCreature = realizedCreature;
         personality = new Personality(ID);
         var critob = Fisobs.Creatures.Critob.ForType(creatureTemplate.type);
         state = critob != null ? critob.CreateState(this) : (creatureTemplate.type == CreatureTemplate.Type.Slugcat ? new PlayerState(this, 0) : new HealthState(this));
@@ -175,7 +174,6 @@ public class AbstractCreature : AbstractPhysicalObject
         else if (creatureTemplate.type == CreatureTemplate.Type.Slugcat) realizedCreature = new Player(this, world);
         else if (creatureTemplate.type == CreatureTemplate.Type.Vulture || creatureTemplate.type == CreatureTemplate.Type.KingVulture) realizedCreature = new Vulture(this, world);
         else realizedCreature = new AirBreatherCreature(this, world);
-        realizedObject = realizedCreature;
         InitiateAI();
     }
 

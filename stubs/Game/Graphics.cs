@@ -133,7 +133,7 @@ public class RoomCamera
     /// and that module is drawn from now on (once, however often the object is handed in).</summary>
     public void NewObjectInRoom(PhysicalObject obj)
     {
-        obj.InitiateGraphicsModule();
+        if (obj.graphicsModule == null) obj.InitiateGraphicsModule();
         if (obj.graphicsModule != null && !spriteLeasers.Exists(s => s.drawableObject == obj.graphicsModule)) NewObjectInRoom(obj.graphicsModule);
     }
 

@@ -201,11 +201,14 @@ public abstract class PhysicalObject : UpdatableAndDeletable
         if (CollideWithObjects && room != null) CollideWithOthers();
     }
 
+    /// <summary>Each pair is handled once, by the one of the two that comes first in the layer.</summary>
     private void CollideWithOthers()
     {
-        foreach (var other in room.physicalObjects[collisionLayer].ToArray())
+        var layer = room.physicalObjects[collisionLayer].ToArray();
+        for (int k = Array.IndexOf(layer, this) + 1; k < layer.Length; k++)
         {
-            if (other == this || !other.CollideWithObjects || other.GetHashCode() < GetHashCode()) continue;
+            var other = layer[k];
+            if (other == this || !other.CollideWithObjects) continue;
             foreach (var a in bodyChunks)
             {
                 if (!a.collideWithObjects) continue;

@@ -139,7 +139,7 @@ public class AbstractRoom
         {
             c.IsEnteringDen(c.pos);
             creatures.Remove(c);
-            if (c.realizedCreature != null) { c.realizedCreature.RemoveFromRoom(); c.realizedCreature = null; c.realizedObject = null; c.abstractAI?.RealAIDestroyed(); }
+            if (c.realizedCreature != null) { c.realizedCreature.RemoveFromRoom(); c.realizedCreature = null; c.abstractAI?.RealAIDestroyed(); }
         }
         else if (ent is AbstractPhysicalObject apo && apo.realizedObject != null) { apo.realizedObject.RemoveFromRoom(); apo.realizedObject = null; }
         entities.Remove(ent);

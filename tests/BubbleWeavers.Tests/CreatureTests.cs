@@ -1,0 +1,177 @@
+using System;
+using System.Linq;
+using BubbleWeavers.Creatures;
+using BubbleWeavers.Objects;
+using UnityEngine;
+using Xunit;
+using static BubbleWeavers.BWEnums;
+
+namespace BubbleWeavers.Tests
+{
+    public class CreatureTests
+    {
+        /// <summary>Runs the room as Host.Run does, calling back after each tick (Host.Run(room, 1) would
+        /// hand every object to the camera again, which resets its graphics each tick).</summary>
+        internal static void Watch(Room room, int ticks, Action each)
+        {
+            for (int i = 0; i < ticks; i++)
+            {
+                room.game.Update();
+                room.game.cameras[0].DrawUpdate(0.5f, 1f);
+                each();
+            }
+        }
+
+        static Weaver Weaver(Room room, CreatureTemplate.Type type, float shield = 1f)
+        {
+            var w = Host.Spawn<Weaver>(room, type, 10, 5);
+            w.BWState.bubbleSize = shield;
+            return w;
+        }
+
+        [Fact]
+        public void BubbleWeaverHuntsWhatAnnoysItJumpsBitesSpitsAndIsDrawn()
+        {
+            UnityEngine.Random.InitState(1);
+            var room = Host.NewRoom();
+            var w = Weaver(room, CreatureType.BubbleWeaver);
+            var prey = Host.Spawn(room, CreatureTemplate.Type.SpitterSpider, 30, 3).realizedCreature;
+            Assert.Equal(CreatureTemplate.Relationship.Type.Antagonizes, w.Template.CreatureRelationship(prey.Template).type);
+            var health = (HealthState)prey.State;
+            bool hunted = false, charged = false, jumped = false, bit = false;
+            float lastHealth = health.health;
+            int bubbles = 0;
+            Watch(room, 160, () =>
+            {
+                hunted |= w.AI.behavior == WeaverAI.Behavior.Hunt && w.AI.CurrentPrey == prey.abstractCreature;
+                charged |= w.jump_charge > 0f;
+                jumped |= w.jump_ing;
+                // The grab is a bite: the prey is hurt on the tick it is caught.
+                bit |= w.Grip?.grabbed == prey && health.health < lastHealth;
+                lastHealth = health.health;
+                bubbles = Math.Max(bubbles, room.updateList.OfType<ImpactBubble>().Count(b => b.creator == w.Head));
+            });
+            Assert.True(hunted && charged && jumped && bit);
+            Assert.InRange(bubbles, 1, 3);
+
+            var leaser = room.game.cameras[0].spriteLeasers.Single(s => s.drawableObject == w.graphicsModule);
+            var own = leaser.sprites.Where(s => s.element.atlas.name.StartsWith("BubbleWeavers_")).ToList();
+            Assert.Contains(own, s => s.element.name == "BubbleWeaverFrill");
+            Assert.Contains(own, s => s.element.name.StartsWith("BubbleWeaverLeg"));
+            Vector2 onScreen = w.Bubble.pos - room.game.cameras[0].pos;
+            Assert.All(own.Where(s => !(s is CustomFSprite)), s => Assert.True(Vector2.Distance(new Vector2(s.x, s.y), onScreen) < 100f));
+        }
+
+        [Fact]
+        public void SapphiricWeaverSpitsTwoMoreAtPreyItOnlyEatsWhereABubbleWeaverDoesNot()
+        {
+            foreach (var type in new[] { CreatureType.SapphiricWeaver, CreatureType.BubbleWeaver })
+            {
+                UnityEngine.Random.InitState(1);
+                var room = Host.NewRoom();
+                var w = Weaver(room, type);
+                var slugcat = Host.Spawn<Player>(room, CreatureTemplate.Type.Slugcat, 30, 3);
+                int volley = 0, asked = 0, bubbles = 0;
+                Watch(room, 20, () =>
+                {
+                    if (volley == 0 && w.bubbles_toSpit > 0)
+                    {
+                        // The AI asks for 1 to 3 bubbles by the prey's intensity.
+                        float i = w.AI.ObjectRelationship(slugcat.abstractCreature).intensity;
+                        asked = (int)Mathf.Lerp(1, 4, i - (i > 1f ? 1 : 0));
+                        volley = w.bubbles_toSpit;
+                    }
+                    bubbles = room.updateList.OfType<ImpactBubble>().Count(b => b.creator == w.Head && b.bblState.sapphiric == w.SapphiricWeaver);
+                });
+                Assert.Equal(CreatureTemplate.Relationship.Type.Eats, w.AI.ObjectRelationship(slugcat.abstractCreature).type);
+                if (type == CreatureType.SapphiricWeaver)
+                {
+                    Assert.Equal(asked + 2, volley);
+                    Assert.True(bubbles >= 1);
+                }
+                else Assert.True(volley == 0 && bubbles == 0);
+            }
+        }
+
+        [Fact]
+        public void BothWeaversFleeWhatTheyFearAndTheSapphiricDodgesAway()
+        {
+            foreach (var type in new[] { CreatureType.BubbleWeaver, CreatureType.SapphiricWeaver })
+            {
+                UnityEngine.Random.InitState(1);
+                var room = Host.NewRoom();
+                var w = Weaver(room, type);
+                var lizard = Host.Spawn(room, CreatureTemplate.Type.RedLizard, 25, 3).realizedCreature;
+                Assert.Equal(CreatureTemplate.Relationship.Type.Afraid, w.Template.CreatureRelationship(lizard.Template).type);
+                float before = Vector2.Distance(w.Bubble.pos, lizard.mainBodyChunk.pos);
+                bool fled = false, dodged = false;
+                Watch(room, 25, () =>
+                {
+                    fled |= w.AI.behavior == WeaverAI.Behavior.Flee && w.AI.CurrentThreat == lizard.abstractCreature;
+                    dodged |= w.jump_dodging && w.AI.behavior == WeaverAI.Behavior.Flee;
+                });
+                Assert.True(fled);
+                Assert.True(Vector2.Distance(w.Bubble.pos, lizard.mainBodyChunk.pos) > before + 40f);
+                Assert.Equal(type == CreatureType.SapphiricWeaver, dodged);
+            }
+        }
+        [Fact]
+        public void ShieldRegrowsOnlyInWater()
+        {
+            foreach (bool water in new[] { true, false })
+            {
+                UnityEngine.Random.InitState(1);
+                var room = Host.NewRoom(water);
+                var w = Weaver(room, CreatureType.BubbleWeaver, 0f);
+                Watch(room, 60, () => { });
+                Assert.Equal(water, w.BWState.bubbleSize > 0f);
+            }
+        }
+
+        [Fact]
+        public void SpitIsRefusedWhileTheShieldCannotPayForAShot()
+        {
+            UnityEngine.Random.InitState(1);
+            var room = Host.NewRoom(water: false);
+            var w = Weaver(room, CreatureType.BubbleWeaver, 0f);
+            float cost = w.Params.Bubbles_ShieldDrainPerShot;
+            w.shield_Inflate = 1f;
+            w.BWState.bubbleSize = cost;
+            w.InitiateSpit(1, w.Head);
+            Watch(room, 1, () => { });
+            Assert.Equal(0, w.bubbles_toSpit);
+            Assert.Equal(w.Params.Bubbles_InterruptCooldown, w.bubble_cooldown);
+
+            Watch(room, 20, () => { });
+            w.BWState.bubbleSize = cost * 2f;
+            w.InitiateSpit(1, w.Head);
+            Watch(room, 30, () => { });
+            Assert.Single(room.updateList.OfType<ImpactBubble>());
+            Assert.True(w.shield_Amount < cost * 2f);
+        }
+
+        [Fact]
+        public void ShieldTakesHitsForTheBodyPopsWhenEmptiedAndRegrowsOnlyAfterItsCooldown()
+        {
+            UnityEngine.Random.InitState(1);
+            var room = Host.NewRoom();
+            var w = Weaver(room, CreatureType.BubbleWeaver);
+            Watch(room, 25, () => { });
+            WeaverState state = w.BWState;
+            w.Violence(null, null, w.Head, null, Creature.DamageType.Blunt, 0.2f, 0f);
+            Assert.True(w.shield_Active && w.shield_Amount < 1f);
+            Assert.Equal(1f, state.health);
+
+            w.Violence(null, null, w.Head, null, Creature.DamageType.Blunt, 2f, 0f);
+            Assert.False(w.shield_Active);
+            Assert.Equal(1f, state.health);
+            Assert.Equal(w.Params.Shield_BaseCooldown, w.shield_Cooldown);
+            Watch(room, 100, () => { });
+            Assert.Equal(0f, w.shield_Amount);
+
+            // With no shield the body takes the hit.
+            w.Violence(null, null, w.Head, null, Creature.DamageType.Blunt, 0.2f, 0f);
+            Assert.True(state.health < 1f);
+        }
+    }
+}
