@@ -227,7 +227,6 @@ public class Tracker : AIModule
         this.ghostSpeed = ghostSpeed;
     }
 
-    public int CreaturesCount => creatures.Count;
     public CreatureRepresentation GetRep(int index) => creatures[index];
 
     /// <summary>Ages every representation, forgets the gone, the long unseen and the discarded dead, then

@@ -63,7 +63,6 @@ public class AbstractPhysicalObject : AbstractWorldEntity
         public AbstractSpearStick(AbstractPhysicalObject spear, AbstractPhysicalObject stuckIn, int chunk, int bodyPart, float angle) : base(spear, stuckIn)
         { this.chunk = chunk; this.bodyPart = bodyPart; this.angle = angle; }
         public AbstractPhysicalObject Spear => A;
-        public AbstractPhysicalObject LodgedIn => B;
     }
 
     public class CreatureGripStick : AbstractObjectStick
@@ -115,7 +114,6 @@ public class AbstractConsumable : AbstractPhysicalObject
     public int originRoom = -1, placedObjectIndex = -1;
     public AbstractConsumable(World world, AbstractObjectType type, PhysicalObject realizedObject, WorldCoordinate pos, EntityID ID, int originRoom, int placedObjectIndex, object consumableData)
         : base(world, type, realizedObject, pos, ID) { this.originRoom = originRoom; this.placedObjectIndex = placedObjectIndex; }
-    public void Consume() => isConsumed = true;
 }
 
 public class AbstractCreature : AbstractPhysicalObject
@@ -127,8 +125,6 @@ public class AbstractCreature : AbstractPhysicalObject
     public int remainInDenCounter = -1;
     public bool voidCreature, HypothermiaImmune, lavaImmune, Winterized, ignoreCycle;
     public float Hypothermia;
-    public WorldCoordinate spawnDen;
-    public bool tentacleImmune;
     public Personality personality;
 
     public struct Personality

@@ -92,9 +92,6 @@ public struct WorldCoordinate : IEquatable<WorldCoordinate>
     public RWCustom.IntVector2 Tile => new RWCustom.IntVector2(x, y);
     public bool TileDefined => x > -1 && y > -1;
     public bool NodeDefined => abstractNode > -1;
-    public bool Valid => room > -1;
-    public bool CompareDisregardingTile(WorldCoordinate o) => room == o.room && abstractNode == o.abstractNode;
-    public bool CompareDisregardingNode(WorldCoordinate o) => room == o.room && x == o.x && y == o.y;
     /// <summary>A copy that keeps the room and node but forgets the tile.</summary>
     public WorldCoordinate WashTileData() => new WorldCoordinate(room, -1, -1, abstractNode);
     public static bool operator ==(WorldCoordinate a, WorldCoordinate b) => a.room == b.room && a.x == b.x && a.y == b.y && a.abstractNode == b.abstractNode;

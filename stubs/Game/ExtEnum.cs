@@ -9,7 +9,6 @@ public class ExtEnumType
     public int Count => entries.Count;
     public void AddEntry(string name) { if (!entries.Contains(name)) entries.Add(name); }
     public void RemoveEntry(string name) => entries.Remove(name);
-    public string GetEntry(int index) => index >= 0 && index < entries.Count ? entries[index] : null;
 }
 
 public abstract class ExtEnumBase : IEquatable<ExtEnumBase>

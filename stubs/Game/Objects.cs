@@ -26,7 +26,6 @@ public class BodyChunk
     public bool collideWithTerrain = true, collideWithObjects = true, collideWithSlopes = true, goThroughFloors;
     public IntVector2 contactPoint, lastContactPoint;
     public IntVector2 ContactPoint => contactPoint;
-    public BodyChunk rotationChunk;
 
     public BodyChunk(PhysicalObject owner, int index, Vector2 pos, float rad, float mass)
     {
@@ -141,7 +140,7 @@ public abstract class PhysicalObject : UpdatableAndDeletable
     public List<Creature.Grasp> grabbedBy = new List<Creature.Grasp>();
     public int collisionLayer;
     public float gravity = 0.9f, airFriction = 0.999f, waterFriction = 0.95f, surfaceFriction = 0.5f, bounce = 0.2f, buoyancy = 0.9f, waterRetardationImmunity;
-    public bool canBeHitByWeapons = true, CollideWithObjects = true, CollideWithTerrain = true, CollideWithSlopes = true, GoThroughFloors;
+    public bool CollideWithObjects = true, CollideWithTerrain = true, CollideWithSlopes = true, GoThroughFloors;
 
     protected PhysicalObject(AbstractPhysicalObject abstractPhysicalObject) { this.abstractPhysicalObject = abstractPhysicalObject; }
 
@@ -162,10 +161,8 @@ public abstract class PhysicalObject : UpdatableAndDeletable
     }
     public virtual void NewRoom(Room newRoom) { }
     public virtual void InitiateGraphicsModule() { }
-    public virtual void RemoveGraphicsModule() { graphicsModule = null; }
     public virtual void Collide(PhysicalObject otherObject, int myChunk, int otherChunk) { }
     public virtual void TerrainImpact(int chunk, IntVector2 direction, float speed, bool firstContact) { }
-    public virtual void HitByWeapon(Weapon weapon) { }
     public virtual void PushOutOf(Vector2 pos, float rad, int exceptedChunk)
     {
         foreach (var c in bodyChunks)
@@ -176,21 +173,6 @@ public abstract class PhysicalObject : UpdatableAndDeletable
             c.pos += dir * (rad + c.rad - d);
             c.vel += dir * (rad + c.rad - d);
         }
-    }
-    public void ChangeCollisionLayer(int newLayer)
-    {
-        if (room != null && newLayer != collisionLayer) { room.physicalObjects[collisionLayer].Remove(this); room.physicalObjects[newLayer].Add(this); }
-        collisionLayer = newLayer;
-    }
-    public void AllGraspsLetGoOfThisObject(bool evenMe)
-    {
-        for (int i = grabbedBy.Count - 1; i >= 0; i--) grabbedBy[i].Release();
-    }
-    public void WeightedPush(int A, int B, Vector2 dir, float frc)
-    {
-        float m = bodyChunks[A].mass / (bodyChunks[A].mass + bodyChunks[B].mass);
-        bodyChunks[A].vel += dir * frc * (1f - m);
-        bodyChunks[B].vel -= dir * frc * m;
     }
 
     public override void Update(bool eu)
@@ -286,7 +268,6 @@ public class Creature : PhysicalObject
     public IntVector2? enteringShortCut;
     public WorldCoordinate? NPCTransportationDestination;
     public Player.InputPackage? inputWithDiagonals, lastInputWithDiagonals;
-    public bool safariControlled;
     public float Hypothermia, impactTreshhold = 1f;
 
     public Creature(AbstractCreature abstractCreature, World world) : base(abstractCreature)

@@ -90,7 +90,6 @@ public class SocialMemory
     }
     public float GetLike(EntityID subjectID) => GetRelationship(subjectID)?.like ?? 0f;
     public float GetTempLike(EntityID subjectID) => GetRelationship(subjectID)?.tempLike ?? 0f;
-    public float GetKnow(EntityID subjectID) => GetRelationship(subjectID)?.know ?? 0f;
 }
 
 public class CreatureCommunities
@@ -148,7 +147,6 @@ public class SocialEventRecognizer
     /// <summary>A creature hurt another (reported by Creature.Violence): lethal when the victim died of it.</summary>
     public void CreatureViolence(Creature attacker, Creature victim, bool lethal)
         => SocialEvent(lethal ? EventID.LethalAttack : EventID.NonLethalAttack, attacker, victim, null);
-    public void ItemOffered(Creature gifter, Creature offeredTo, PhysicalObject item) => SocialEvent(EventID.ItemOffering, gifter, offeredTo, item);
 }
 
 public class Noise

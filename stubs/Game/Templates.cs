@@ -88,7 +88,6 @@ public class CreatureTemplate
         public Type type;
         public float intensity;
         public Relationship(Type type, float intensity) { this.type = type; this.intensity = intensity; }
-        public Relationship Duplicate() => new Relationship(type, intensity);
         public bool GoForKill => type == Type.Eats || type == Type.Attacks;
         public override string ToString() => type + " " + intensity;
     }

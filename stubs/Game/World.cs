@@ -272,10 +272,8 @@ public class Room
     public int TileWidth => Tiles.GetLength(0);
     public int TileHeight => Tiles.GetLength(1);
     public float PixelWidth => TileWidth * 20f;
-    public float PixelHeight => TileHeight * 20f;
     public bool BeingViewed => game.camerasList.Exists(c => c.room == this);
 
-    public static Vector2 StaticMiddleOfTile(IntVector2 t) => new Vector2(t.x * 20f + 10f, t.y * 20f + 10f);
     public Vector2 MiddleOfTile(int x, int y) => new Vector2(x * 20f + 10f, y * 20f + 10f);
     public Vector2 MiddleOfTile(IntVector2 t) => MiddleOfTile(t.x, t.y);
     public Vector2 MiddleOfTile(Vector2 pos) => MiddleOfTile(GetTilePosition(pos));
