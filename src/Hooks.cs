@@ -240,9 +240,9 @@ namespace BubbleWeavers
                         // Like trends towards zero
                         Relationship relationship = state.socialMemory.relationShips[r];
 
-                        // Decays by 0.01/2400 per update; a remainder at or below that step, or
-                        // any negative value, is zeroed in one go.
-                        if (relationship.tempLike > 0.01f / 2400f)
+                        // Decays toward zero by 0.01/2400 per update from either side; a remainder
+                        // at or below that step is zeroed in one go.
+                        if (Mathf.Abs(relationship.tempLike) > 0.01f / 2400f)
                         {
                             relationship.InfluenceTempLike(-Mathf.Sign(relationship.tempLike) * 0.01f / 2400f);
                         }
