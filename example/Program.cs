@@ -47,7 +47,6 @@ int spawnX = 6;
 foreach (string name in names)
 {
     var pos = new WorldCoordinate(abstractRoom.index, spawnX, 4, -1);
-    spawnX += 14;
     CreatureTemplate.Type critType = Fisobs.Creatures.Critob.TypeForWorldFileName(name)
         ?? (CreatureTemplate.Type.values.entries.Contains(name) ? new CreatureTemplate.Type(name) : null);
     if (critType != null && StaticWorld.GetCreatureTemplate(critType) != null)
@@ -64,7 +63,12 @@ foreach (string name in names)
             : new AbstractPhysicalObject(game.world, type, null, pos, game.GetNewID());
         abstractRoom.AddEntity(item);
     }
-    else Console.WriteLine($"Unknown creature or item: {name} (skipped)");
+    else
+    {
+        Console.WriteLine($"Unknown creature or item: {name} (skipped)");
+        continue;
+    }
+    spawnX += 14;
 }
 
 abstractRoom.RealizeRoom(game.world, game);
