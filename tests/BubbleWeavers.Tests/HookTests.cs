@@ -291,20 +291,12 @@ namespace BubbleWeavers.Tests
             finally { template.stowFoodInDen = true; }
         }
 
-        static Vulture SpawnVulture(Room room, int x, int y)
-        {
-            var ac = new AbstractCreature(room.world, StaticWorld.GetCreatureTemplate(CreatureTemplate.Type.KingVulture), null, new WorldCoordinate(room.abstractRoom.index, x, y, -1), room.game.GetNewID());
-            ac.realizedObject = ac.realizedCreature = new Vulture(ac, room.world);
-            room.abstractRoom.AddEntity(ac);
-            return (Vulture)ac.realizedCreature;
-        }
-
         [Fact]
         public void ATuskPopsAShieldOrABubbleItsTipReaches()
         {
             Random.InitState(5);
             var room = Host.NewRoom(false);
-            var vulture = SpawnVulture(room, 2, 12);
+            var vulture = Host.Spawn<Vulture>(room, CreatureTemplate.Type.KingVulture, 2, 12);
             var weaver = Shielded(room, 20, 12);
             var bubble = Bubble(room, 30, 5);
             Host.Run(room, 1);
@@ -327,13 +319,15 @@ namespace BubbleWeavers.Tests
         {
             Random.InitState(7);
             var room = Host.NewRoom(false);
-            var vulture = SpawnVulture(room, 5, 1);
+            var vulture = Host.Spawn<Vulture>(room, CreatureTemplate.Type.KingVulture, 5, 1);
             var beside = Host.Spawn<Weaver>(room, CreatureType.BubbleWeaver, 12, 1);
             var close = Host.Spawn<Weaver>(room, CreatureType.BubbleWeaver, 4, 1);
             Host.Run(room, 20);
-            var tusk = new KingTusks.Tusk(vulture) { shootDir = new Vector2(1f, 0f) };
+            // The king vulture shoots a tusk; it flies as the vulture updates.
+            var tusk = vulture.kingTusks.tusks[0];
+            tusk.Shoot(new Vector2(1f, 0f));
             tusk.chunkPoints[0, 0] = new Vector2(vulture.Head().pos.x, beside.Head.pos.y + 15f);
-            tusk.ShootUpdate(30f);
+            vulture.Update(true);
             // The dodger learns to fear the shooter.
             Assert.Equal(0.375f, beside.BWState.socialMemory.GetRelationship(vulture.abstractCreature.ID).tempFear, 3);
             Assert.Equal(0f, close.BWState.socialMemory.GetRelationship(vulture.abstractCreature.ID)?.tempFear ?? 0f);
