@@ -15,19 +15,16 @@ namespace Fisobs.Core
         public static void Register(params IContent[] content) => Critob.Register(content.OfType<Critob>());
     }
 
-    /// <summary>The icon drawn for a creature: an atlas element and its colour.</summary>
+    /// <summary>The icon drawn for a creature; its colour also marks the creature on the devtools map.</summary>
     public abstract class Icon
     {
-        public abstract string SpriteName(int data);
         public abstract Color SpriteColor(int data);
     }
 
     public sealed class SimpleIcon : Icon
     {
-        readonly string elementName;
         readonly Color color;
-        public SimpleIcon(string elementName, Color color) { this.elementName = elementName; this.color = color; }
-        public override string SpriteName(int data) => elementName;
+        public SimpleIcon(string elementName, Color color) { this.color = color; }
         public override Color SpriteColor(int data) => color;
     }
 }

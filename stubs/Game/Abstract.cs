@@ -110,7 +110,7 @@ public class AbstractPhysicalObject : AbstractWorldEntity
 
 public class AbstractConsumable : AbstractPhysicalObject
 {
-    public bool isConsumed, isFresh = true;
+    public bool isFresh = true;
     public int originRoom = -1, placedObjectIndex = -1;
     public AbstractConsumable(World world, AbstractObjectType type, PhysicalObject realizedObject, WorldCoordinate pos, EntityID ID, int originRoom, int placedObjectIndex, object consumableData)
         : base(world, type, realizedObject, pos, ID) { this.originRoom = originRoom; this.placedObjectIndex = placedObjectIndex; }
