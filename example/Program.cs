@@ -47,12 +47,10 @@ int spawnX = 6;
 foreach (string name in names)
 {
     var pos = new WorldCoordinate(abstractRoom.index, spawnX, 4, -1);
-    CreatureTemplate.Type critType = Fisobs.Creatures.Critob.TypeForWorldFileName(name)
-        ?? (CreatureTemplate.Type.values.entries.Contains(name) ? new CreatureTemplate.Type(name) : null);
-    if (critType != null && StaticWorld.GetCreatureTemplate(critType) != null)
+    AbstractCreature crit = AbstractCreature.FromWorldFileLine(game.world, name, pos, game.GetNewID());
+    if (crit != null)
     {
-        var crit = new AbstractCreature(game.world, StaticWorld.GetCreatureTemplate(critType), null, pos, game.GetNewID());
-        if (critType == CreatureTemplate.Type.Slugcat) game.session.Players.Add(crit);
+        if (crit.creatureTemplate.type == CreatureTemplate.Type.Slugcat) game.session.Players.Add(crit);
         abstractRoom.AddEntity(crit);
     }
     else if (AbstractPhysicalObject.AbstractObjectType.values.entries.Contains(name))
@@ -97,7 +95,8 @@ void Report(int tick)
         if (c == null || c is ImpactBubble) continue;
         string health = ac.state is HealthState hs ? hs.health.ToString("0.00") : (ac.state.dead ? "dead" : "alive");
         string line = $"{ac.creatureTemplate.type,-16} at {c.mainBodyChunk.pos} health {health}";
-        if (c is Weaver w) line += $" behaviour {w.AI?.behavior} shield {w.BWState.bubbleSize:0.000} bubbles to spit {w.bubbles_toSpit}";
+        if (c is Weaver w) line += $" behaviour {w.AI?.behavior} shield {w.BWState.bubbleSize:0.000} bubbles to spit {w.bubbles_toSpit}"
+            + (ac.spawnFlags.Count > 0 ? $" flags {string.Join(",", ac.spawnFlags)} (winter {w.BWState.Winterized}, voided {ac.IsVoided()}, meat {ac.state.meatLeft})" : "");
         Console.WriteLine(line);
     }
     foreach (var ac in abstractRoom.entitiesInDens.OfType<AbstractCreature>())

@@ -149,7 +149,21 @@ public class AbstractCreature : AbstractPhysicalObject
         state = critob != null ? critob.CreateState(this) : (creatureTemplate.type == CreatureTemplate.Type.Slugcat ? new PlayerState(this, 0) : new HealthState(this));
         if (creatureTemplate.AI)
             abstractAI = critob != null ? critob.CreateAbstractAI(this) : new AbstractCreatureAI(world, this);
-        setCustomFlags();
+    }
+
+    /// <summary>A creature from a world file's creature line, "name" or "name{Flag,Flag}": the name is a critob's world-file
+    /// alias or a creature type, and the flags fill spawnFlags before setCustomFlags runs. Null for a name that is neither.</summary>
+    public static AbstractCreature FromWorldFileLine(World world, string line, WorldCoordinate pos, EntityID ID)
+    {
+        int brace = line.IndexOf('{');
+        string name = brace < 0 ? line : line.Substring(0, brace);
+        var type = Fisobs.Creatures.Critob.TypeForWorldFileName(name) ?? (CreatureTemplate.Type.values.entries.Contains(name) ? new CreatureTemplate.Type(name) : null);
+        CreatureTemplate template = StaticWorld.GetCreatureTemplate(type);
+        if (template == null) return null;
+        var crit = new AbstractCreature(world, template, null, pos, ID);
+        if (brace > -1) crit.spawnFlags.AddRange(line.Substring(brace + 1).TrimEnd('}').Split(','));
+        crit.setCustomFlags();
+        return crit;
     }
 
     public bool IsVoided() => On.AbstractCreature.InvokeIsVoided(this, self => false);
@@ -186,11 +200,11 @@ public class AbstractCreature : AbstractPhysicalObject
         if (self.remainInDenCounter > 0 && self.InDen) self.remainInDenCounter -= t;
     });
 
-    /// <summary>Called when the creature reaches its den tile: carried items go in with it.</summary>
-    /// <summary>Called when the creature reaches a den: it goes in while it should stay there, or when it brings prey home.</summary>
+    /// <summary>Called when the creature reaches a den: it goes in while it should stay there, when its AI wants to stay
+    /// in the den until the cycle ends, or when it brings prey home.</summary>
     public void OpportunityToEnterDen(WorldCoordinate den) => On.AbstractCreature.InvokeOpportunityToEnterDen(this, den, (self, d) =>
     {
-        if (self.remainInDenCounter > -1 || self.stuckObjects.Exists(s => s is CreatureGripStick g && g.A == self && g.B is AbstractCreature))
+        if (self.remainInDenCounter > -1 || (self.abstractAI?.WantToStayInDenUntilEndOfCycle() ?? false) || self.stuckObjects.Exists(s => s is CreatureGripStick g && g.A == self && g.B is AbstractCreature))
             self.Room?.MoveEntityToDen(self);
     });
 

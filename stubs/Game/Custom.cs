@@ -49,12 +49,14 @@ namespace RWCustom
             from = Mathf.Lerp(from, to, lerp);
             return from < to ? Mathf.Min(from + tick, to) : Mathf.Max(from - tick, to);
         }
+        /// <summary>The base varied by up to maxVariation either way, kept within 0..1.</summary>
         public static float ClampedRandomVariation(float baseValue, float maxVariation, float clamp)
-            => Mathf.Clamp(baseValue + Mathf.Lerp(-maxVariation, maxVariation, UnityEngine.Random.value), 0f, clamp);
+            => Mathf.Clamp01(baseValue + Mathf.Lerp(-maxVariation, maxVariation, UnityEngine.Random.value));
+        /// <summary>The base varied by up to maxVariation either way, wrapped at 1.</summary>
         public static float WrappedRandomVariation(float baseValue, float maxVariation, float wrap)
         {
-            float v = baseValue + Mathf.Lerp(-maxVariation, maxVariation, UnityEngine.Random.value) + wrap;
-            return v - Mathf.Floor(v / wrap) * wrap;
+            float v = baseValue + Mathf.Lerp(-maxVariation, maxVariation, UnityEngine.Random.value);
+            return v - Mathf.Floor(v);
         }
         public static Vector2 RotateAroundOrigo(Vector2 v, float degAng)
         {

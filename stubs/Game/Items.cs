@@ -158,7 +158,8 @@ public class Player : AirBreatherCreature
     }
 
     public AnimationIndex animation = AnimationIndex.None;
-    public float airInLungs = 1f;
+    /// <summary>The player's air: the lungs it breathes with.</summary>
+    public float airInLungs { get => lungs; set => lungs = value; }
     public SlugcatStats slugcatStats;
     public SlugcatStats.Name SlugCatClass;
     public int saintStaggerCounter;
@@ -188,7 +189,6 @@ public class Player : AirBreatherCreature
     public override void Update(bool eu)
     {
         base.Update(eu);
-        airInLungs = lungs;
         animation = mainBodyChunk.submersion > 0.9f ? AnimationIndex.DeepSwim : (mainBodyChunk.submersion > 0.2f ? AnimationIndex.SurfaceSwim : AnimationIndex.None);
         if (saintStaggerCounter > 0) saintStaggerCounter--;
     }

@@ -54,42 +54,59 @@ public class BodyChunk
         float sub = submersion;
         vel.y -= o.gravity * (1f - sub * o.buoyancy);
         vel *= Mathf.Lerp(o.airFriction, o.waterFriction, sub);
-        pos += vel;
         lastContactPoint = contactPoint;
         contactPoint = new IntVector2(0, 0);
-        if (collideWithTerrain && o.room != null) CheckTerrain();
+        bool terrain = collideWithTerrain && o.room != null;
+        pos.x += vel.x;
+        if (terrain) CheckTerrain(0);
+        pos.y += vel.y;
+        if (terrain) CheckTerrain(1);
     }
 
-    /// <summary>Pushes the chunk out of solid tiles axis by axis, bouncing and rubbing as the owner says.</summary>
-    private void CheckTerrain()
+    /// <summary>After a move along one axis, pushes the chunk out of the solid tile it moved into. The owner's
+    /// TerrainImpact is told with the velocity that met the surface; then, unless the owner turned it already,
+    /// the velocity is turned back by the owner's bounce and the surface rubs the other axis. A chunk that
+    /// other objects pushed into the surface behind it is only pushed out.</summary>
+    private void CheckTerrain(int axis)
+    {
+        float v = axis == 0 ? vel.x : vel.y;
+        int dir = v > 0f ? 1 : -1;
+        if (v == 0f || !RestAgainst(axis, dir))
+        {
+            RestAgainst(axis, -dir);
+            return;
+        }
+        IntVector2 direction = axis == 0 ? new IntVector2(dir, 0) : new IntVector2(0, dir);
+        owner.TerrainImpact(index, direction, Mathf.Abs(v), lastContactPoint.x == 0 && lastContactPoint.y == 0);
+        float rub = Mathf.Clamp01(1f - owner.surfaceFriction);
+        if (axis == 0)
+        {
+            if (vel.x * dir > 0f) vel.x = -vel.x * owner.bounce;
+            vel.y *= rub;
+        }
+        else
+        {
+            if (vel.y * dir > 0f) vel.y = -vel.y * owner.bounce;
+            vel.x *= rub;
+        }
+    }
+
+    /// <summary>If the chunk's edge on that side of the axis is in a solid tile (or lands on a floor tile), moves the
+    /// chunk out to rest against the solid tile nearest its centre and marks the contact.</summary>
+    private bool RestAgainst(int axis, int side)
     {
         Room r = owner.room;
-        float b = owner.bounce, f = owner.surfaceFriction;
-        for (int axis = 0; axis < 2; axis++)
-        {
-            float v = axis == 0 ? vel.x : vel.y;
-            if (v == 0f) continue;
-            int dir = v > 0f ? 1 : -1;
-            Vector2 edge = pos + (axis == 0 ? new Vector2(dir * rad, 0f) : new Vector2(0f, dir * rad));
-            IntVector2 t = r.GetTilePosition(edge);
-            if (!r.GetTile(t).Solid && !(axis == 1 && dir < 0 && !goThroughFloors && r.GetTile(t).Terrain == Room.Tile.TerrainType.Floor && pos.y - rad < r.MiddleOfTile(t).y + 10f)) continue;
-            float speed = Mathf.Abs(v);
-            if (axis == 0)
-            {
-                pos.x = dir > 0 ? t.x * 20f - rad : (t.x + 1) * 20f + rad;
-                vel.x = -vel.x * b;
-                vel.y *= Mathf.Clamp01(1f - f);
-                contactPoint.x = dir;
-            }
-            else
-            {
-                pos.y = dir > 0 ? t.y * 20f - rad : (t.y + 1) * 20f + rad;
-                vel.y = -vel.y * b;
-                vel.x *= Mathf.Clamp01(1f - f);
-                contactPoint.y = dir;
-            }
-            owner.TerrainImpact(index, axis == 0 ? new IntVector2(dir, 0) : new IntVector2(0, dir), speed, lastContactPoint.x == 0 && lastContactPoint.y == 0);
-        }
+        IntVector2 at = r.GetTilePosition(pos);
+        float centre = axis == 0 ? pos.x : pos.y;
+        int i = Mathf.FloorToInt((centre + side * rad) / 20f);
+        Room.Tile Tile(int n) => axis == 0 ? r.GetTile(n, at.y) : r.GetTile(at.x, n);
+        bool floor = axis == 1 && side < 0 && !goThroughFloors && Tile(i).Terrain == Room.Tile.TerrainType.Floor && lastPos.y - rad >= (i + 1) * 20f;
+        if (!Tile(i).Solid && !floor) return false;
+        while (Tile(i - side).Solid && ((i - side) * 20f + 10f - centre) * side > 0f) i -= side;
+        float rest = side > 0 ? i * 20f - rad : (i + 1) * 20f + rad;
+        if (axis == 0) { pos.x = rest; contactPoint.x = side; }
+        else { pos.y = rest; contactPoint.y = side; }
+        return true;
     }
 }
 
@@ -253,6 +270,7 @@ public class Creature : PhysicalObject
             if (discontinued) return;
             discontinued = true;
             grabbed.grabbedBy.Remove(this);
+            grabber.room?.socialEventRecognizer.LetGo(grabber, grabbed);
             if (grabber.grasps[graspUsed] == this) grabber.grasps[graspUsed] = null;
             foreach (var s in grabber.abstractCreature.stuckObjects.ToArray())
                 if (s is AbstractPhysicalObject.CreatureGripStick g && g.B == grabbed.abstractPhysicalObject && g.grasp == graspUsed) g.Deactivate();
@@ -274,6 +292,7 @@ public class Creature : PhysicalObject
     {
         this.abstractCreature = abstractCreature;
         grasps = new Grasp[Math.Max(0, abstractCreature.creatureTemplate.grasps)];
+        collisionLayer = 1;
         dead = abstractCreature.state != null && abstractCreature.state.dead;
     }
 
@@ -331,6 +350,7 @@ public class Creature : PhysicalObject
     public bool Grab(PhysicalObject obj, int graspUsed, int chunkGrabbed, Grasp.Shareability shareability, float dominance, bool overrideEquallyDominant, bool pacifying)
     {
         if (graspUsed < 0 || graspUsed >= grasps.Length || obj == null) return false;
+        Creature robbed = null;
         foreach (var g in obj.grabbedBy.ToArray())
         {
             if (g.grabber == this) continue;
@@ -338,6 +358,7 @@ public class Creature : PhysicalObject
             {
                 if (g.dominance > dominance || g.dominance == dominance && !overrideEquallyDominant) return false;
                 g.grabber.GrabbedObjectSnatched(obj, this);
+                robbed = g.grabber;
                 g.Release();
             }
         }
@@ -345,6 +366,7 @@ public class Creature : PhysicalObject
         grasps[graspUsed] = new Grasp(this, obj, graspUsed, chunkGrabbed, shareability, dominance, pacifying);
         obj.grabbedBy.Add(grasps[graspUsed]);
         new AbstractPhysicalObject.CreatureGripStick(abstractCreature, obj.abstractPhysicalObject, graspUsed, true);
+        room?.socialEventRecognizer.TookHold(this, obj, robbed);
         return true;
     }
     public void ReleaseGrasp(int grasp) => grasps[grasp]?.Release();

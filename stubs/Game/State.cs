@@ -117,7 +117,8 @@ public interface IReactToSocialEvents
     void SocialEvent(SocialEventRecognizer.EventID ID, Creature subjectCrit, Creature objectCrit, PhysicalObject involvedItem);
 }
 
-/// <summary>Tells every creature in the room whose AI listens about an event between two creatures.</summary>
+/// <summary>Tells every creature in the room whose AI listens about an event between two creatures: the violence
+/// that Creature.Violence reports, and the item events it recognizes itself (offering, hand-over, theft).</summary>
 public class SocialEventRecognizer
 {
     public class EventID : ExtEnum<EventID>
@@ -132,7 +133,14 @@ public class SocialEventRecognizer
         public static readonly EventID ItemTransaction = new EventID("ItemTransaction", true);
         public static readonly EventID Theft = new EventID("Theft", true);
     }
+    /// <summary>How near, in pixels, an offering or a hand-over takes place, and for how many ticks a let-go item is just let go.</summary>
+    const float Near = 100f;
+    const int Moments = 40;
     public Room room;
+    /// <summary>Who let go of which item, and how many ticks ago.</summary>
+    readonly List<(Creature releaser, PhysicalObject item, int age)> letGo = new List<(Creature, PhysicalObject, int)>();
+    /// <summary>The offerings going on: player, item, creature offered to.</summary>
+    List<(Creature, PhysicalObject, Creature)> offerings = new List<(Creature, PhysicalObject, Creature)>();
     public SocialEventRecognizer(Room room) { this.room = room; }
 
     public void SocialEvent(EventID ID, Creature subjectCrit, Creature objectCrit, PhysicalObject involvedItem)
@@ -147,6 +155,51 @@ public class SocialEventRecognizer
     /// <summary>A creature hurt another (reported by Creature.Violence): lethal when the victim died of it.</summary>
     public void CreatureViolence(Creature attacker, Creature victim, bool lethal)
         => SocialEvent(lethal ? EventID.LethalAttack : EventID.NonLethalAttack, attacker, victim, null);
+
+    /// <summary>Each tick: a player holding an object near a conscious creature that sees it offers it to that creature,
+    /// told once while the offering lasts.</summary>
+    public void Update()
+    {
+        for (int i = letGo.Count - 1; i >= 0; i--)
+        {
+            if (letGo[i].age >= Moments) letGo.RemoveAt(i);
+            else letGo[i] = (letGo[i].releaser, letGo[i].item, letGo[i].age + 1);
+        }
+        var now = new List<(Creature, PhysicalObject, Creature)>();
+        var creatures = room.abstractRoom.creatures.ConvertAll(ac => ac.realizedCreature);
+        foreach (var player in creatures)
+        {
+            if (!(player is Player) || !player.Consious) continue;
+            foreach (var g in player.grasps)
+            {
+                if (g == null) continue;
+                foreach (var c in creatures)
+                {
+                    if (c == null || c == player || c == g.grabbed || !c.Consious || c.room != room || !RWCustom.Custom.DistLess(c.mainBodyChunk.pos, g.grabbedChunk.pos, Near) || !room.VisualContact(c.VisionPoint, g.grabbedChunk.pos)) continue;
+                    now.Add((player, g.grabbed, c));
+                    if (!offerings.Contains((player, g.grabbed, c))) SocialEvent(EventID.ItemOffering, player, c, g.grabbed);
+                }
+            }
+        }
+        offerings = now;
+    }
+
+    /// <summary>A creature let go of an object (reported by Creature.Grasp.Release).</summary>
+    public void LetGo(Creature releaser, PhysicalObject item) => letGo.Add((releaser, item, 0));
+
+    /// <summary>A creature took hold of an object (reported by Creature.Grab): taken out of another's grasp it is a theft;
+    /// let go of moments before by another creature near the taker, it was handed over.</summary>
+    public void TookHold(Creature taker, PhysicalObject item, Creature robbed)
+    {
+        if (robbed != null)
+        {
+            SocialEvent(EventID.Theft, taker, robbed, item);
+            return;
+        }
+        var from = letGo.FindLast(l => l.item == item && l.releaser != taker).releaser;
+        if (from != null && from.room == room && RWCustom.Custom.DistLess(from.mainBodyChunk.pos, taker.mainBodyChunk.pos, Near))
+            SocialEvent(EventID.ItemTransaction, from, taker, item);
+    }
 }
 
 public class Noise

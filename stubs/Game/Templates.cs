@@ -149,17 +149,19 @@ public class CreatureTemplate
 public static class StaticWorld
 {
     public static CreatureTemplate[] creatureTemplates = new CreatureTemplate[0];
+    /// <summary>The types that descend from LizardTemplate.</summary>
+    static readonly string[] LizardTypes = { "PinkLizard", "GreenLizard", "BlueLizard", "Salamander", "BlackLizard", "RedLizard", "SpitLizard", "EelLizard", "TrainLizard", "ZoopLizard" };
 
     /// <summary>Builds a plain template for every registered type that has none yet.</summary>
     public static void InitStaticWorld()
     {
-        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(MoreSlugcats.MoreSlugcatsEnums.CreatureTemplateType).TypeHandle);
         var list = new List<CreatureTemplate>();
         for (int i = 0; i < CreatureTemplate.Type.values.Count; i++)
         {
             var t = new CreatureTemplate.Type(CreatureTemplate.Type.values.entries[i]);
             CreatureTemplate existing = creatureTemplates.FirstOrDefault(c => c != null && c.type == t);
-            list.Add(existing ?? new CreatureTemplate(t, null, t.value) { AI = true, grasps = 1, meatPoints = 3 });
+            CreatureTemplate ancestor = LizardTypes.Contains(t.value) ? list[CreatureTemplate.Type.LizardTemplate.Index] : null;
+            list.Add(existing ?? new CreatureTemplate(t, ancestor, t.value) { AI = true, grasps = 1, meatPoints = 3 });
         }
         creatureTemplates = list.ToArray();
         foreach (var ct in creatureTemplates)
@@ -179,19 +181,22 @@ public static class StaticWorld
         return i > -1 && i < creatureTemplates.Length ? creatureTemplates[i] : null;
     }
 
-    /// <summary>Sets how a (and every template that descends from a) relates to b.</summary>
+    /// <summary>Sets how a (and every template that descends from a) relates to b and to every template that descends from b.</summary>
     public static void EstablishRelationship(CreatureTemplate.Type a, CreatureTemplate.Type b, CreatureTemplate.Relationship relationship)
     {
-        int bi = b == null ? -1 : b.Index;
-        if (a == null || bi < 0) return;
+        if (a == null || b == null) return;
         foreach (var t in creatureTemplates)
         {
-            if (t == null || bi >= t.relationships.Length) continue;
-            for (var anc = t; anc != null; anc = anc.ancestor)
-            {
-                if (anc.type == a) { t.relationships[bi] = relationship; break; }
-            }
+            if (t == null || !DescendsFrom(t, a)) continue;
+            for (int i = 0; i < creatureTemplates.Length && i < t.relationships.Length; i++)
+                if (creatureTemplates[i] != null && DescendsFrom(creatureTemplates[i], b)) t.relationships[i] = relationship;
         }
+    }
+
+    static bool DescendsFrom(CreatureTemplate t, CreatureTemplate.Type type)
+    {
+        for (var anc = t; anc != null; anc = anc.ancestor) if (anc.type == type) return true;
+        return false;
     }
 }
 

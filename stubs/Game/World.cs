@@ -4,6 +4,8 @@
 // noises, social events and sounds (recorded, not played). SharedPhysics traces rays and
 // projectiles against those tiles and chunks.
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using RWCustom;
 using UnityEngine;
 
@@ -14,6 +16,10 @@ public class RainWorld
 
     public RainWorld()
     {
+        // The game's own extensible enum values are all registered before any mod's.
+        foreach (var t in typeof(RainWorld).Assembly.GetTypes())
+            if (System.Array.Exists(t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly), f => typeof(ExtEnumBase).IsAssignableFrom(f.FieldType)))
+                RuntimeHelpers.RunClassConstructor(t.TypeHandle);
         foreach (string name in new[] { "Basic", "WaterNut", "JaggedSquare", "GravityDisruptor", "LightSource", "FlatLight", "Hologram" })
             Shaders[name] = new FShader(name);
         StaticWorld.InitStaticWorld();
@@ -291,8 +297,15 @@ public class Room
 
     public float FloatWaterLevel(float horizontalPos) => waterObject == null ? float.MinValue : waterObject.fWaterLevel;
     public bool PointSubmerged(Vector2 pos) => waterObject != null && (waterInverted ? pos.y > waterObject.fWaterLevel : pos.y < waterObject.fWaterLevel);
-    public float Darkness(Vector2 pos) => 0f;
-    public float LightSourceExposure(Vector2 pos) => 0f;
+    /// <summary>The darkness of the palette of the camera showing the room, 0 while none does.</summary>
+    public float Darkness(Vector2 pos) => game.camerasList.Find(c => c.room == this)?.currentPalette.darkness ?? 0f;
+    /// <summary>How much the room's lights reach the point: each light's alpha, fading to nothing at its radius.</summary>
+    public float LightSourceExposure(Vector2 pos)
+    {
+        float exposure = 0f;
+        foreach (var obj in updateList) if (obj is LightSource l && l.rad > 0f) exposure += l.alpha * Mathf.InverseLerp(l.rad, 0f, Vector2.Distance(pos, l.pos));
+        return Mathf.Clamp01(exposure);
+    }
     public void ScreenMovement(Vector2? pos, Vector2 bump, float shake) { }
 
     public IntVector2 ShorcutEntranceHoleDirection(IntVector2 pos)
@@ -347,7 +360,8 @@ public class Room
     public void PlaySound(SoundID soundId, Vector2 pos) => PlaySound(soundId, pos, 1f, 1f);
     public void PlaySound(SoundID soundId, Vector2 pos, float vol, float pitch) => playedSounds.Add(new ChunkSoundEmitter(soundId, null, vol, pitch));
 
-    /// <summary>One tick: every object updates; the deleted ones leave the room. A creature at a den tile gets its chance to enter.</summary>
+    /// <summary>One tick: every object updates; the deleted ones leave the room. A creature at a den tile gets its chance to enter.
+    /// Then the social-event recognizer looks for offerings.</summary>
     public void Update()
     {
         evenUpdate = !evenUpdate;
@@ -370,6 +384,7 @@ public class Room
             }
         }
         for (int i = updateList.Count - 1; i >= 0; i--) if (updateList[i].slatedForDeletetion) RemoveObject(updateList[i]);
+        socialEventRecognizer.Update();
         noises.Clear();
     }
 }

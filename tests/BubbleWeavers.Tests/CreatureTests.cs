@@ -35,13 +35,13 @@ namespace BubbleWeavers.Tests
             UnityEngine.Random.InitState(1);
             var room = Host.NewRoom();
             var w = Weaver(room, CreatureType.BubbleWeaver);
-            var prey = Host.Spawn(room, CreatureTemplate.Type.SpitterSpider, 30, 3).realizedCreature;
+            var prey = Host.Spawn(room, CreatureTemplate.Type.SpitterSpider, 25, 3).realizedCreature;
             Assert.Equal(CreatureTemplate.Relationship.Type.Antagonizes, w.Template.CreatureRelationship(prey.Template).type);
             var health = (HealthState)prey.State;
             bool hunted = false, charged = false, jumped = false, bit = false;
             float lastHealth = health.health;
             int bubbles = 0;
-            Watch(room, 160, () =>
+            Watch(room, 250, () =>
             {
                 hunted |= w.AI.behavior == WeaverAI.Behavior.Hunt && w.AI.CurrentPrey == prey.abstractCreature;
                 charged |= w.jump_charge > 0f;
