@@ -113,8 +113,8 @@ namespace BubbleWeavers
                     continue;
 
                 // Growth is scaled by submersion: a fully submerged weaver gains 0.0025 per frame,
-                // one at 0.75 gains about 0.0019.
-                weaver.BWState.bubbleSize += 0.0025f * weaver.Submersion;
+                // one at 0.75 gains about 0.0019, up to a full shield.
+                weaver.BWState.bubbleSize = Mathf.Min(1f, weaver.BWState.bubbleSize + 0.0025f * weaver.Submersion);
 
                 if (grs.grabbedBy.Count > 0 && grs.grabbedBy[0]?.grabbed != null)
                 {

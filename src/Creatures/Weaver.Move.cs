@@ -38,12 +38,9 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
         if (inputWithDiagonals.HasValue)
         {
             var input = inputWithDiagonals.Value;
-            // Jump aims along the stick, or straight ahead; throw spits one bubble ahead, which
-            // targeting the own head means.
+            // Jump aims along the stick, or straight ahead.
             if (input.jmp && lastInputWithDiagonals?.jmp != true && Footing && CanJump)
                 InitiateJump(FrontChunk.pos + (input.AnyDirectionalInput ? input.analogueDir.normalized : BodyDir) * 100f);
-            else if (input.thrw && lastInputWithDiagonals?.thrw != true && CanSpit && bubbles_toSpit < 1)
-                InitiateSpit(1, Head);
 
             if (!input.AnyDirectionalInput)
             {

@@ -1451,7 +1451,7 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
             }
             if (Jump_Attacking)
             {
-                if (Params.Jump_NeedsPreyVisualForAttacks && (!AI.PreyVisual(0) || AI.CurrentPrey.realizedObject.room == null || AI.CurrentPrey.realizedObject.room != room))
+                if (Params.Jump_NeedsPreyVisualForAttacks && (!AI.PreyVisual(0) || AI.CurrentPrey.realizedObject?.room == null || AI.CurrentPrey.realizedObject.room != room))
                 {
                     return false;
                 }

@@ -2152,6 +2152,7 @@ namespace BubbleWeavers.Creatures
                 SOC = valueOfItem * 0.1f * Mathf.Lerp(1f, 0.5f, SOC);
                 if (offereeIsMe)
                 {
+                    FocusGift = item.abstractPhysicalObject;
                     Custom.Log(new string[]
                     {
                         $"{creature.creatureTemplate.type} {creature.ID} has accepted a gift from {gifter.representedCreature.creatureTemplate.type} {gifter.representedCreature.ID}!" + $" | Type: {item.abstractPhysicalObject.type}; worth: {valueOfItem}"

@@ -323,6 +323,7 @@ public class ImpactBubble : Creature
                 foreach (BodyChunk bodyChunk in physicalObject.bodyChunks)
                 {
                     if (Custom.DistLess(Bubble.pos, bodyChunk.pos, bodyChunk.rad + Bubble.rad)) Collide(physicalObject, Bubble.index, bodyChunk.index);
+                    if (slatedForDeletetion) return;
 
                     if (grasps[graspUsed]?.grabbed != null) break;
                 }

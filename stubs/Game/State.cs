@@ -135,7 +135,7 @@ public class SocialEventRecognizer
     }
     /// <summary>How near, in pixels, an offering or a hand-over takes place, and for how many ticks a let-go item is just let go.</summary>
     const float Near = 100f;
-    const int Moments = 40;
+    const int Moments = 100;
     public Room room;
     /// <summary>Who let go of which item, and how many ticks ago.</summary>
     readonly List<(Creature releaser, PhysicalObject item, int age)> letGo = new List<(Creature, PhysicalObject, int)>();

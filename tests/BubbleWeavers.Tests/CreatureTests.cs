@@ -10,18 +10,6 @@ namespace BubbleWeavers.Tests
 {
     public class CreatureTests
     {
-        /// <summary>Runs the room as Host.Run does, calling back after each tick (Host.Run(room, 1) would
-        /// hand every object to the camera again, which resets its graphics each tick).</summary>
-        internal static void Watch(Room room, int ticks, Action each)
-        {
-            for (int i = 0; i < ticks; i++)
-            {
-                room.game.Update();
-                room.game.cameras[0].DrawUpdate(0.5f, 1f);
-                each();
-            }
-        }
-
         static Weaver Weaver(Room room, CreatureTemplate.Type type, float shield = 1f)
         {
             var w = Host.Spawn<Weaver>(room, type, 10, 5);
@@ -41,7 +29,7 @@ namespace BubbleWeavers.Tests
             bool hunted = false, charged = false, jumped = false, bit = false;
             float lastHealth = health.health;
             int bubbles = 0;
-            Watch(room, 250, () =>
+            Host.Run(room, 250, () =>
             {
                 hunted |= w.AI.behavior == WeaverAI.Behavior.Hunt && w.AI.CurrentPrey == prey.abstractCreature;
                 charged |= w.jump_charge > 0f;
@@ -63,6 +51,21 @@ namespace BubbleWeavers.Tests
         }
 
         [Fact]
+        public void AJumpChargedAtPreyThatGoesIntoADenIsDropped()
+        {
+            UnityEngine.Random.InitState(1);
+            var room = Host.NewRoom();
+            var w = Weaver(room, CreatureType.BubbleWeaver);
+            var prey = Host.Spawn(room, CreatureTemplate.Type.SpitterSpider, 25, 3);
+            for (int i = 0; i < 250 && !(w.jump_charge > 0f && w.Jump_Attacking); i++) Host.Run(room, 1);
+            Assert.Same(prey, w.AI.CurrentPrey);
+            // Between two of the weaver's ticks the prey goes into a den, while it still counts as seen.
+            room.abstractRoom.MoveEntityToDen(prey);
+            Host.Run(room, 1);
+            Assert.Equal(0f, w.jump_charge);
+        }
+
+        [Fact]
         public void SapphiricWeaverSpitsTwoMoreAtPreyItOnlyEatsWhereABubbleWeaverDoesNot()
         {
             foreach (var type in new[] { CreatureType.SapphiricWeaver, CreatureType.BubbleWeaver })
@@ -72,7 +75,7 @@ namespace BubbleWeavers.Tests
                 var w = Weaver(room, type);
                 var slugcat = Host.Spawn<Player>(room, CreatureTemplate.Type.Slugcat, 30, 3);
                 int volley = 0, asked = 0, bubbles = 0;
-                Watch(room, 20, () =>
+                Host.Run(room, 20, () =>
                 {
                     if (volley == 0 && w.bubbles_toSpit > 0)
                     {
@@ -84,6 +87,8 @@ namespace BubbleWeavers.Tests
                     bubbles = room.updateList.OfType<ImpactBubble>().Count(b => b.creator == w.Head && b.bblState.sapphiric == w.SapphiricWeaver);
                 });
                 Assert.Equal(CreatureTemplate.Relationship.Type.Eats, w.AI.ObjectRelationship(slugcat.abstractCreature).type);
+                // In the dark room only the Sapphiric glows.
+                Assert.Equal(type == CreatureType.SapphiricWeaver, room.updateList.Exists(o => o is LightSource l && l.tiedToObject == w));
                 if (type == CreatureType.SapphiricWeaver)
                 {
                     Assert.Equal(asked + 2, volley);
@@ -105,7 +110,7 @@ namespace BubbleWeavers.Tests
                 Assert.Equal(CreatureTemplate.Relationship.Type.Afraid, w.Template.CreatureRelationship(lizard.Template).type);
                 float before = Vector2.Distance(w.Bubble.pos, lizard.mainBodyChunk.pos);
                 bool fled = false, dodged = false;
-                Watch(room, 25, () =>
+                Host.Run(room, 25, () =>
                 {
                     fled |= w.AI.behavior == WeaverAI.Behavior.Flee && w.AI.CurrentThreat == lizard.abstractCreature;
                     dodged |= w.jump_dodging && w.AI.behavior == WeaverAI.Behavior.Flee;
@@ -123,7 +128,7 @@ namespace BubbleWeavers.Tests
                 UnityEngine.Random.InitState(1);
                 var room = Host.NewRoom(water);
                 var w = Weaver(room, CreatureType.BubbleWeaver, 0f);
-                Watch(room, 60, () => { });
+                Host.Run(room, 60);
                 Assert.Equal(water, w.BWState.bubbleSize > 0f);
             }
         }
@@ -138,16 +143,41 @@ namespace BubbleWeavers.Tests
             w.shield_Inflate = 1f;
             w.BWState.bubbleSize = cost;
             w.InitiateSpit(1, w.Head);
-            Watch(room, 1, () => { });
+            Host.Run(room, 1);
             Assert.Equal(0, w.bubbles_toSpit);
             Assert.Equal(w.Params.Bubbles_InterruptCooldown, w.bubble_cooldown);
 
-            Watch(room, 20, () => { });
+            Host.Run(room, 20);
             w.BWState.bubbleSize = cost * 2f;
             w.InitiateSpit(1, w.Head);
-            Watch(room, 30, () => { });
+            Host.Run(room, 30);
             Assert.Single(room.updateList.OfType<ImpactBubble>());
             Assert.True(w.shield_Amount < cost * 2f);
+        }
+
+        [Fact]
+        public void AWeaverEscapesTheComingRainIntoItsDen()
+        {
+            UnityEngine.Random.InitState(1);
+            var room = Host.NewRoom();
+            var w = Host.Spawn<Weaver>(room, CreatureType.BubbleWeaver, 5, 1);
+            room.world.rainCycle.timer = room.world.rainCycle.cycleLength - 200;
+            Host.Run(room, 100);
+            Assert.Equal(WeaverAI.Behavior.EscapeRain, w.AI.behavior);
+            Assert.True(w.abstractCreature.InDen);
+        }
+
+        [Fact]
+        public void AWeaverUnderPlayerControlSpitsNothingOnTheThrowInput()
+        {
+            UnityEngine.Random.InitState(1);
+            var room = Host.NewRoom(water: false);
+            var w = Weaver(room, CreatureType.BubbleWeaver);
+            w.shield_Inflate = 1f;
+            w.inputWithDiagonals = new Player.InputPackage { thrw = true };
+            Host.Run(room, 30);
+            Assert.Equal(0, w.bubbles_toSpit);
+            Assert.Empty(room.updateList.OfType<ImpactBubble>());
         }
 
         [Fact]
@@ -156,7 +186,7 @@ namespace BubbleWeavers.Tests
             UnityEngine.Random.InitState(1);
             var room = Host.NewRoom();
             var w = Weaver(room, CreatureType.BubbleWeaver);
-            Watch(room, 25, () => { });
+            Host.Run(room, 25);
             WeaverState state = w.BWState;
             w.Violence(null, null, w.Head, null, Creature.DamageType.Blunt, 0.2f, 0f);
             Assert.True(w.shield_Active && w.shield_Amount < 1f);
@@ -166,7 +196,7 @@ namespace BubbleWeavers.Tests
             Assert.False(w.shield_Active);
             Assert.Equal(1f, state.health);
             Assert.Equal(w.Params.Shield_BaseCooldown, w.shield_Cooldown);
-            Watch(room, 100, () => { });
+            Host.Run(room, 100);
             Assert.Equal(0f, w.shield_Amount);
 
             // With no shield the body takes the hit.

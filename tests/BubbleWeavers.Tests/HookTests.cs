@@ -110,6 +110,11 @@ namespace BubbleWeavers.Tests
             Assert.Equal(-40 * 0.0005f, rel.tempFear, 5);
             Assert.Null(near.BWState.socialMemory.GetRelationship(grass.abstractPhysicalObject.ID));
             Assert.Null(far.BWState.socialMemory.GetRelationship(player.abstractCreature.ID));
+
+            // It fills the shield up to full, no further.
+            near.BWState.bubbleSize = 0.99f;
+            Host.Run(near.room, 10);
+            Assert.Equal(1f, near.BWState.bubbleSize);
         }
 
         [Fact]
@@ -160,19 +165,15 @@ namespace BubbleWeavers.Tests
             Assert.Equal(1, spearmaster.FoodInStomach);
         }
 
-        static AbstractCreature Abstract(Room room, CreatureTemplate.Type type, params string[] flags)
-        {
-            var ac = new AbstractCreature(room.world, StaticWorld.GetCreatureTemplate(type), null, new WorldCoordinate(room.abstractRoom.index, 5, 12, -1), room.game.GetNewID());
-            ac.spawnFlags.AddRange(flags);
-            ac.setCustomFlags();
-            return ac;
-        }
+        /// <summary>A creature spawned from a world file's creature line, flags and all.</summary>
+        static AbstractCreature Abstract(Room room, string line)
+            => AbstractCreature.FromWorldFileLine(room.world, line, new WorldCoordinate(room.abstractRoom.index, 5, 12, -1), room.game.GetNewID());
 
         [Fact]
         public void VoidedAndWinterizedWeaversGetTheirBreedChanges()
         {
             var room = Host.NewRoom(false);
-            var voided = Abstract(room, CreatureType.SapphiricWeaver, "Voidsea");
+            var voided = Abstract(room, "sapphiricweaver{Voidsea}");
             var vs = (WeaverState)voided.state;
             var plain = new Fisobs.BWBreedParams(CreatureType.SapphiricWeaver);
             Assert.True(voided.IsVoided());
@@ -181,7 +182,7 @@ namespace BubbleWeavers.Tests
             Assert.Equal(-1f, vs.Params.Health_MinHPNeededForRegen);
             Assert.Equal(plain.Health_RegenTime * 2f, vs.Params.Health_RegenTime);
 
-            var winter = Abstract(room, CreatureType.BubbleWeaver, "Winter");
+            var winter = Abstract(room, "bubbleweaver{Winter}");
             var ws = (WeaverState)winter.state;
             plain = new Fisobs.BWBreedParams(CreatureType.BubbleWeaver);
             Assert.False(ws.Voided);
@@ -191,14 +192,14 @@ namespace BubbleWeavers.Tests
             Assert.Equal(plain.Health_RegenTime * 1.25f, ws.Params.Health_RegenTime);
 
             // Another voided creature is left as the game has it, and a weaver without flags keeps its breed.
-            Assert.False(Abstract(room, CreatureTemplate.Type.PinkLizard, "Voidsea").IsVoided());
-            var none = (WeaverState)Abstract(room, CreatureType.BubbleWeaver).state;
+            Assert.False(Abstract(room, "PinkLizard{Voidsea}").IsVoided());
+            var none = (WeaverState)Abstract(room, "bubbleweaver").state;
             Assert.Equal(plain.Health_RegenTime, none.Params.Health_RegenTime);
             Assert.Equal(none.creature.creatureTemplate.meatPoints, none.meatLeft);
         }
 
         /// <summary>A weaver in a room nobody has realized, with half its health and strong feelings for one creature.</summary>
-        static (Room, WeaverState, SocialMemory.Relationship) AbstractWeaver(float tempLike)
+        internal static (Room, WeaverState, SocialMemory.Relationship) AbstractWeaver(float tempLike)
         {
             var room = Host.NewRoom(false);
             AbstractRoom away = room.world.AddRoom("AWAY", new[] { "#####", "#...#", "#####" });
@@ -214,22 +215,15 @@ namespace BubbleWeavers.Tests
         }
 
         [Fact]
-        public void AnAbstractWeaverRegainsHealthAndItsTemporaryLikeFades()
+        public void AnAbstractWeaverRegainsHealthAndItsTemporaryDislikeAndFearFade()
         {
-            var (room, state, rel) = AbstractWeaver(0.5f);
+            var (room, state, rel) = AbstractWeaver(-0.5f);
             Host.Run(room, 100);
             Assert.Null(state.creature.realizedCreature);
             Assert.Equal(0.5f + 100f / state.Params.Health_RegenTime, state.health, 4);
-            Assert.Equal(0.5f - 100f * 0.01f / 2400f, rel.tempLike, 5);
-            Assert.Equal(0.5f * Mathf.Pow(0.95f, 100), rel.tempFear, 4);
-        }
-
-        [Fact]
-        public void AnAbstractWeaversTemporaryDislikeFadesAsSlowlyAsItsLike()
-        {
-            var (room, _, rel) = AbstractWeaver(-0.5f);
-            Host.Run(room, 100);
+            // A step a tick, from either side.
             Assert.Equal(-0.5f + 100f * 0.01f / 2400f, rel.tempLike, 5);
+            Assert.Equal(0.5f * Mathf.Pow(0.95f, 100), rel.tempFear, 4);
         }
 
         /// <summary>A weaver in its den entrance holding an item it tracks, given by the player as a gift.</summary>

@@ -67,8 +67,8 @@ namespace BubbleWeavers.Tests
         public static AbstractPhysicalObject SpawnItem(Room room, AbstractPhysicalObject.AbstractObjectType type, int x, int y)
             => SpawnItem(room, new AbstractPhysicalObject(room.world, type, null, new WorldCoordinate(room.abstractRoom.index, x, y, -1), room.game.GetNewID()));
 
-        /// <summary>Runs the game (and draws every graphics module) for the given ticks.</summary>
-        public static void Run(Room room, int ticks)
+        /// <summary>Runs the game (and draws every graphics module) for the given ticks, calling back after each.</summary>
+        public static void Run(Room room, int ticks, System.Action each = null)
         {
             var cam = room.game.cameras[0];
             foreach (var po in room.updateList.OfType<PhysicalObject>().ToArray()) cam.NewObjectInRoom(po);
@@ -76,6 +76,7 @@ namespace BubbleWeavers.Tests
             {
                 room.game.Update();
                 cam.DrawUpdate(0.5f, 1f);
+                each?.Invoke();
             }
         }
     }

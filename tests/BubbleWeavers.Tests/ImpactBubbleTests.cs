@@ -8,25 +8,20 @@ namespace BubbleWeavers.Tests
 {
     public class ImpactBubbleTests
     {
-        /// <summary>Makes a bubble as Weaver.SpitBubble does (with no weaver behind it): a new abstract
-        /// creature of the Impact Bubble type, its state set, the bubble made and added to the room.</summary>
+        /// <summary>An Impact Bubble with its state set, made by its critob as the room takes it in.</summary>
         static ImpactBubble Bubble(Room room, int x, int y, float rad, int lifetime = 0, bool floats = true, bool damaging = false, bool sapphiric = false)
         {
-            Vector2 pos = room.MiddleOfTile(x, y);
-            var ac = new AbstractCreature(room.world, StaticWorld.GetCreatureTemplate(CreatureType.ImpactBubble), null, room.GetWorldCoordinate(pos), room.game.GetNewID());
+            var ac = new AbstractCreature(room.world, StaticWorld.GetCreatureTemplate(CreatureType.ImpactBubble), null, new WorldCoordinate(room.abstractRoom.index, x, y, -1), room.game.GetNewID());
             var state = (ImpactBubbleState)ac.state;
-            state.MaxRadius = rad;
+            state.MaxRadius = state.radius = rad;
             state.floats = floats;
             state.damaging = damaging;
             state.sapphiric = sapphiric;
-            var bubble = new ImpactBubble(ac, pos, Vector2.zero, null, lifetime);
-            ac.realizedObject = bubble;
-            bubble.Bubble.rad = rad;
-            room.AddObject(bubble);
+            room.abstractRoom.AddEntity(ac);
+            var bubble = (ImpactBubble)ac.realizedCreature;
+            bubble.lifeTime = lifetime;
             return bubble;
         }
-
-        static void Run(Room room, int ticks) => CreatureTests.Watch(room, ticks, () => { });
 
         [Fact]
         public void AFloatingBubbleRisesInAirWhereAPlainOneSinks()
@@ -36,7 +31,7 @@ namespace BubbleWeavers.Tests
             var floating = Bubble(room, 10, 14, 16f);
             var plain = Bubble(room, 30, 14, 16f, floats: false);
             float start = floating.Bubble.pos.y;
-            Run(room, 20);
+            Host.Run(room, 20);
             Assert.True(floating.Bubble.pos.y > start + 20f);
             Assert.True(plain.Bubble.pos.y < start);
         }
@@ -49,7 +44,7 @@ namespace BubbleWeavers.Tests
             var wet = Bubble(room, 10, 5, 16f);
             var dry = Bubble(room, 30, 15, 16f, floats: false);
             wet.Bubble.rad = dry.Bubble.rad = 3f;
-            Run(room, 40);
+            Host.Run(room, 40);
             Assert.Equal(1f, wet.Submersion);
             Assert.True(wet.Bubble.rad > 3f);
             Assert.Equal(3f, dry.Bubble.rad);
@@ -64,18 +59,20 @@ namespace BubbleWeavers.Tests
                 var room = Host.NewRoom();
                 var bubble = Bubble(room, 20, 5, 16f, damaging: damaging);
                 var rock = Host.SpawnItem(room, AbstractPhysicalObject.AbstractObjectType.Rock, 20, 5).realizedObject;
-                var slugcat = damaging ? null : Host.Spawn<Player>(room, CreatureTemplate.Type.Slugcat, 20, 5);
-                Run(room, 3);
+                var slugcat = Host.Spawn<Player>(room, CreatureTemplate.Type.Slugcat, 20, 5);
+                Host.Run(room, 3);
                 if (damaging)
                 {
                     Assert.Empty(rock.grabbedBy);
                     Assert.DoesNotContain(bubble, room.updateList);
+                    // It pops once, on the first chunk it meets.
+                    Assert.Single(room.playedSounds, s => s.sound == SoundID.Water_Nut_Swell);
                     continue;
                 }
                 Assert.Contains(bubble.grasps, g => g?.grabbed == rock);
                 Assert.DoesNotContain(bubble.grasps, g => g?.grabbed == slugcat);
                 bubble.Bubble.vel = new Vector2(3f, 0f);
-                Run(room, 10);
+                Host.Run(room, 10);
                 Assert.True(Vector2.Distance(rock.firstChunk.pos, bubble.Bubble.pos) < bubble.Bubble.rad);
                 Assert.True(bubble.Bubble.pos.x > room.MiddleOfTile(20, 5).x + 10f);
             }
@@ -91,7 +88,7 @@ namespace BubbleWeavers.Tests
                 var bubble = Bubble(room, 20, 5, 16f, lifetime: 3, sapphiric: sapphiric);
                 var near = Host.Spawn(room, CreatureTemplate.Type.SpitterSpider, 22, 5).realizedCreature;
                 var far = Host.Spawn(room, CreatureTemplate.Type.SpitterSpider, 30, 5).realizedCreature;
-                Run(room, 5);
+                Host.Run(room, 5);
                 Assert.DoesNotContain(bubble, room.updateList);
                 Assert.True(near.stun > 0);
                 Assert.Equal(sapphiric, ((HealthState)near.State).health < 1f);

@@ -21,21 +21,26 @@ namespace BubbleWeavers.Tests
         }
 
         [Fact]
-        public void GiftOfferedAndAcceptedRaisesLikeOnce()
+        public void GiftHeldOutAndLetGoForTheWeaverRaisesLikeOnceAndBecomesItsFocus()
         {
-            var (room, weaver, player) = WeaverAndPlayer(1);
-            var egg = Host.SpawnItem(room, ObjType.NeedleEgg, 23, 10).realizedObject;
-            Host.Run(room, 5);
+            UnityEngine.Random.InitState(1);
+            var room = Host.NewRoom(false);
+            var weaver = Host.Spawn<Weaver>(room, CreatureType.BubbleWeaver, 20, 1);
+            var player = Host.Spawn<Player>(room, CreatureTemplate.Type.Slugcat, 24, 1);
+            var egg = Host.SpawnItem(room, ObjType.NeedleEgg, 24, 1).realizedObject;
             var id = player.abstractCreature.ID;
-
-            room.socialEventRecognizer.SocialEvent(EventID.ItemOffering, player, weaver, egg);
+            weaver.SocialMemory.GetOrInitiateRelationship(id).like = 0.5f;
+            player.Grab(egg, 0, 0, Creature.Grasp.Shareability.CanNotShare, 0.5f, false, false);
+            Host.Run(room, 1);
             Assert.True(weaver.BWState.GetGiftMemory(egg.abstractPhysicalObject.ID).forMe);
-            Assert.Equal(0f, weaver.SocialMemory.GetLike(id));
             Assert.True(weaver.SocialMemory.GetTempLike(id) > 0f);
 
-            room.socialEventRecognizer.SocialEvent(EventID.ItemTransaction, player, weaver, egg);
+            // The player lets go once the weaver comes for the egg, and the weaver takes it.
+            Host.Run(room, 150, () => { if (player.grasps[0] != null && Custom.DistLess(weaver.Head.pos, egg.firstChunk.pos, 40f)) player.ReleaseGrasp(0); });
+            Assert.Same(egg, weaver.Grip?.grabbed);
+            Assert.Same(egg.abstractPhysicalObject, weaver.AI.FocusGift);
             float like = weaver.SocialMemory.GetLike(id);
-            Assert.True(like > 0f);
+            Assert.True(like > 0.5f);
             // Judged once: the memory is cleared, and a second hand-over changes nothing.
             Assert.Null(weaver.BWState.GetGiftMemory(egg.abstractPhysicalObject.ID).forMe);
             room.socialEventRecognizer.SocialEvent(EventID.ItemTransaction, player, weaver, egg);
@@ -100,9 +105,7 @@ namespace BubbleWeavers.Tests
             Host.Run(room, 5);
             Assert.Same(egg.abstractPhysicalObject, weaver.AI.itemFoodTracker.GetTrackedFood(0).representedItem);
             room.InGameNoise(new Noise.InGameNoise(weaver.mainBodyChunk.pos + new Vector2(60f, 0f), 9000f, null, 1f));
-            weaver.AI.noiseReactionDelay = 0;
             room.InGameNoise(new Noise.InGameNoise(new Vector2(-200f, weaver.mainBodyChunk.pos.y), 3000f, null, 1f));
-            weaver.AI.noiseReactionDelay = 0;
             room.InGameNoise(new Noise.InGameNoise(new Vector2(-200f, weaver.mainBodyChunk.pos.y), 9000f, egg, 1f));
             Assert.False(weaver.jump_ing);
         }

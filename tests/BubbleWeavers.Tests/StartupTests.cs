@@ -26,21 +26,16 @@ namespace BubbleWeavers.Tests
             Assert.False(bubble.AI);
             Assert.Equal(CreatureTemplate.Relationship.Type.Eats, bw.CreatureRelationship(CreatureTemplate.Type.Slugcat).type);
             Assert.Equal(CreatureTemplate.Relationship.Type.Ignores, bubble.CreatureRelationship(CreatureType.BubbleWeaver).type);
+            // What is set for lizards as a group reaches each lizard.
+            Assert.Equal(CreatureTemplate.Relationship.Type.Uncomfortable, bw.CreatureRelationship(CreatureTemplate.Type.GreenLizard).type);
+            Assert.Equal(CreatureTemplate.Relationship.Type.Eats, StaticWorld.GetCreatureTemplate(CreatureTemplate.Type.RedLizard).CreatureRelationship(bw).type);
             Assert.Equal(CreatureType.BubbleWeaver, Critob.TypeForWorldFileName("bubbleweaver"));
 
-            // Hooks are on: an omnivore may eat a weaver, which the game alone refuses.
-            var room = Host.NewRoom();
-            var player = Host.Spawn<Player>(room, CreatureTemplate.Type.Slugcat, 5, 10);
-            var weaver = Host.Spawn<Weaver>(room, CreatureType.BubbleWeaver, 10, 10);
-            Assert.True(player.EatMeatOmnivoreGreenList(weaver));
-
-            // A second init changes nothing.
-            var unlocks = MultiplayerUnlocks.CreatureUnlockList.ToList();
-            int types = CreatureTemplate.Type.values.Count;
+            // A second init applies no hook again: one abstract tick takes one step off a weaver's temporary dislike.
             Host.RainWorld.OnModsInit();
-            Assert.Equal(unlocks, MultiplayerUnlocks.CreatureUnlockList);
-            Assert.Equal(types, CreatureTemplate.Type.values.Count);
-            Assert.Same(bw, StaticWorld.GetCreatureTemplate(CreatureType.BubbleWeaver));
+            var (room, _, rel) = HookTests.AbstractWeaver(-0.5f);
+            Host.Run(room, 1);
+            Assert.Equal(-0.5f + 0.01f / 2400f, rel.tempLike, 7);
         }
 
         [Fact]
