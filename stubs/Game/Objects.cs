@@ -281,7 +281,6 @@ public class Creature : PhysicalObject
     public Grasp[] grasps;
     public int stun, blind, shortcutDelay, killTagCounter;
     public bool dead;
-    public float deathConvulsions;
     public AbstractCreature killTag;
     public IntVector2? enteringShortCut;
     public WorldCoordinate? NPCTransportationDestination;
