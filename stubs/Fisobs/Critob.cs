@@ -25,7 +25,6 @@ namespace Fisobs.Creatures
         public float LoadedPerformanceCost { get; set; }
         public SandboxPerformanceCost SandboxPerformanceCost { get; set; }
         public ShelterDanger ShelterDanger { get; set; }
-        public IReadOnlyList<SandboxUnlock> SandboxUnlocks => unlocks;
 
         protected void RegisterUnlock(KillScore killScore, MultiplayerUnlocks.SandboxUnlockID type) => unlocks.Add(new SandboxUnlock(type, killScore));
 

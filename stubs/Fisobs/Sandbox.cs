@@ -5,15 +5,13 @@ namespace Fisobs.Sandbox
     public struct KillScore
     {
         public int Value;
-        public bool IsConfigurable;
         /// <summary>A kill score that starts at value and that the player may change in sandbox.</summary>
-        public static KillScore Configurable(int value) => new KillScore { Value = value, IsConfigurable = true };
+        public static KillScore Configurable(int value) => new KillScore { Value = value };
     }
 
     public struct SandboxPerformanceCost
     {
-        public float Linear, Exponential;
-        public SandboxPerformanceCost(float linear, float exponential) { Linear = linear; Exponential = exponential; }
+        public SandboxPerformanceCost(float linear, float exponential) { }
     }
 
     /// <summary>An unlock registered by a critob; it joins MultiplayerUnlocks.CreatureUnlockList when the critob is registered.</summary>

@@ -6,8 +6,7 @@ using UnityEngine;
 
 public class FShader
 {
-    public readonly string name;
-    public FShader(string name) { this.name = name; }
+    public FShader(string name) { }
 }
 
 public class FNode
@@ -73,18 +72,14 @@ public class TriangleMesh : FSprite
         public Triangle(int a, int b, int c) { this.a = a; this.b = b; this.c = c; }
     }
 
-    public Triangle[] triangles;
     public Vector2[] vertices;
-    public Color[] verticeColors;
 
-    /// <summary>One vertex for each index the triangles name; colours per vertex only with customColor.</summary>
+    /// <summary>One vertex for each index the triangles name.</summary>
     public TriangleMesh(string elementName, Triangle[] tris, bool customColor, bool atlasedImage = false) : base(elementName)
     {
-        triangles = tris;
         int count = 0;
         foreach (Triangle t in tris) count = System.Math.Max(count, System.Math.Max(t.a, System.Math.Max(t.b, t.c)) + 1);
         vertices = new Vector2[count];
-        if (customColor) verticeColors = new Color[count];
     }
 
     public void MoveVertice(int ind, Vector2 pos) { vertices[ind] = pos; }

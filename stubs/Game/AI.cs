@@ -164,9 +164,7 @@ public class Tracker : AIModule
 {
     public abstract class CreatureRepresentation
     {
-        public Tracker parent;
         public AbstractCreature representedCreature;
-        public float priority;
         public RelationshipTracker.DynamicRelationship dynamicRelationship;
         public bool VisualContact, deleteMeNextFrame;
         public int TicksSinceSeen, age;
@@ -174,7 +172,7 @@ public class Tracker : AIModule
 
         protected CreatureRepresentation(Tracker parent, AbstractCreature representedCreature, float priority)
         {
-            this.parent = parent; this.representedCreature = representedCreature; this.priority = priority;
+            this.representedCreature = representedCreature;
             lastSeenCoord = representedCreature.pos;
         }
 
@@ -209,25 +207,19 @@ public class Tracker : AIModule
 
     public class ElaborateCreatureRepresentation : CreatureRepresentation
     {
-        public int numberOfGhosts;
         public ElaborateCreatureRepresentation(Tracker parent, AbstractCreature representedCreature, float priority, int numberOfGhosts)
-            : base(parent, representedCreature, priority) { this.numberOfGhosts = numberOfGhosts; }
+            : base(parent, representedCreature, priority) { }
     }
 
     public List<CreatureRepresentation> creatures = new List<CreatureRepresentation>();
-    public int seeAroundCorners, maxTrackedCreatures, framesToRememberCreatures;
-    public float ghostSpeed;
+    public int maxTrackedCreatures, framesToRememberCreatures;
 
     /// <param name="framesToRememberCreatures">Ticks unseen before a creature is forgotten; -1 never forgets.</param>
     public Tracker(ArtificialIntelligence AI, int seeAroundCorners, int maxTrackedCreatures, int framesToRememberCreatures, float ghostSpeed, int ghostPlacementSpacing, int ghostLookAhead, int ghostsPerCreature) : base(AI)
     {
-        this.seeAroundCorners = seeAroundCorners;
         this.maxTrackedCreatures = maxTrackedCreatures;
         this.framesToRememberCreatures = framesToRememberCreatures;
-        this.ghostSpeed = ghostSpeed;
     }
-
-    public CreatureRepresentation GetRep(int index) => creatures[index];
 
     /// <summary>Ages every representation, forgets the gone, the long unseen and the discarded dead, then
     /// sees every creature of the room within sight.</summary>
@@ -293,16 +285,14 @@ public class ItemTracker : AIModule
 {
     public class ItemRepresentation
     {
-        public ItemTracker parent;
         public AbstractPhysicalObject representedItem;
-        public float priority;
-        public bool VisualContact, deleteMeNextFrame;
+        public bool deleteMeNextFrame;
         public int TicksSinceSeen, age;
         public WorldCoordinate lastSeenCoord;
 
         public ItemRepresentation(ItemTracker parent, AbstractPhysicalObject representedItem, float priority)
         {
-            this.parent = parent; this.representedItem = representedItem; this.priority = priority;
+            this.representedItem = representedItem;
             lastSeenCoord = representedItem.pos;
         }
 
@@ -313,7 +303,6 @@ public class ItemTracker : AIModule
         {
             age++;
             TicksSinceSeen++;
-            VisualContact = false;
         }
 
         internal void Seen()
@@ -321,7 +310,6 @@ public class ItemTracker : AIModule
             PhysicalObject o = representedItem.realizedObject;
             lastSeenCoord = o?.room != null && o.bodyChunks.Length > 0 ? o.room.GetWorldCoordinate(o.firstChunk.pos) : representedItem.pos;
             TicksSinceSeen = 0;
-            VisualContact = true;
         }
 
         /// <summary>Forgotten at the tracker's next update.</summary>
@@ -329,13 +317,12 @@ public class ItemTracker : AIModule
     }
 
     public List<ItemRepresentation> items = new List<ItemRepresentation>();
-    public int seeAroundCorners, maxTrackedItems, framesToRememberItems, forgetDistance;
+    public int maxTrackedItems, framesToRememberItems, forgetDistance;
     public bool stopTrackingCarried;
 
     /// <param name="forgetDistance">Tiles beyond which an item is forgotten.</param>
     public ItemTracker(ArtificialIntelligence AI, int seeAroundCorners, int maxTrackedItems, int framesToRememberItems, int forgetDistance, bool stopTrackingCarried) : base(AI)
     {
-        this.seeAroundCorners = seeAroundCorners;
         this.maxTrackedItems = maxTrackedItems;
         this.framesToRememberItems = framesToRememberItems;
         this.forgetDistance = forgetDistance;
@@ -624,7 +611,6 @@ public class RelationshipTracker : AIModule
 
     public class DynamicRelationship
     {
-        public RelationshipTracker rt;
         public Tracker.CreatureRepresentation trackerRep;
         public TrackedCreatureState state;
         public CreatureTemplate.Relationship currentRelationship;
@@ -632,7 +618,6 @@ public class RelationshipTracker : AIModule
 
         public DynamicRelationship(RelationshipTracker rt, Tracker.CreatureRepresentation trackerRep)
         {
-            this.rt = rt;
             this.trackerRep = trackerRep;
             currentRelationship = rt.AI.StaticRelationship(trackerRep.representedCreature);
             state = (rt.AI as IUseARelationshipTracker)?.CreateTrackedCreatureState(this) ?? new TrackedCreatureState();
@@ -695,7 +680,7 @@ public class AgressionTracker : AIModule
     public class AngerRelationship
     {
         public Tracker.CreatureRepresentation crit;
-        public float anger, mustBeKilled;
+        public float anger;
         public AngerRelationship(Tracker.CreatureRepresentation crit) { this.crit = crit; }
     }
 
@@ -723,7 +708,6 @@ public class AgressionTracker : AIModule
         AngerRelationship a = Find(crit);
         if (a == null) return;
         a.anger = Mathf.Max(0f, anger);
-        a.mustBeKilled = mustBeKilled;
     }
 
     private AngerRelationship Find(Tracker.CreatureRepresentation rep) => creatures.Find(a => a.crit == rep);
@@ -749,11 +733,10 @@ public class UtilityComparer : AIModule
     public class UtilityTracker
     {
         public AIModule module;
-        public object smoother;
         public float weight, exponent, utility;
         public UtilityTracker(AIModule module, object smoother, float weight, float exponent)
         {
-            this.module = module; this.smoother = smoother; this.weight = weight; this.exponent = exponent;
+            this.module = module; this.weight = weight; this.exponent = exponent;
         }
         /// <summary>The module's utility (0..1) raised to the exponent, times the weight.</summary>
         public void Update() => utility = Mathf.Pow(Mathf.Clamp01(module.Utility()), exponent) * weight;
@@ -789,15 +772,12 @@ public class NoiseTracker : AIModule
     /// <summary>Where the creature believes a sound it heard came from.</summary>
     public class TheorizedSource
     {
-        public NoiseTracker noiseTracker;
         public WorldCoordinate pos;
         public int age;
-        public Noise.InGameNoise lastNoise;
-        public TheorizedSource(NoiseTracker noiseTracker, WorldCoordinate pos) { this.noiseTracker = noiseTracker; this.pos = pos; }
+        public TheorizedSource(NoiseTracker noiseTracker, WorldCoordinate pos) { this.pos = pos; }
         public WorldCoordinate BestGuessForPosition() => pos;
     }
 
-    public Tracker tracker;
     public List<TheorizedSource> sources = new List<TheorizedSource>();
     public float hearingSkill = 1f, mysteriousNoises;
     public int mysteriousNoiseCounter;
@@ -805,7 +785,7 @@ public class NoiseTracker : AIModule
     /// <summary>Ticks a heard source is remembered.</summary>
     public int forgetSourceAfter = 400;
 
-    public NoiseTracker(ArtificialIntelligence AI, Tracker tracker) : base(AI) { this.tracker = tracker; }
+    public NoiseTracker(ArtificialIntelligence AI, Tracker tracker) : base(AI) { }
 
     public WorldCoordinate ExaminePos => soundToExamine?.BestGuessForPosition() ?? AI.creature.pos;
 
@@ -821,7 +801,6 @@ public class NoiseTracker : AIModule
         if (source == null) sources.Add(source = new TheorizedSource(this, at));
         source.pos = at;
         source.age = 0;
-        source.lastNoise = noise;
         (AI as IAINoiseReaction)?.ReactToNoise(source, noise);
     }
 
@@ -862,10 +841,9 @@ public class NodeFinder : AIModule
 /// <summary>Finds the nearest reachable den entrance of the creature's room.</summary>
 public class DenFinder : NodeFinder
 {
-    public AbstractCreature creature;
     private WorldCoordinate? den;
 
-    public DenFinder(ArtificialIntelligence AI, AbstractCreature creature) : base(AI) { this.creature = creature; }
+    public DenFinder(ArtificialIntelligence AI, AbstractCreature creature) : base(AI) { }
 
     public WorldCoordinate? GetDenPosition()
     {
@@ -894,14 +872,13 @@ public class DenFinder : NodeFinder
 
 public class StuckTracker : AIModule
 {
-    public bool trackPastPositions, trackNotFollowingCurrentGoal;
+    public bool trackPastPositions;
     public int stuckCounter, minStuckCounter = 100, maxStuckCounter = 200;
     public List<WorldCoordinate> pastPositions = new List<WorldCoordinate>();
 
     public StuckTracker(ArtificialIntelligence AI, bool trackPastPositions, bool trackNotFollowingCurrentGoal) : base(AI)
     {
         this.trackPastPositions = trackPastPositions;
-        this.trackNotFollowingCurrentGoal = trackNotFollowingCurrentGoal;
     }
 
     /// <summary>Counts ticks in which the creature wants to go somewhere more than 3 tiles off yet has not moved 3 tiles
@@ -930,10 +907,8 @@ public class FriendTracker : AIModule
 /// <summary>A developer view of an AI's destination; nothing is drawn here.</summary>
 public class DebugDestinationVisualizer
 {
-    public AbstractCreatureAI abstractAI;
-    public WorldCoordinate shownDestination;
-    public DebugDestinationVisualizer(AbstractCreatureAI abstractAI) { this.abstractAI = abstractAI; }
-    public void Update() => shownDestination = abstractAI.destination;
+    public DebugDestinationVisualizer(AbstractCreatureAI abstractAI) { }
+    public void Update() { }
 }
 
 public class AbstractCreatureAI

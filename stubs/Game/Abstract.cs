@@ -15,7 +15,6 @@ public abstract class AbstractWorldEntity
     protected AbstractWorldEntity(World world, WorldCoordinate pos, EntityID ID) { this.world = world; this.pos = pos; this.ID = ID; }
     public AbstractRoom Room => world?.GetAbstractRoom(pos.room);
     public virtual void Update(int time) { }
-    public virtual void Destroy() { slatedForDeletion = true; }
 }
 
 public class AbstractPhysicalObject : AbstractWorldEntity
@@ -58,19 +57,16 @@ public class AbstractPhysicalObject : AbstractWorldEntity
 
     public class AbstractSpearStick : AbstractObjectStick
     {
-        public int chunk, bodyPart;
-        public float angle;
         public AbstractSpearStick(AbstractPhysicalObject spear, AbstractPhysicalObject stuckIn, int chunk, int bodyPart, float angle) : base(spear, stuckIn)
-        { this.chunk = chunk; this.bodyPart = bodyPart; this.angle = angle; }
+        { }
         public AbstractPhysicalObject Spear => A;
     }
 
     public class CreatureGripStick : AbstractObjectStick
     {
         public int grasp;
-        public bool carry;
         public CreatureGripStick(AbstractCreature creature, AbstractPhysicalObject carried, int grasp, bool carry) : base(creature, carried)
-        { this.grasp = grasp; this.carry = carry; }
+        { this.grasp = grasp; }
     }
 
     public AbstractObjectType type;
@@ -100,20 +96,13 @@ public class AbstractPhysicalObject : AbstractWorldEntity
         Room?.realizedRoom?.AddObject(realizedObject);
         realizedObject?.PlaceInRoom(Room?.realizedRoom);
     }
-
-    public override void Destroy()
-    {
-        base.Destroy();
-        for (int i = stuckObjects.Count - 1; i >= 0; i--) stuckObjects[i].Deactivate();
-    }
 }
 
 public class AbstractConsumable : AbstractPhysicalObject
 {
     public bool isFresh = true;
-    public int originRoom = -1, placedObjectIndex = -1;
     public AbstractConsumable(World world, AbstractObjectType type, PhysicalObject realizedObject, WorldCoordinate pos, EntityID ID, int originRoom, int placedObjectIndex, object consumableData)
-        : base(world, type, realizedObject, pos, ID) { this.originRoom = originRoom; this.placedObjectIndex = placedObjectIndex; }
+        : base(world, type, realizedObject, pos, ID) { }
 }
 
 public class AbstractCreature : AbstractPhysicalObject
@@ -123,8 +112,7 @@ public class AbstractCreature : AbstractPhysicalObject
     public AbstractCreatureAI abstractAI;
     public Creature realizedCreature { get => realizedObject as Creature; set => realizedObject = value; }
     public int remainInDenCounter = -1;
-    public bool voidCreature, HypothermiaImmune, lavaImmune, Winterized, ignoreCycle;
-    public float Hypothermia;
+    public bool voidCreature, HypothermiaImmune, lavaImmune, Winterized;
     public Personality personality;
 
     public struct Personality
@@ -219,12 +207,6 @@ public class AbstractCreature : AbstractPhysicalObject
             }
         }
     });
-
-    public void Die()
-    {
-        state?.Die();
-        realizedCreature?.Die();
-    }
 
     public override string ToString() => creatureTemplate.type + " " + ID;
 }

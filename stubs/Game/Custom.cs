@@ -12,7 +12,6 @@ namespace RWCustom
         public Vector2 ToVector2() => new Vector2(x, y);
         public float FloatDist(IntVector2 o) => Mathf.Sqrt((x - o.x) * (x - o.x) + (y - o.y) * (y - o.y));
         public static IntVector2 operator +(IntVector2 a, IntVector2 b) => new IntVector2(a.x + b.x, a.y + b.y);
-        public static IntVector2 operator -(IntVector2 a, IntVector2 b) => new IntVector2(a.x - b.x, a.y - b.y);
         public static IntVector2 operator *(IntVector2 a, int d) => new IntVector2(a.x * d, a.y * d);
         public static bool operator ==(IntVector2 a, IntVector2 b) => a.x == b.x && a.y == b.y;
         public static bool operator !=(IntVector2 a, IntVector2 b) => !(a == b);
@@ -31,7 +30,6 @@ namespace RWCustom
         public static Vector2 DirVec(Vector2 from, Vector2 to) => (to - from).normalized;
         public static float Dist(Vector2 a, Vector2 b) => (a - b).magnitude;
         public static bool DistLess(Vector2 a, Vector2 b, float dist) => (a - b).sqrMagnitude < dist * dist;
-        public static bool DistLess(WorldCoordinate a, WorldCoordinate b, float dist) => a.room == b.room && a.Tile.FloatDist(b.Tile) < dist;
         public static Vector2 RNV() => DegToVec(UnityEngine.Random.value * 360f);
         public static Vector2 DegToVec(float deg) => new Vector2(Mathf.Sin(deg * Mathf.PI / 180f), Mathf.Cos(deg * Mathf.PI / 180f));
         public static float VecToDeg(Vector2 v) => Mathf.Atan2(v.x, v.y) / Mathf.PI * 180f;

@@ -9,28 +9,23 @@ using UnityEngine;
 /// requires upkeep dies on any update where stayAlive was not set since the last one.</summary>
 public class LightSource : UpdatableAndDeletable
 {
-    public Vector2 pos, lastPos;
+    public Vector2 pos;
     public Vector2? setPos;
     public float? setRad, setAlpha;
     public float rad, alpha = 1f;
-    public Color color;
-    public bool environmentalLight, requireUpKeep, stayAlive, submersible;
+    public bool requireUpKeep, stayAlive, submersible;
     public float affectedByPaletteDarkness = 1f;
     public UpdatableAndDeletable tiedToObject;
 
     public LightSource(Vector2 initPos, bool environmentalLight, Color color, UpdatableAndDeletable tiedToObject)
     {
         pos = initPos;
-        lastPos = initPos;
-        this.environmentalLight = environmentalLight;
-        this.color = color;
         this.tiedToObject = tiedToObject;
     }
 
     public override void Update(bool eu)
     {
         base.Update(eu);
-        lastPos = pos;
         if (setPos.HasValue) { pos = setPos.Value; setPos = null; }
         if (setRad.HasValue) { rad = setRad.Value; setRad = null; }
         if (setAlpha.HasValue) { alpha = setAlpha.Value; setAlpha = null; }
@@ -73,11 +68,10 @@ public class Explosion
 /// <summary>A particle that moves by its velocity each tick.</summary>
 public abstract class CosmeticSprite : UpdatableAndDeletable
 {
-    public Vector2 pos, lastPos, vel;
+    public Vector2 pos, vel;
 
     public override void Update(bool eu)
     {
-        lastPos = pos;
         pos += vel;
         base.Update(eu);
     }
@@ -86,15 +80,12 @@ public abstract class CosmeticSprite : UpdatableAndDeletable
 /// <summary>A falling spark that lives between its two life times (picked at random) or until it hits terrain.</summary>
 public class Spark : CosmeticSprite
 {
-    public Color color;
     public float life = 1f, lifeTime;
 
     public Spark(Vector2 pos, Vector2 vel, Color color, GraphicsModule lizard, int standardLifeTime, int exceptionalLifeTime)
     {
         this.pos = pos;
-        lastPos = pos;
         this.vel = vel;
-        this.color = color;
         lifeTime = Mathf.Max(1f, Mathf.Lerp(standardLifeTime, exceptionalLifeTime, Random.value));
     }
 
@@ -111,17 +102,12 @@ public class Spark : CosmeticSprite
 /// <summary>A ring that grows to its size over lifeTime ticks.</summary>
 public class ShockWave : CosmeticSprite
 {
-    public float size, intensity, life, lifeTime;
-    public bool highLayer;
+    public float life, lifeTime;
 
     public ShockWave(Vector2 pos, float size, float intensity, int lifeTime, bool highLayer)
     {
         this.pos = pos;
-        lastPos = pos;
-        this.size = size;
-        this.intensity = intensity;
         this.lifeTime = Mathf.Max(1, lifeTime);
-        this.highLayer = highLayer;
     }
 
     public override void Update(bool eu)
@@ -135,20 +121,12 @@ public class ShockWave : CosmeticSprite
 /// <summary>A burst of spikes around a point that lasts lifeTime ticks.</summary>
 public class ExplosionSpikes : CosmeticSprite
 {
-    public int spikes;
-    public float innerRad, lifeTime, width, length, time;
-    public Color color;
+    public float lifeTime, time;
 
     public ExplosionSpikes(Room room, Vector2 pos, int _spikes, float innerRad, float lifeTime, float width, float length, Color color)
     {
         this.pos = pos;
-        lastPos = pos;
-        spikes = _spikes;
-        this.innerRad = innerRad;
         this.lifeTime = lifeTime;
-        this.width = width;
-        this.length = length;
-        this.color = color;
     }
 
     public override void Update(bool eu)
@@ -167,7 +145,6 @@ public class AirBubble : CosmeticSprite
     public AirBubble(PhysicalObject source, Vector2 pos, Vector2 vel, bool bottomBubble, bool fakeWaterBubble)
     {
         this.pos = pos;
-        lastPos = pos;
         this.vel = vel;
     }
 
@@ -184,15 +161,12 @@ public class AirBubble : CosmeticSprite
 /// <summary>A falling drop of water that vanishes on terrain, in water, or after a random 40 to 80 ticks.</summary>
 public class WaterDrip : CosmeticSprite
 {
-    public bool waterColor;
     public int life, lifeTime;
 
     public WaterDrip(Vector2 pos, Vector2 vel, bool waterColor)
     {
         this.pos = pos;
-        lastPos = pos;
         this.vel = vel;
-        this.waterColor = waterColor;
         lifeTime = Random.Range(40, 81);
     }
 

@@ -32,13 +32,11 @@ public interface IDrawable
 public struct RoomPalette
 {
     public Texture2D texture;
-    public Color blackColor, waterColor1, waterColor2, fogColor, skyColor;
+    public Color blackColor, waterColor1, waterColor2;
     public float darkness;
     public RoomPalette(Texture2D texture)
     {
         this.texture = texture;
-        skyColor = texture.GetPixel(0, 7);
-        fogColor = texture.GetPixel(1, 7);
         blackColor = texture.GetPixel(2, 7);
         waterColor1 = texture.GetPixel(4, 7);
         waterColor2 = texture.GetPixel(5, 7);
@@ -279,7 +277,6 @@ public class Limb : BodyPart
     }
 
     public BodyChunk connection;
-    public int limbNumber;
     public Mode mode = Mode.Dangle;
     public Vector2 relativeHuntPos, absoluteHuntPos;
     public float huntSpeed, quickness;
@@ -288,7 +285,6 @@ public class Limb : BodyPart
     public Limb(GraphicsModule owner, BodyChunk connection, int num, float rad, float sfFric, float aFric, float huntSpeed, float quickness) : base(owner)
     {
         this.connection = connection;
-        limbNumber = num;
         this.rad = rad;
         surfaceFric = sfFric;
         airFriction = aFric;

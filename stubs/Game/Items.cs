@@ -19,14 +19,10 @@ public abstract class Weapon : PhysicalObject
         public static readonly Mode Free = new Mode("Free", true);
         public static readonly Mode Thrown = new Mode("Thrown", true);
         public static readonly Mode StuckInCreature = new Mode("StuckInCreature", true);
-        public static readonly Mode StuckInWall = new Mode("StuckInWall", true);
-        public static readonly Mode Carried = new Mode("Carried", true);
     }
 
     public Mode mode = Mode.Free;
     public Creature thrownBy;
-    public Vector2 rotation, lastRotation;
-    public IntVector2 throwDir;
 
     protected Weapon(AbstractPhysicalObject abstractPhysicalObject, World world) : base(abstractPhysicalObject)
     {
@@ -39,11 +35,9 @@ public abstract class Weapon : PhysicalObject
     public virtual void Thrown(Creature thrownBy, Vector2 thrownPos, IntVector2 throwDir, float frc)
     {
         this.thrownBy = thrownBy;
-        this.throwDir = throwDir;
         ChangeMode(Mode.Thrown);
         firstChunk.HardSetPosition(thrownPos);
         firstChunk.vel = new Vector2(throwDir.x, throwDir.y) * 40f * frc;
-        rotation = new Vector2(throwDir.x, throwDir.y);
         if (room == null) return;
         foreach (var layer in room.physicalObjects)
             foreach (var obj in layer.ToArray())
@@ -76,7 +70,6 @@ public abstract class Weapon : PhysicalObject
 
 public class Spear : Weapon
 {
-    public PhysicalObject stuckInObject;
     public float spearDamageBonus = 1f;
 
     public Spear(AbstractPhysicalObject abstractPhysicalObject, World world) : base(abstractPhysicalObject, world)
@@ -95,18 +88,11 @@ public class Spear : Weapon
             ChangeMode(Mode.Free);
             return false;
         }
-        stuckInObject = creature;
         ChangeMode(Mode.StuckInCreature);
         new AbstractPhysicalObject.AbstractSpearStick(abstractPhysicalObject, creature.abstractPhysicalObject, result.chunk?.index ?? 0, -1, 0f);
         if (thrownBy is Player p && p.SlugCatClass == MoreSlugcats.MoreSlugcatsEnums.SlugcatStatsName.Spear && !IL.Spear.SkipsFood(creature))
             p.AddFood(1);
         return true;
-    }
-
-    public override void ChangeMode(Mode newMode)
-    {
-        if (newMode != Mode.StuckInCreature) stuckInObject = null;
-        base.ChangeMode(newMode);
     }
 }
 
@@ -124,12 +110,10 @@ public class SlugcatStats
     {
         public Name(string value, bool register = false) : base(value, register) { }
         public static readonly Name White = new Name("White", true);
-        public static readonly Name Yellow = new Name("Yellow", true);
         public static readonly Name Red = new Name("Red", true);
     }
-    public Name name;
     public float lungsFac = 1f;
-    public SlugcatStats(Name name) { this.name = name; }
+    public SlugcatStats(Name name) { }
 }
 
 public class PlayerState : HealthState
@@ -325,9 +309,8 @@ public class TubeWorm : Creature
 public class Leech : Creature
 {
     public bool seaLeech;
-    public Vector2? heardClick;
     public Leech(AbstractCreature abstractCreature, World world) : base(abstractCreature, world) { }
-    public void HeardSnailClick(Vector2 pos) { heardClick = pos; }
+    public void HeardSnailClick(Vector2 pos) { }
 }
 
 public class GarbageWorm : Creature

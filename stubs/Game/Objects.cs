@@ -11,8 +11,7 @@ public abstract class UpdatableAndDeletable
 {
     public Room room;
     public bool slatedForDeletetion;
-    public bool evenUpdate;
-    public virtual void Update(bool eu) { evenUpdate = eu; }
+    public virtual void Update(bool eu) { }
     public virtual void Destroy() { slatedForDeletetion = true; }
     public virtual void RemoveFromRoom() { room?.RemoveObject(this); }
 }
@@ -22,7 +21,7 @@ public class BodyChunk
     public PhysicalObject owner;
     public int index;
     public Vector2 pos, lastPos, lastLastPos, vel;
-    public float rad, mass, terrainSqueeze = 1f;
+    public float rad, mass;
     public bool collideWithTerrain = true, collideWithObjects = true, collideWithSlopes = true, goThroughFloors;
     public IntVector2 contactPoint, lastContactPoint;
     public IntVector2 ContactPoint => contactPoint;
@@ -140,13 +139,8 @@ public abstract class PhysicalObject : UpdatableAndDeletable
     {
         public class Pos
         {
-            public Appendage appendage;
-            public int prevSegment;
-            public float distanceToNext;
-            public Pos(Appendage appendage, int prevSegment, float distanceToNext) { this.appendage = appendage; this.prevSegment = prevSegment; this.distanceToNext = distanceToNext; }
+            public Pos(Appendage appendage, int prevSegment, float distanceToNext) { }
         }
-        public PhysicalObject owner;
-        public Vector2[] segments = new Vector2[0];
     }
 
     public AbstractPhysicalObject abstractPhysicalObject;
@@ -157,7 +151,7 @@ public abstract class PhysicalObject : UpdatableAndDeletable
     public List<Creature.Grasp> grabbedBy = new List<Creature.Grasp>();
     public int collisionLayer;
     public float gravity = 0.9f, airFriction = 0.999f, waterFriction = 0.95f, surfaceFriction = 0.5f, bounce = 0.2f, buoyancy = 0.9f, waterRetardationImmunity;
-    public bool CollideWithObjects = true, CollideWithTerrain = true, CollideWithSlopes = true, GoThroughFloors;
+    public bool CollideWithObjects = true, GoThroughFloors;
 
     protected PhysicalObject(AbstractPhysicalObject abstractPhysicalObject) { this.abstractPhysicalObject = abstractPhysicalObject; }
 
@@ -279,13 +273,12 @@ public class Creature : PhysicalObject
 
     public AbstractCreature abstractCreature;
     public Grasp[] grasps;
-    public int stun, blind, shortcutDelay, killTagCounter;
+    public int stun, blind, shortcutDelay;
     public bool dead;
-    public AbstractCreature killTag;
     public IntVector2? enteringShortCut;
     public WorldCoordinate? NPCTransportationDestination;
     public Player.InputPackage? inputWithDiagonals, lastInputWithDiagonals;
-    public float Hypothermia, impactTreshhold = 1f;
+    public float Hypothermia;
 
     public Creature(AbstractCreature abstractCreature, World world) : base(abstractCreature)
     {
@@ -326,12 +319,11 @@ public class Creature : PhysicalObject
         shortcutDelay = 20;
     }
 
-    public void SetKillTag(AbstractCreature killer) { killTag = killer; killTagCounter = 200; }
+    public void SetKillTag(AbstractCreature killer) { }
 
     /// <summary>Damage and stun are divided by the template's resistances for the damage type.</summary>
     public virtual void Violence(BodyChunk source, Vector2? directionAndMomentum, BodyChunk hitChunk, PhysicalObject.Appendage.Pos hitAppendage, DamageType type, float damage, float stunBonus)
     {
-        if (source?.owner is Creature killer) SetKillTag(killer.abstractCreature);
         if (directionAndMomentum.HasValue && hitChunk != null) hitChunk.vel += Vector2.ClampMagnitude(directionAndMomentum.Value / hitChunk.mass, 10f);
         int i = type == null ? -1 : type.Index;
         bool known = i > -1 && i < Template.damageRestistances.GetLength(0);
@@ -376,7 +368,6 @@ public class Creature : PhysicalObject
         if (stun > 0) stun--;
         if (blind > 0) blind--;
         if (shortcutDelay > 0) shortcutDelay--;
-        if (killTagCounter > 0 && --killTagCounter == 0) killTag = null;
         base.Update(eu);
         for (int i = 0; i < grasps.Length; i++)
         {

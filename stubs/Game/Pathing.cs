@@ -12,9 +12,9 @@ public struct MovementConnection : IEquatable<MovementConnection>
 {
     public enum MovementType
     {
-        Standard, ReachOverGap, ReachUp, DoubleReachUp, ReachDown, SemiDiagonalReach, DropToFloor, DropToClimb, DropToWater, LizardTurn,
-        OpenDiagonal, Slope, CeilingSlope, ShortCut, NPCTransportation, BigCreatureShortCutSqueeze, OutsideRoom, SideHighway, SkyHighway,
-        SeaHighway, RegionTransportation, BetweenRooms, OffScreenMovement, OffScreenUnallowed
+        Standard, ReachOverGap, ReachUp, ReachDown, SemiDiagonalReach, DropToFloor, DropToClimb, DropToWater,
+        OpenDiagonal, Slope, CeilingSlope, ShortCut, NPCTransportation, OutsideRoom,
+        BetweenRooms, OffScreenMovement, OffScreenUnallowed
     }
 
     public MovementType type;
@@ -167,7 +167,6 @@ public class AImap
 
 public class PathFinder : AIModule
 {
-    public World world;
     public AbstractCreature creature;
     public int stepsPerFrame = 10, accessibilityStepsPerFrame = 10;
     /// <summary>Whether the creature may go where it cannot come back from (every step here can be walked back).</summary>
@@ -179,7 +178,6 @@ public class PathFinder : AIModule
 
     public PathFinder(ArtificialIntelligence AI, World world, AbstractCreature creature) : base(AI)
     {
-        this.world = world;
         this.creature = creature;
         destination = creature.pos;
     }

@@ -98,7 +98,6 @@ public class CreatureCommunities
     {
         public CommunityID(string value, bool register = false) : base(value, register) { }
         public static readonly CommunityID None = new CommunityID("None", true);
-        public static readonly CommunityID Lizards = new CommunityID("Lizards", true);
     }
     /// <summary>Like of each player, per community, per region (all regions share one value here).</summary>
     public Dictionary<string, float[]> playerOpinions = new Dictionary<string, float[]>();
@@ -128,7 +127,6 @@ public class SocialEventRecognizer
         public static readonly EventID NonLethalAttack = new EventID("NonLethalAttack", true);
         public static readonly EventID LethalAttackAttempt = new EventID("LethalAttackAttempt", true);
         public static readonly EventID LethalAttack = new EventID("LethalAttack", true);
-        public static readonly EventID Killing = new EventID("Killing", true);
         public static readonly EventID ItemOffering = new EventID("ItemOffering", true);
         public static readonly EventID ItemTransaction = new EventID("ItemTransaction", true);
         public static readonly EventID Theft = new EventID("Theft", true);

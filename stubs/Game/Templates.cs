@@ -65,7 +65,7 @@ public class CreatureTemplate
         public static readonly Type Hazer = new Type("Hazer", true);
     }
 
-    public enum WaterRelationship { AirOnly, AirAndSurface, Amphibious, WaterOnly }
+    public enum WaterRelationship { AirOnly, Amphibious }
 
     public struct Relationship
     {
@@ -82,7 +82,6 @@ public class CreatureTemplate
             public static readonly Type Uncomfortable = new Type("Uncomfortable", true);
             public static readonly Type Antagonizes = new Type("Antagonizes", true);
             public static readonly Type PlaysWith = new Type("PlaysWith", true);
-            public static readonly Type SocialDependent = new Type("SocialDependent", true);
             public static readonly Type Pack = new Type("Pack", true);
         }
         public Type type;
@@ -221,7 +220,7 @@ public static class ModManager
 {
     public class Mod
     {
-        public string id, name, version, path;
+        public string id, path;
     }
     public static List<Mod> ActiveMods = new List<Mod>();
     /// <summary>More Slugcats is on when it is among the active mods.</summary>

@@ -36,10 +36,9 @@ public class RainWorld
 
 public class GameSession
 {
-    public RainWorldGame game;
     public List<AbstractCreature> Players = new List<AbstractCreature>();
     public CreatureCommunities creatureCommunities = new CreatureCommunities();
-    public GameSession(RainWorldGame game) { this.game = game; }
+    public GameSession(RainWorldGame game) { }
 }
 
 public class RainWorldGame
@@ -82,9 +81,8 @@ public class World
     public AbstractRoom[] abstractRooms = new AbstractRoom[0];
     public int firstRoomIndex, RegionNumber;
     public bool singleRoomWorld = true;
-    public string name;
     public RainCycle rainCycle;
-    public World(RainWorldGame game, string name, int cycleLength) { this.game = game; this.name = name; rainCycle = new RainCycle(this, cycleLength); }
+    public World(RainWorldGame game, string name, int cycleLength) { this.game = game; rainCycle = new RainCycle(this, cycleLength); }
     public int NumberOfRooms => abstractRooms.Length;
     public AbstractRoom GetAbstractRoom(int room)
     {
@@ -103,25 +101,22 @@ public class World
 /// <summary>The cycle's timer: it counts up each tick, and the rain comes when it reaches the cycle's length.</summary>
 public class RainCycle
 {
-    public World world;
     public int timer, cycleLength;
-    public RainCycle(World world, int cycleLength) { this.world = world; this.cycleLength = cycleLength; }
+    public RainCycle(World world, int cycleLength) { this.cycleLength = cycleLength; }
     public int TimeUntilRain => cycleLength - timer;
     public void Update() => timer++;
 }
 
 public class AbstractRoom
 {
-    public string name;
     public int index;
-    public World world;
     public string[] tiles;
     public Room realizedRoom;
     public List<AbstractCreature> creatures = new List<AbstractCreature>();
     public List<AbstractWorldEntity> entities = new List<AbstractWorldEntity>();
     public List<AbstractWorldEntity> entitiesInDens = new List<AbstractWorldEntity>();
 
-    public AbstractRoom(string name, string[] tiles, World world, int index) { this.name = name; this.tiles = tiles; this.world = world; this.index = index; }
+    public AbstractRoom(string name, string[] tiles, World world, int index) { this.tiles = tiles; this.index = index; }
 
     public void AddEntity(AbstractWorldEntity ent)
     {
@@ -156,10 +151,10 @@ public class AbstractRoom
 
 public class ShortcutData
 {
-    public enum Type { Normal, RoomExit, CreatureHole, NPCTransportation, RegionTransportation, DeadEnd }
+    public enum Type { CreatureHole, NPCTransportation, DeadEnd }
     public Type shortCutType;
-    public IntVector2 StartTile, DestTile;
-    public ShortcutData(Type type, IntVector2 start, IntVector2 dest) { shortCutType = type; StartTile = start; DestTile = dest; }
+    public IntVector2 StartTile;
+    public ShortcutData(Type type, IntVector2 start, IntVector2 dest) { shortCutType = type; StartTile = start; }
 }
 
 public class RoomRain
@@ -168,8 +163,6 @@ public class RoomRain
     {
         public DangerType(string value, bool register = false) : base(value, register) { }
         public static readonly DangerType Rain = new DangerType("Rain", true);
-        public static readonly DangerType Flood = new DangerType("Flood", true);
-        public static readonly DangerType None = new DangerType("None", true);
     }
 }
 
@@ -180,11 +173,10 @@ public class RoomSettings
 
 public class Water
 {
-    public Room room;
     public float fWaterLevel, viscosity;
     public bool WaterIsLethal;
     public List<Vector2> explosions = new List<Vector2>();
-    public Water(Room room, float level) { this.room = room; fWaterLevel = level; }
+    public Water(Room room, float level) { fWaterLevel = level; }
     public void Explosion(Vector2 pos, float rad, float frc) => explosions.Add(pos);
 }
 
@@ -207,20 +199,18 @@ public class SoundID : ExtEnum<SoundID>
 public class ChunkSoundEmitter : UpdatableAndDeletable
 {
     public SoundID sound;
-    public BodyChunk chunk;
-    public float volume, pitch;
-    public ChunkSoundEmitter(SoundID sound, BodyChunk chunk, float volume, float pitch) { this.sound = sound; this.chunk = chunk; this.volume = volume; this.pitch = pitch; }
+    public float volume;
+    public ChunkSoundEmitter(SoundID sound, BodyChunk chunk, float volume, float pitch) { this.sound = sound; this.volume = volume; }
 }
 
 public class Room
 {
     public class Tile
     {
-        public enum TerrainType { Air, Solid, Slope, Floor, ShortcutEntrance }
-        public int X, Y;
+        public enum TerrainType { Air, Solid, Floor, ShortcutEntrance }
         public TerrainType Terrain;
         public bool verticalBeam, horizontalBeam, wallbehind, wormGrass;
-        public Tile(int x, int y, TerrainType terrain) { X = x; Y = y; Terrain = terrain; }
+        public Tile(int x, int y, TerrainType terrain) { Terrain = terrain; }
         public bool Solid => Terrain == TerrainType.Solid;
         public bool AnyBeam => verticalBeam || horizontalBeam;
     }
@@ -282,7 +272,6 @@ public class Room
 
     public Vector2 MiddleOfTile(int x, int y) => new Vector2(x * 20f + 10f, y * 20f + 10f);
     public Vector2 MiddleOfTile(IntVector2 t) => MiddleOfTile(t.x, t.y);
-    public Vector2 MiddleOfTile(Vector2 pos) => MiddleOfTile(GetTilePosition(pos));
     public Vector2 MiddleOfTile(WorldCoordinate c) => MiddleOfTile(c.x, c.y);
     public IntVector2 GetTilePosition(Vector2 pos) => new IntVector2(Mathf.FloorToInt(pos.x / 20f), Mathf.FloorToInt(pos.y / 20f));
     public WorldCoordinate GetWorldCoordinate(Vector2 pos) => GetWorldCoordinate(GetTilePosition(pos));
@@ -350,7 +339,6 @@ public class Room
         foreach (var c in abstractRoom.creatures.ToArray()) c.abstractAI?.RealAI?.noiseTracker?.HeardNoise(noise);
     }
 
-    public ChunkSoundEmitter PlaySound(SoundID soundId, BodyChunk chunk) => PlaySound(soundId, chunk, false, 1f, 1f);
     public ChunkSoundEmitter PlaySound(SoundID soundId, BodyChunk chunk, bool loop, float vol, float pitch)
     {
         var e = new ChunkSoundEmitter(soundId, chunk, vol, pitch);
@@ -396,21 +384,19 @@ public static class SharedPhysics
         public PhysicalObject obj;
         public BodyChunk chunk;
         public PhysicalObject.Appendage.Pos onAppendagePos;
-        public bool hitSomething;
         public Vector2 collisionPoint;
         public CollisionResult(PhysicalObject obj, BodyChunk chunk, PhysicalObject.Appendage.Pos onAppendagePos, bool hitSomething, Vector2 collisionPoint)
-        { this.obj = obj; this.chunk = chunk; this.onAppendagePos = onAppendagePos; this.hitSomething = hitSomething; this.collisionPoint = collisionPoint; }
+        { this.obj = obj; this.chunk = chunk; this.onAppendagePos = onAppendagePos; this.collisionPoint = collisionPoint; }
     }
 
     public struct TerrainCollisionData
     {
-        public Vector2 pos, lastPos, vel;
+        public Vector2 pos, vel;
         public float rad;
         public IntVector2 contactPoint;
-        public bool goThroughFloors;
         public TerrainCollisionData Set(Vector2 pos, Vector2 lastPos, Vector2 vel, float rad, IntVector2 contactPoint, bool goThroughFloors)
         {
-            this.pos = pos; this.lastPos = lastPos; this.vel = vel; this.rad = rad; this.contactPoint = contactPoint; this.goThroughFloors = goThroughFloors;
+            this.pos = pos; this.vel = vel; this.rad = rad; this.contactPoint = contactPoint;
             return this;
         }
     }

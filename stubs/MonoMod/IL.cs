@@ -9,7 +9,7 @@ using Mono.Cecil.Cil;
 
 namespace MonoMod.Cil
 {
-    public enum MoveType { Before, AfterLabel, After }
+    public enum MoveType { After }
 
     public class ILLabel
     {
