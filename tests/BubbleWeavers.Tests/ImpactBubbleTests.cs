@@ -79,7 +79,23 @@ namespace BubbleWeavers.Tests
         }
 
         [Fact]
-        public void APopStunsWhatIsNearAndOnlyASapphiricPopHurts()
+        public void ABouncingBubbleBouncesOffAWallItMeetsAndPopsOnOneItOnlyTouches()
+        {
+            UnityEngine.Random.InitState(1);
+            var room = Host.NewRoom(false);
+            var fast = Bubble(room, 36, 14, 16f, floats: false);
+            var slow = Bubble(room, 2, 14, 16f, floats: false);
+            fast.bblState.bounces = slow.bblState.bounces = true;
+            fast.Bubble.vel = new Vector2(8f, 0f);
+            slow.Bubble.vel = new Vector2(-1f, 0f);
+            Host.Run(room, 20);
+            Assert.True(fast.Bubble.vel.x < -5f);
+            Assert.Contains(fast, room.updateList);
+            Assert.DoesNotContain(slow, room.updateList);
+        }
+
+        [Fact]
+        public void APopStunsWhatIsNearGivesASubmergedSlugcatAirAndOnlyASapphiricPopHurts()
         {
             foreach (bool sapphiric in new[] { false, true })
             {
@@ -88,8 +104,12 @@ namespace BubbleWeavers.Tests
                 var bubble = Bubble(room, 20, 5, 16f, lifetime: 3, sapphiric: sapphiric);
                 var near = Host.Spawn(room, CreatureTemplate.Type.SpitterSpider, 22, 5).realizedCreature;
                 var far = Host.Spawn(room, CreatureTemplate.Type.SpitterSpider, 30, 5).realizedCreature;
+                var diver = Host.Spawn<Player>(room, CreatureTemplate.Type.Slugcat, 18, 5);
+                diver.lungs = 0.5f;
                 Host.Run(room, 5);
                 Assert.DoesNotContain(bubble, room.updateList);
+                // A submerged slugcat near the pop gets air, and keeps it.
+                Assert.True(diver.airInLungs > 0.6f);
                 Assert.True(near.stun > 0);
                 Assert.Equal(sapphiric, ((HealthState)near.State).health < 1f);
                 Assert.Equal(0, far.stun);
