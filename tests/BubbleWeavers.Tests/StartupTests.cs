@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BubbleWeavers.Creatures;
 using Fisobs.Creatures;
 using Xunit;
 using static BubbleWeavers.BWEnums;

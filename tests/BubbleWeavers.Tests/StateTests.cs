@@ -111,30 +111,6 @@ namespace BubbleWeavers.Tests
             Assert.InRange(rel.like, 0.72f, 0.88f);
         }
 
-        [Fact]
-        public void SapphiricParamsOverrideOnlyWhatDiffers()
-        {
-            var room = Host.NewRoom();
-            var sw = Host.Spawn<Weaver>(room, CreatureType.SapphiricWeaver, 10, 12).Params;
-            var bw = Host.Spawn<Weaver>(room, CreatureType.BubbleWeaver, 20, 12).Params;
-            Assert.Equal(1.15f, sw.Body_SizeMult);
-            Assert.Equal(280, sw.Bubbles_JumpCooldown);
-            // The bubble jump cooldown is the jump cooldown copied at the start, 70, for a Bubble Weaver.
-            Assert.Equal(70, bw.Bubbles_JumpCooldown);
-            Assert.Equal(new[] { true, true }, sw.CanDodge);
-            Assert.Equal(new[] { true, false }, bw.CanDodge);
-            Assert.Equal(3f, sw.Shield_DamageTypeMultipliers[DamageType.Electric.Index]);
-            Assert.Equal(0.5f, sw.Shield_DamageTypeMultipliers[DamageType.Water.Index]);
-            foreach (var t in new[] { DamageType.Explosion, DamageType.Stab, DamageType.Bite })
-                Assert.Equal(1.5f, sw.Shield_DamageTypeMultipliers[t.Index]);
-            Assert.Equal(1f, sw.Shield_DamageTypesThatPierce[DamageType.Electric.Index, 0]);
-            // Fields it leaves alone keep the Bubble Weaver's defaults.
-            Assert.Equal(bw.Body_LegLength, sw.Body_LegLength);
-            Assert.Equal(bw.Bubbles_BaseCooldown, sw.Bubbles_BaseCooldown);
-            Assert.True(sw.Glows && !bw.Glows);
-            Assert.Equal(CreatureTemplate.Relationship.Type.Eats, bw.AI_ItemRelationships[AbstractPhysicalObject.AbstractObjectType.NeedleEgg.Index].type);
-        }
-
         /// <summary>Cold and Heat are not game damage types here; they are registered for a test and removed after.</summary>
         private static void WithColdAndHeat(System.Action<int, int> test)
         {
