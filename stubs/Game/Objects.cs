@@ -56,10 +56,37 @@ public class BodyChunk
         lastContactPoint = contactPoint;
         contactPoint = new IntVector2(0, 0);
         bool terrain = collideWithTerrain && o.room != null;
+        if (terrain && PushOutOfSolid()) return;
         pos.x += vel.x;
         if (terrain) CheckTerrain(0);
         pos.y += vel.y;
         if (terrain) CheckTerrain(1);
+    }
+
+    /// <summary>Moves a chunk whose centre lies in a solid tile to the nearest open tile of the room beside it, along
+    /// one axis, resting against the surface it came out of; that is its move this tick.</summary>
+    private bool PushOutOfSolid()
+    {
+        Room r = owner.room;
+        IntVector2 at = r.GetTilePosition(pos);
+        if (!r.GetTile(at).Solid) return false;
+        float best = float.MaxValue, bestRest = 0f;
+        int bestAxis = -1, bestSide = 0;
+        for (int axis = 0; axis < 2; axis++)
+            for (int side = -1; side <= 1; side += 2)
+                for (int n = 1; n <= r.TileWidth + r.TileHeight; n++)
+                {
+                    IntVector2 t = axis == 0 ? new IntVector2(at.x + side * n, at.y) : new IntVector2(at.x, at.y + side * n);
+                    if (!r.IsPositionInsideBoundries(t) || r.GetTile(t).Solid) continue;
+                    float rest = ((axis == 0 ? t.x : t.y) + (side > 0 ? 0 : 1)) * 20f + side * rad;
+                    float dist = Mathf.Abs(rest - (axis == 0 ? pos.x : pos.y));
+                    if (dist < best) { best = dist; bestRest = rest; bestAxis = axis; bestSide = side; }
+                    break;
+                }
+        if (bestAxis < 0) return false;
+        if (bestAxis == 0) { pos.x = bestRest; contactPoint.x = -bestSide; }
+        else { pos.y = bestRest; contactPoint.y = -bestSide; }
+        return true;
     }
 
     /// <summary>After a move along one axis, pushes the chunk out of the solid tile it moved into. The owner's
@@ -194,14 +221,15 @@ public abstract class PhysicalObject : UpdatableAndDeletable
         if (CollideWithObjects && room != null) CollideWithOthers();
     }
 
-    /// <summary>Each pair is handled once, by the one of the two that comes first in the layer.</summary>
+    /// <summary>Each pair is handled once, by the one of the two that comes first in the layer; objects joined by a grasp
+    /// do not collide.</summary>
     private void CollideWithOthers()
     {
         var layer = room.physicalObjects[collisionLayer].ToArray();
         for (int k = Array.IndexOf(layer, this) + 1; k < layer.Length; k++)
         {
             var other = layer[k];
-            if (other == this || !other.CollideWithObjects) continue;
+            if (other == this || !other.CollideWithObjects || grabbedBy.Exists(g => g.grabber == other) || other.grabbedBy.Exists(g => g.grabber == this)) continue;
             foreach (var a in bodyChunks)
             {
                 if (!a.collideWithObjects) continue;
