@@ -168,6 +168,21 @@ namespace BubbleWeavers.Tests
         }
 
         [Fact]
+        public void AWeaverCarriesItsPreyHomeIntoItsDen()
+        {
+            UnityEngine.Random.InitState(1);
+            var room = Host.NewRoom();
+            var w = Host.Spawn<Weaver>(room, CreatureType.BubbleWeaver, 6, 1);
+            var prey = Host.Spawn<Player>(room, CreatureTemplate.Type.Slugcat, 5, 1);
+            prey.Die();
+            w.Grab(prey, 0, 0, Creature.Grasp.Shareability.CanNotShare, 1f, true, true);
+            Host.Run(room, 300);
+            Assert.Equal(WeaverAI.Behavior.ReturnPrey, w.AI.behavior);
+            Assert.True(w.abstractCreature.InDen);
+            Assert.True(prey.abstractCreature.InDen);
+        }
+
+        [Fact]
         public void AWeaverUnderPlayerControlSpitsNothingOnTheThrowInput()
         {
             UnityEngine.Random.InitState(1);
