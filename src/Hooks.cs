@@ -234,7 +234,7 @@ namespace BubbleWeavers
                 {
                     for (int r = 0; r < state.socialMemory.relationShips.Count; r++)
                     {
-                        if (state.socialMemory.relationShips[r].tempLike == 0) continue;
+                        if (state.socialMemory.relationShips[r].tempLike == 0 && state.socialMemory.relationShips[r].tempFear <= 0) continue;
 
                         // Altered copy of ArtificialIntelligence.UpdateTemperedRelationships as updating tempLike there is whack
                         // Like trends towards zero

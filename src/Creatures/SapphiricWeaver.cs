@@ -26,7 +26,7 @@ public class SapphiricWeaver : Weaver
             c = new HSLColor(channelColor.hue - 0.055555556f, channelColor.saturation / 2f, Random.Range(0.45f, 0.55f));
             BodyColor = channelColor.rgb;
             AccentColor = c.rgb;
-            DefaultBubbleColor = new Color(Custom.WrappedRandomVariation(0.3611111f, 0.055555556f, 0.3f), Random.Range(0.45f, 0.55f), Random.Range(0.45f, 0.55f));
+            DefaultBubbleColor = new HSLColor(Custom.WrappedRandomVariation(0.3611111f, 0.055555556f, 0.3f), Random.Range(0.45f, 0.55f), Random.Range(0.45f, 0.55f)).rgb;
             return;
         }
         HSLColor c3;

@@ -647,9 +647,8 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
             if (!inputWithDiagonals.HasValue && CanUseAbilityAccordingToShield(Params.CanDodge) && CanDodge)
             {
                 bool dodge = true;
-                // Any grasp by the attacker itself cancels the dodge; a dodge would only happen if
-                // another grabber were holding it.
-                for (int i = 0; i < grabbedBy.Count; i++)
+                // A second grasp by the grabber itself cancels the dodge.
+                for (int i = 1; i < grabbedBy.Count; i++)
                 {
                     if (grabbedBy[i]?.grabber != null && grabbedBy[i].grabber == who)
                     {
@@ -712,9 +711,9 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
             }
             Act();
 
-            // While spitting the rate is 1/Bubbles_ChargeRate, e.g. 0.05 gives 20, so mandibles
-            // charge by 1/20 per tick.
-            float chargeRate = bubbles_toSpit < 1 ? Params.Jump_ChargeRate : Params.Bubbles_ChargeRate / Mathf.Pow(Params.Bubbles_ChargeRate, 2f);
+            // The rate is 1/Jump_ChargeRate, or 1/Bubbles_ChargeRate while spitting, e.g. 0.05
+            // gives 20, so mandibles charge by 1/20 per tick.
+            float chargeRate = bubbles_toSpit < 1 ? 1f / Params.Jump_ChargeRate : Params.Bubbles_ChargeRate / Mathf.Pow(Params.Bubbles_ChargeRate, 2f);
             if (bubbles_toSpit < 1 && jump_charge == 0f && canBite == 0)
             {
                 // Idle mandibles drain twice as fast as they charge.
@@ -1079,6 +1078,7 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
         if (BWState.bubbleSize <= bubbleShieldLocalDrain)
         {
             PopBubbleShield(true, Shield_FinalSize);
+            BWState.bubbleSize = 0f;
         }
     }
     public virtual void ChillCreature(Creature ctr)
@@ -1105,15 +1105,15 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
             // Damage is divided by base resistance and, when positive, by the resistance to this
             // element.
             float ctrResistance = Params.Shield_DPSToCreaturesInside / ctr.Template.baseDamageResistance;
-            if (ctr.Template.damageRestistances[ShieldDmgType.Index, 0] > 0f)
+            if (ctr.Template.damageRestistances[(ShieldDmgType ?? DamageType.None).Index, 0] > 0f)
             {
-                ctrResistance /= ctr.Template.damageRestistances[ShieldDmgType.Index, 0];
+                ctrResistance /= ctr.Template.damageRestistances[(ShieldDmgType ?? DamageType.None).Index, 0];
             }
 
             healthState.health -= ctrResistance;
 
             // Kills at zero health unless the element resistance is 20 or higher.
-            if (!ctr.dead && healthState.health <= 0f && ctr.Template.damageRestistances[ShieldDmgType.Index, 0] < 20f)
+            if (!ctr.dead && healthState.health <= 0f && ctr.Template.damageRestistances[(ShieldDmgType ?? DamageType.None).Index, 0] < 20f)
             {
                 killThatFuckingPerson = true;
             }
@@ -1195,9 +1195,8 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                 Vector2 via = Custom.DirVec(Head.pos, idleLookPos);
                 Head.vel += via * (10f + idleLookCounter * 0.5f);
                 Back.vel -= via * (10f + idleLookCounter * 0.5f);
-                // idleLookCounter only goes down, so this is true on the first negative tick; it
-                // restarts the idle timer at once.
-                if (idleLookCounter <= 20)
+                // After 20 ticks of tugging the idle timer restarts.
+                if (idleLookCounter <= -20)
                 {
                     idleLookCounter = UnityEngine.Random.Range(160, 321);
                 }
@@ -1826,7 +1825,7 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
             else
             {
                 float chargeRate = Params.Bubbles_ChargeRate;
-                if (Params.Bubbles_ChargeRateMultiplierAfterFirstBubble != 0f)
+                if (bubble_counter > 0 && Params.Bubbles_ChargeRateMultiplierAfterFirstBubble != 0f)
                 {
                     chargeRate *= Params.Bubbles_ChargeRateMultiplierAfterFirstBubble;
                 }
@@ -1894,7 +1893,7 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
         }
 
         // Spitting drains the shield through a harmless self-hit, which can pop it.
-        BubbleViolence(Head, spitDir, Params.Shield_Element, Params.Bubbles_ShieldDrainPerShot, 0f, true);
+        BubbleViolence(Head, spitDir, Params.Shield_Element ?? DamageType.None, Params.Bubbles_ShieldDrainPerShot, 0f, true);
 
         bubble_counter++;
         // The volley ends when the count is reached or the drain has emptied the shield.
@@ -1933,7 +1932,7 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                                 canBite += 2;
                                 if (mandibleCharge < 1f && (physicalObject is not Creature creature || creature.dead))
                                 {
-                                    float chargeRate = bubbles_toSpit < 1 ? Params.Jump_ChargeRate : Params.Bubbles_ChargeRate / Mathf.Pow(Params.Bubbles_ChargeRate, 2f);
+                                    float chargeRate = bubbles_toSpit < 1 ? 1f / Params.Jump_ChargeRate : Params.Bubbles_ChargeRate / Mathf.Pow(Params.Bubbles_ChargeRate, 2f);
                                     mandibleCharge = Mathf.Clamp01(mandibleCharge + 1f / chargeRate);
                                 }
                                 grabbed = true;
@@ -2668,7 +2667,7 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                 canBite += myChunk == Head.index ? 4 : 3;
                 if (mandibleCharge < 1f && (target is not Creature creature2 || creature2.dead))
                 {
-                    float chargeRate = bubbles_toSpit < 1 ? Params.Jump_ChargeRate : Params.Bubbles_ChargeRate / Mathf.Pow(Params.Bubbles_ChargeRate, 2f);
+                    float chargeRate = bubbles_toSpit < 1 ? 1f / Params.Jump_ChargeRate : Params.Bubbles_ChargeRate / Mathf.Pow(Params.Bubbles_ChargeRate, 2f);
                     mandibleCharge = Mathf.Clamp01(mandibleCharge + 1f / chargeRate);
                 }
             }

@@ -752,9 +752,9 @@ namespace BubbleWeavers.Creatures
                 Vector2 directionTo = Custom.DirVec(this.Weaver.Head.pos, targetPos);
                 CreatureTemplate.Relationship preyRelationship = this.ObjectRelationship(this.CurrentPrey);
                 // Number of bubbles per spit, 1 to 3. Intensity above 1 is first reduced by 1, so
-                // 1.5 gives Lerp(1,4,0.5)=2.5, truncated to 2. The cast truncates, so 4 is never
-                // reached.
-                float spit = (float)((int)Mathf.Lerp(1, 4, (preyRelationship.intensity - (preyRelationship.intensity > 1f ? 1 : 0))));
+                // 1.5 gives Lerp(1,4,0.5)=2.5, truncated to 2. An intensity of exactly 1 or 2 would
+                // give 4, so the count is held at 3.
+                float spit = (float)Mathf.Min(3, (int)Mathf.Lerp(1, 4, (preyRelationship.intensity - (preyRelationship.intensity > 1f ? 1 : 0))));
                 // Spit only when the target is roughly ahead (cosine above 0.2).
                 if (Vector2.Dot(directionTo, Weaver.BodyDir) > 0.2f)
                 {
@@ -1023,7 +1023,7 @@ namespace BubbleWeavers.Creatures
             num -= this.threatTracker.ThreatOfTile(testPos, false) * 500f;
             for (int i = 0; i < this.prevIdlePositions.Count; i++)
             {
-                num += Mathf.Pow(Mathf.InverseLerp(80f, 5f, this.prevIdlePositions[i].Tile.FloatDist(testPos.Tile)), 2f) * Custom.LerpMap((float)i, 0f, 8f, 70f, 15f);
+                num += Mathf.Pow(Mathf.InverseLerp(80f, 5f, this.prevIdlePositions[i].Tile.FloatDist(testPos.Tile)), 2f) * Custom.LerpMap((float)(this.prevIdlePositions.Count - 1 - i), 0f, 8f, 70f, 15f);
             }
             num += Mathf.Max(0f, this.creature.pos.Tile.FloatDist(testPos.Tile) - 40f) / 20f;
             num += Mathf.Clamp(Mathf.Abs(800f - this.Weaver.room.aimap.getAItile(testPos).visibility), 300f, 1000f) / 30f;

@@ -84,7 +84,7 @@ public class WeaverGraphics : GraphicsModule
             this.scaleSpecs[n, 1] = RWCustom.Custom.RNV() * 0.5f;
         }
         // About one creature in three gets one permanently dangling leg; when this branch is
-        // skipped, deadLeg keeps its default of (0, 0), so leg [0,0] is treated as the dead leg.
+        // skipped, deadLeg keeps its default of (-1, -1), which is no leg.
         if (UnityEngine.Random.value < 0.33333334f)
         {
             this.deadLeg = new IntVector2(UnityEngine.Random.Range(0, this.legs.GetLength(0)), UnityEngine.Random.Range(0, this.legs.GetLength(1)));
@@ -239,9 +239,8 @@ public class WeaverGraphics : GraphicsModule
         float num2 = 0f;
         if (this.BW.Consious)
         {
-            // v is already an absolute point, so Head.pos + v lands roughly twice the head
-            // position away; these probes depend on that sum as written.
-            Vector2 v = this.BW.Head.pos + RWCustom.Custom.PerpendicularVector(this.BW.Head.pos, this.BW.Back.pos) * 20f;
+            // v is an offset to one side of the head; the probes look one and two offsets away.
+            Vector2 v = RWCustom.Custom.PerpendicularVector(this.BW.Head.pos, this.BW.Back.pos) * 20f;
             if (this.BW.room.GetTile(this.BW.Head.pos + v).Solid)
             {
                 // A solid tile on one side biases the flip toward that side; the near probe weighs
@@ -335,9 +334,9 @@ public class WeaverGraphics : GraphicsModule
                 {
                     this.legs[k, l].mode = Limb.Mode.Dangle;
                 }
-                // When num3 is exactly 0 the side sign comes from k instead; otherwise the angle
-                // is multiplied by -num3, so the fan angle scales with the body's own aim angle.
-                Vector2 vector2 = RWCustom.Custom.DegToVec(num3 + Mathf.Lerp(40f, 160f, num5) * ((num3 != 0f) ? (-num3) : ((k == 0) ? 1f : -1f)));
+                // When num3 is exactly 0 the side sign comes from k instead; otherwise the fan
+                // angle takes the opposite sign of the body's aim angle.
+                Vector2 vector2 = RWCustom.Custom.DegToVec(num3 + Mathf.Lerp(40f, 160f, num5) * ((num3 != 0f) ? (-Mathf.Sign(num3)) : ((k == 0) ? 1f : -1f)));
                 Vector2 vector3 = this.BW.Head.pos + (Vector2)Vector3.Slerp(this.legsTravelDirs[k, l], vector2, 0.1f) * this.legLength * 0.85f * Mathf.Pow(num6, 0.5f);
                 // Two ConnectToPoint calls keep the foot within one leg length of both the step
                 // target and the head, so the leg cannot stretch off the body.
@@ -978,7 +977,7 @@ public class WeaverGraphics : GraphicsModule
 
     public float legsThickness;
 
-    public IntVector2 deadLeg;
+    public IntVector2 deadLeg = new IntVector2(-1, -1);
 
     public bool[] legFooting;
 

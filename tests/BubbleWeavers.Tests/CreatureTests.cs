@@ -75,13 +75,13 @@ namespace BubbleWeavers.Tests
                 var w = Weaver(room, type);
                 var slugcat = Host.Spawn<Player>(room, CreatureTemplate.Type.Slugcat, 30, 3);
                 int volley = 0, asked = 0, bubbles = 0;
-                Host.Run(room, 20, () =>
+                Host.Run(room, 40, () =>
                 {
                     if (volley == 0 && w.bubbles_toSpit > 0)
                     {
                         // The AI asks for 1 to 3 bubbles by the prey's intensity.
                         float i = w.AI.ObjectRelationship(slugcat.abstractCreature).intensity;
-                        asked = (int)Mathf.Lerp(1, 4, i - (i > 1f ? 1 : 0));
+                        asked = Math.Min(3, (int)Mathf.Lerp(1, 4, i - (i > 1f ? 1 : 0)));
                         volley = w.bubbles_toSpit;
                     }
                     bubbles = room.updateList.OfType<ImpactBubble>().Count(b => b.creator == w.Head && b.bblState.sapphiric == w.SapphiricWeaver);
@@ -156,6 +156,25 @@ namespace BubbleWeavers.Tests
         }
 
         [Fact]
+        public void AShieldWithNoElementStillPaysForASpitAndHurtsACreatureInsideIt()
+        {
+            UnityEngine.Random.InitState(1);
+            var room = Host.NewRoom(water: false);
+            var w = Weaver(room, CreatureType.BubbleWeaver);
+            w.shield_Inflate = 1f;
+            w.Params.Shield_Element = null;
+            w.Params.Shield_DPSToCreaturesInside = 0.01f;
+            w.InitiateSpit(1, w.Head);
+            Host.Run(room, 30);
+            Assert.Single(room.updateList.OfType<ImpactBubble>());
+            Assert.True(w.shield_Amount < 1f);
+
+            var lizard = Host.Spawn<Creature>(room, CreatureTemplate.Type.GreenLizard, 10, 5);
+            w.DamageCreature(lizard);
+            Assert.True(((HealthState)lizard.State).health < 1f);
+        }
+
+        [Fact]
         public void AWeaverEscapesTheComingRainIntoItsDen()
         {
             UnityEngine.Random.InitState(1);
@@ -217,6 +236,63 @@ namespace BubbleWeavers.Tests
             // With no shield the body takes the hit.
             w.Violence(null, null, w.Head, null, Creature.DamageType.Blunt, 0.2f, 0f);
             Assert.True(state.health < 1f);
+
+            // Air given from a grown shield drains it, and what cannot pay for another tick pops.
+            var slugcat = Host.Spawn<Player>(room, CreatureTemplate.Type.Slugcat, 10, 5);
+            slugcat.airInLungs = 0.5f;
+            w.shield_CanRegen = false;
+            state.bubbleSize = 1.5f * w.Params.Shield_Health / w.Params.Shield_MaxAirTime;
+            w.ReplenishAirToCreature(slugcat);
+            Assert.True(slugcat.airInLungs > 0.5f);
+            Assert.Equal(0f, state.bubbleSize);
+        }
+
+        /// <summary>Holds a weaver in the air at tile (x, 13), its head 8 px from its bubble along facing, and calls back each tick.</summary>
+        static void Hold(int x, Vector2 facing, int ticks, Action<WeaverGraphics> each)
+        {
+            UnityEngine.Random.InitState(1);
+            var room = Host.NewRoom(water: false);
+            var w = Weaver(room, CreatureType.BubbleWeaver, 0f);
+            Vector2 p = room.MiddleOfTile(x, 13);
+            Host.Run(room, ticks, () =>
+            {
+                w.Head.pos = p + facing * 8f;
+                w.Back.pos = p - facing * 8f;
+                w.Bubble.pos = p;
+                foreach (var c in w.bodyChunks) c.vel = Vector2.zero;
+                each((WeaverGraphics)w.graphicsModule);
+            });
+        }
+
+        [Fact]
+        public void AHeldWeaverFansItsLegsToOneSideLeansTowardTheWallBesideItAndOnlySomeHaveADeadLeg()
+        {
+            // Facing sideways, the legs reach to one side of the body once they have settled.
+            int above = 0, below = 0, tick = 0;
+            Hold(20, new Vector2(1f, 0f), 100, g =>
+            {
+                if (tick++ < 50) return;
+                above += g.legs.Cast<Limb>().Count(l => l.pos.y > g.BW.Bubble.pos.y);
+                below += g.legs.Cast<Limb>().Count(l => l.pos.y < g.BW.Bubble.pos.y);
+            });
+            Assert.True(Math.Max(above, below) > 0.9f * (above + below));
+
+            // Upright beside a wall, the body flip leans toward it.
+            float left = 0f, right = 0f;
+            Hold(1, new Vector2(0f, 1f), 100, g => left += g.bodyFlip);
+            Hold(38, new Vector2(0f, 1f), 100, g => right += g.bodyFlip);
+            Assert.True(left < 0f && right > 0f);
+
+            // About one weaver in three has a dead leg.
+            var room = Host.NewRoom();
+            int dead = 0;
+            for (int i = 0; i < 6; i++)
+            {
+                var w = Weaver(room, CreatureType.BubbleWeaver);
+                w.InitiateGraphicsModule();
+                if (((WeaverGraphics)w.graphicsModule).deadLeg.x >= 0) dead++;
+            }
+            Assert.InRange(dead, 1, 5);
         }
     }
 }
