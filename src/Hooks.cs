@@ -98,7 +98,7 @@ namespace BubbleWeavers
             bool bubblefied = grs?.room != null && grs.firstChunk.submersion > 0.9f;
             // A player swimming at the surface with more than half a breath left does not feed
             // weaver bubbles.
-            if (bubblefied && grs.grabbedBy.Count > 0 && grs.grabbedBy[0].grabber is Creature cr && cr is Player player && player.animation == Player.AnimationIndex.SurfaceSwim && player.airInLungs > 0.5f)
+            if (bubblefied && grs.grabbedBy.Count > 0 && grs.grabbedBy[0].grabber is Player player && player.animation == Player.AnimationIndex.SurfaceSwim && player.airInLungs > 0.5f)
                 bubblefied = false;
 
             orig(grs, eu);
@@ -119,13 +119,13 @@ namespace BubbleWeavers
                 if (grs.grabbedBy.Count > 0 && grs.grabbedBy[0]?.grabbed != null)
                 {
                     Relationship relationship = weaver.BWState.socialMemory.GetOrInitiateRelationship(grs.grabbedBy[0].grabber.abstractPhysicalObject.ID);
-                    float boomf = 0.00025f;
+                    float influenceStep = 0.00025f;
                     // Reduce fear from grabbers
                     if (relationship.tempFear > -1)
                     {
-                        // With boomf at 0.00025, fear falls by 0.00125 per frame while afraid and
+                        // With influenceStep at 0.00025, fear falls by 0.00125 per frame while afraid and
                         // by 0.0005 otherwise.
-                        float fearOffset = -boomf * (relationship.tempFear > 0 ? 5f : 2f);
+                        float fearOffset = -influenceStep * (relationship.tempFear > 0 ? 5f : 2f);
                         relationship.InfluenceTempFear(fearOffset);// tempFear - boost fear reduction if already afraid, lower if currently fearless
                         // Lasting fear is snapped to the temporary value only once the two are at
                         // least 0.1 apart.
@@ -138,7 +138,7 @@ namespace BubbleWeavers
                     // Increase tempLike towards max like
                     if (relationship.like < 1)
                     {
-                        relationship.InfluenceTempLike(relationship.tempLike < 0 ? boomf * 2f : boomf);
+                        relationship.InfluenceTempLike(relationship.tempLike < 0 ? influenceStep * 2f : influenceStep);
                         // Temporary like is banked into lasting like and half as much knowledge
                         // once it reaches 0.1, then reset to zero.
                         if (relationship.tempLike >= 0.1f)
@@ -193,16 +193,16 @@ namespace BubbleWeavers
             }
 
             // The condition is evaluated before orig, as orig updates lastBestGuessPos.
-            bool flag = false;
-            WorldCoordinate a = prey.critRep.BestGuessForPosition();
+            bool preyLeftBestGuess = false;
+            WorldCoordinate bestGuess = prey.critRep.BestGuessForPosition();
             // Applies only when the weaver is close to the best-guess position (under 5 tiles), is
             // heading there and has visual contact with it, yet the prey has moved off it.
-            if (prey.lastBestGuessPos != prey.critRep.representedCreature.pos && prey.lastBestGuessPos == a && weaverAI.creature.pos.room == a.room && weaverAI.creature.pos.Tile.FloatDist(a.Tile) < 5f && weaverAI.pathFinder != null && weaverAI.pathFinder.GetDestination.room == a.room && weaverAI.pathFinder.GetDestination.Tile.FloatDist(a.Tile) < 5f && !(weaverAI.creature.Room.realizedRoom is null) && weaverAI.creature.Room.realizedRoom.VisualContact(weaverAI.creature.pos, a))
-                flag = true;
+            if (prey.lastBestGuessPos != prey.critRep.representedCreature.pos && prey.lastBestGuessPos == bestGuess && weaverAI.creature.pos.room == bestGuess.room && weaverAI.creature.pos.Tile.FloatDist(bestGuess.Tile) < 5f && weaverAI.pathFinder != null && weaverAI.pathFinder.GetDestination.room == bestGuess.room && weaverAI.pathFinder.GetDestination.Tile.FloatDist(bestGuess.Tile) < 5f && !(weaverAI.creature.Room.realizedRoom is null) && weaverAI.creature.Room.realizedRoom.VisualContact(weaverAI.creature.pos, bestGuess))
+                preyLeftBestGuess = true;
 
             orig(prey);
 
-            if (flag)
+            if (preyLeftBestGuess)
             {
                 // Holds the counter back by 6 per frame in that case, so it grows more slowly than
                 // orig alone would make it.
@@ -295,12 +295,11 @@ namespace BubbleWeavers
 
         public static void ForgetAboutItemsBroughtToDen(On.AbstractCreature.orig_IsEnteringDen orig, AbstractCreature absCtr, WorldCoordinate den)
         {
-            if (absCtr?.abstractAI?.RealAI is not WeaverAI internalAI || internalAI.itemTracker == null)
+            if (absCtr?.abstractAI?.RealAI is not WeaverAI weaverAI || weaverAI.itemTracker == null)
             {
                 orig(absCtr, den);
                 return;
             }
-            WeaverAI weaverAI = (WeaverAI)absCtr.abstractAI.RealAI;
 
             // Iterates backwards so that forgetting an item cannot shift the indexes still ahead.
             for (int i = absCtr.stuckObjects.Count - 1; i >= 0; i--)
@@ -311,8 +310,8 @@ namespace BubbleWeavers
                         ((ImprovedItemTracker)weaverAI.itemTracker).ForgetItem(absCtr.stuckObjects[i].B);
 
                     // Absolutely mandatory that gifts for the player are forgotten!
-                    if (absCtr.abstractAI?.RealAI is WeaverAI gifterAI && gifterAI.FocusGift != null && absCtr.stuckObjects[i].B == gifterAI.FocusGift)
-                        gifterAI.FocusGift = null;
+                    if (weaverAI.FocusGift != null && absCtr.stuckObjects[i].B == weaverAI.FocusGift)
+                        weaverAI.FocusGift = null;
                 }
             }
 

@@ -29,17 +29,17 @@ public class SapphiricWeaver : Weaver
             DefaultBubbleColor = new HSLColor(Custom.WrappedRandomVariation(0.3611111f, 0.055555556f, 0.3f), Random.Range(0.45f, 0.55f), Random.Range(0.45f, 0.55f)).rgb;
             return;
         }
-        HSLColor c3;
+        HSLColor bodyHsl;
         if (!Winterized)
-            c3 = new HSLColor(Custom.WrappedRandomVariation(0.5277778f, 0.055555556f, 0.33f), Custom.ClampedRandomVariation(0.75f, 0.15f, 0.25f), Custom.ClampedRandomVariation(0.35f, 0.05f, 0.25f));
+            bodyHsl = new HSLColor(Custom.WrappedRandomVariation(0.5277778f, 0.055555556f, 0.33f), Custom.ClampedRandomVariation(0.75f, 0.15f, 0.25f), Custom.ClampedRandomVariation(0.35f, 0.05f, 0.25f));
         else
-            c3 = new HSLColor(Custom.WrappedRandomVariation(0.5555556f, 0.11111111f, 0.3f), Custom.ClampedRandomVariation(0.7f, 0.1f, 0.33f), Custom.ClampedRandomVariation(0.45f, 0.05f, 0.3f));
+            bodyHsl = new HSLColor(Custom.WrappedRandomVariation(0.5555556f, 0.11111111f, 0.3f), Custom.ClampedRandomVariation(0.7f, 0.1f, 0.33f), Custom.ClampedRandomVariation(0.45f, 0.05f, 0.3f));
         // The accent colour is shifted about 30 degrees lower in hue and made 0.1 more saturated
         // and 0.1 lighter than the body colour.
-        c = new HSLColor(c3.hue - 0.0833333343f, c3.saturation + 0.1f, c3.lightness + 0.1f);
+        c = new HSLColor(bodyHsl.hue - 0.0833333343f, bodyHsl.saturation + 0.1f, bodyHsl.lightness + 0.1f);
         if (!Voided) // |Normal colors|
         {
-            BodyColor = c3.rgb;
+            BodyColor = bodyHsl.rgb;
             // One time in four, the accent colour is adjusted. Outside winter, an accent at or
             // below 0.3 lightness is darkened by 0.125, fading to no change at 0.35 and above. In
             // winter, the accent is lightened by a random amount of up to 0.125, skewed toward
@@ -84,7 +84,7 @@ public class SapphiricWeaver : Weaver
         {
             // Spawns 3–4 splash particles with no shield and up to 8–10 at full shield size. They
             // are only spawned while the room is being viewed, since they are purely visual.
-            for (int num = (int)Mathf.Lerp(Random.Range(3, 5), Random.Range(8, 11), Shield_FinalSize); num > 0; num--)
+            for (int particles = (int)Mathf.Lerp(Random.Range(3, 5), Random.Range(8, 11), Shield_FinalSize); particles > 0; particles--)
             {
                 Vector2 pos = Bubble.pos + Custom.RNV() * Bubble.rad * Random.value * 0.4f;
                 Vector2 vel = jumpDir * Head.vel * 0.6f + Custom.RNV() * Head.vel * 0.2f;
@@ -123,11 +123,11 @@ public class SapphiricWeaver : Weaver
         // view.
         if (!shield_Active || !Consious || AI == null || !AI.PreyVisual(0))
             return;
-        Vector2 vector = Custom.IntVector2ToVector2(newRoom.ShorcutEntranceHoleDirection(pos));
+        Vector2 exitDir = Custom.IntVector2ToVector2(newRoom.ShorcutEntranceHoleDirection(pos));
         // Fires 2–3 shots out of the shortcut's facing direction. Each shot is skipped if the
         // shield cannot pay for it, but the loop still counts down.
-        for (int num = Random.Range(2, 4); num > 0; num--)
+        for (int shots = Random.Range(2, 4); shots > 0; shots--)
             if (shield_Amount >= Params.Bubbles_ShieldDrainPerShot)
-                SpitBubble(vector * 5f + Custom.RNV(), 1f);
+                SpitBubble(exitDir * 5f + Custom.RNV(), 1f);
     }
 }

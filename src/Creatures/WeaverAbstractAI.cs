@@ -23,16 +23,16 @@ namespace BubbleWeavers.Creatures
                 return default(EntityID);
             }
             EntityID result = default(EntityID);
-            var num = 0f;
+            var bestLike = 0f;
             for (int i = 0; i < this.SocialMemory.relationShips.Count; i++)
             {
                 // Only relationships with like of at least 0.75 qualify, and remembered dead IDs
                 // are skipped. Because the test is >=, a later equal score replaces an earlier
                 // one, but once a full 1.0 has been picked each further 1.0 wins only on a coin
                 // flip.
-                if (this.SocialMemory.relationShips[i].like >= 0.75f && this.SocialMemory.relationShips[i].like >= num && !this.State.DeadFriendIDs.Contains(this.SocialMemory.relationShips[i].subjectID) && (num != 1f || UnityEngine.Random.value < 0.5f))
+                if (this.SocialMemory.relationShips[i].like >= 0.75f && this.SocialMemory.relationShips[i].like >= bestLike && !this.State.DeadFriendIDs.Contains(this.SocialMemory.relationShips[i].subjectID) && (bestLike != 1f || UnityEngine.Random.value < 0.5f))
                 {
-                    num = this.SocialMemory.relationShips[i].like;
+                    bestLike = this.SocialMemory.relationShips[i].like;
                     result = this.SocialMemory.relationShips[i].subjectID;
                 }
             }
@@ -40,8 +40,8 @@ namespace BubbleWeavers.Creatures
         }
         public void FindFollowFriendInWorld()
         {
-            var b = this.FindFollowFriendID();
-            if (b == default(EntityID))
+            var friendID = this.FindFollowFriendID();
+            if (friendID == default(EntityID))
             {
                 return;
             }
@@ -55,7 +55,7 @@ namespace BubbleWeavers.Creatures
                 {
                     for (int j = 0; j < world.abstractRooms[i].creatures.Count; j++)
                     {
-                        if (world.abstractRooms[i].creatures[j] != null && world.abstractRooms[i].creatures[j].ID == b)
+                        if (world.abstractRooms[i].creatures[j] != null && world.abstractRooms[i].creatures[j].ID == friendID)
                         {
                             var creature = world.abstractRooms[i].creatures[j];
                             if (!creature.state.dead)
@@ -87,7 +87,7 @@ namespace BubbleWeavers.Creatures
                 {
                     for (int j = 0; j < world.abstractRooms[i].entitiesInDens.Count; j++)
                     {
-                        if (world.abstractRooms[i].entitiesInDens[j] != null && world.abstractRooms[i].entitiesInDens[j] is AbstractCreature && world.abstractRooms[i].entitiesInDens[j].ID == b)
+                        if (world.abstractRooms[i].entitiesInDens[j] != null && world.abstractRooms[i].entitiesInDens[j] is AbstractCreature && world.abstractRooms[i].entitiesInDens[j].ID == friendID)
                         {
                             var creature = world.abstractRooms[i].entitiesInDens[j] as AbstractCreature;
                             if (!creature.state.dead)

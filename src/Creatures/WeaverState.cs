@@ -136,13 +136,13 @@ namespace BubbleWeavers.Creatures
             base.LoadFromString(saveData);
             for (int i = 0; i < saveData.Length; i++)
             {
-                string[] array = Regex.Split(saveData[i], "<cC>");
-                switch (array[0])
+                string[] dataPair = Regex.Split(saveData[i], "<cC>");
+                switch (dataPair[0])
                 {
                     // single float value
                     case "BubbleSize":
                         float validatedFloat;
-                        if (float.TryParse(array[1], out validatedFloat))
+                        if (float.TryParse(dataPair[1], out validatedFloat))
                         {
                             this.bubbleSize = validatedFloat;
                         }
@@ -150,7 +150,7 @@ namespace BubbleWeavers.Creatures
                     // RGB array
                     case "Color":
                         // Expects exactly three parts; fewer would throw on the missing index.
-                        string[] colorArray = Regex.Split(array[1], ";");
+                        string[] colorArray = Regex.Split(dataPair[1], ";");
                         if (float.TryParse(colorArray[0], out validatedFloat))
                         {
                             this.baseBubbleColor.r = validatedFloat;
@@ -166,7 +166,7 @@ namespace BubbleWeavers.Creatures
                         break;
                     // Offered Gifts
                     case "OfferedGifts":
-                        string[] giftArray = Regex.Split(array[1], ";");
+                        string[] giftArray = Regex.Split(dataPair[1], ";");
                         for (int grabNewGift = 0; grabNewGift < giftArray.Length; grabNewGift++)
                         {
                             string[] singleGiftArray = Regex.Split(giftArray[grabNewGift], "<gM>");
@@ -194,7 +194,7 @@ namespace BubbleWeavers.Creatures
                         break;
                     // Dead Friends list
                     case "DeadFriends":
-                        string[] deadFriendArray = Regex.Split(array[1], ";");
+                        string[] deadFriendArray = Regex.Split(dataPair[1], ";");
                         for (int grabNewEntity = 0; grabNewEntity < deadFriendArray.Length; grabNewEntity++)
                         {
                             this.DeadFriendIDs.Add(EntityID.FromString(deadFriendArray[grabNewEntity]));
@@ -233,16 +233,16 @@ namespace BubbleWeavers.Creatures
                             {
                                 // Maps community like of 0.75 to 0 and -0.75 to 1, clamped to
                                 // 0..1.
-                                float num = Mathf.InverseLerp(0.75f, -0.75f, this.creature.world.game.session.creatureCommunities.LikeOfPlayer(this.creature.creatureTemplate.communityID, this.creature.world.RegionNumber, (this.creature.world.game.session.Players[j].state as PlayerState).playerNumber));
+                                float likeTarget = Mathf.InverseLerp(0.75f, -0.75f, this.creature.world.game.session.creatureCommunities.LikeOfPlayer(this.creature.creatureTemplate.communityID, this.creature.world.RegionNumber, (this.creature.world.game.session.Players[j].state as PlayerState).playerNumber));
                                 // The pull weakens as the existing like grows stronger. Example:
                                 // like 0 gives factor 1, like 1 gives factor 0, so firm feelings
                                 // barely move.
-                                float num2 = Mathf.Abs(this.socialMemory.relationShips[i].like);
-                                num2 = 1f - Mathf.Pow(num2, 0.8f);
-                                num2 = Mathf.Pow(Mathf.Abs(num), 0.8f) * num2;
-                                // With like 0 and num 1, the target becomes 0.25 of the way toward
-                                // num.
-                                this.socialMemory.relationShips[i].InfluenceLike(Mathf.Lerp(this.socialMemory.relationShips[i].like, num, num2 * 0.25f) - this.socialMemory.relationShips[i].like);
+                                float pull = Mathf.Abs(this.socialMemory.relationShips[i].like);
+                                pull = 1f - Mathf.Pow(pull, 0.8f);
+                                pull = Mathf.Pow(Mathf.Abs(likeTarget), 0.8f) * pull;
+                                // With like 0 and likeTarget 1, the target becomes 0.25 of the way toward
+                                // likeTarget.
+                                this.socialMemory.relationShips[i].InfluenceLike(Mathf.Lerp(this.socialMemory.relationShips[i].like, likeTarget, pull * 0.25f) - this.socialMemory.relationShips[i].like);
                             }
                         }
                     }

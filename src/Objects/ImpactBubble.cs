@@ -127,8 +127,7 @@ public class ImpactBubble : Creature
     {
         if (graphicsModule == null)
         {
-            var g = new ImpactBubbleGraphics(this);
-            graphicsModule = g;
+            graphicsModule = new ImpactBubbleGraphics(this);
         }
 
         graphicsModule.Reset();
@@ -202,7 +201,7 @@ public class ImpactBubble : Creature
 
         // This sets the attached breather's lungs to exactly 1 every tick while the bubble is
         // tangible.
-        if (attachedChunk?.owner != null && attachedChunk.owner is AirBreatherCreature ACc && ACc.lungs < 1f && Tangible) ACc.lungs += 1f - ACc.lungs;
+        if (attachedChunk?.owner != null && attachedChunk.owner is AirBreatherCreature breather && breather.lungs < 1f && Tangible) breather.lungs += 1f - breather.lungs;
 
         // Spears and dart maggots stuck into the bubble are freed instead of staying lodged. The
         // loop runs backwards because unsticking can remove entries.
@@ -242,8 +241,8 @@ public class ImpactBubble : Creature
         {
             if (FinalSize > 0f && UnityEngine.Random.value < Mathf.Lerp(0.005f, 0.0125f, SizeFac))
             {
-                Vector2 vector = Bubble.pos + Custom.RNV() * UnityEngine.Random.value * Bubble.rad;
-                WaterDrop(vector, Custom.DirVec(Bubble.pos, vector) * 2f + Custom.DirVec(Bubble.pos, Bubble.pos + new Vector2(0f, 1f)));
+                Vector2 dropPos = Bubble.pos + Custom.RNV() * UnityEngine.Random.value * Bubble.rad;
+                WaterDrop(dropPos, Custom.DirVec(Bubble.pos, dropPos) * 2f + Custom.DirVec(Bubble.pos, Bubble.pos + new Vector2(0f, 1f)));
             }
         }
         else if (growCooldown < 1)
@@ -432,9 +431,9 @@ public class ImpactBubble : Creature
         {
             // Catch small tossed spears (AKA, anything thats at least twice smaller than me)
             float totalSize = 0f;
-            for (int bodyChunk = 0; bodyChunk < obj.bodyChunks.Length; bodyChunk++)
+            for (int i = 0; i < obj.bodyChunks.Length; i++)
             {
-                totalSize += obj.bodyChunks[bodyChunk].rad;
+                totalSize += obj.bodyChunks[i].rad;
             }
 
             // A thrown weapon is caught only if its summed chunk radii are at most half the
@@ -481,7 +480,7 @@ public class ImpactBubble : Creature
     {
         if (firstContact)
         {
-            Vector2 pos = -direction.ToVector2() * speed;
+            Vector2 momentum = -direction.ToVector2() * speed;
             float ViolenceMult = Bubble.rad / 25f;
 
             // Reaction happens only when the bubble is moving into the wall it touched.
@@ -497,12 +496,12 @@ public class ImpactBubble : Creature
                     }
 
                     Bubble.vel.x *= -0.9f;
-                    pos *= 0.15f;
+                    momentum *= 0.15f;
                     // A bounce keeps 90% of horizontal speed and softens the self-hit to 15%.
                     ViolenceMult *= 0.15f;
                 }
 
-                BubbleViolence(null, null, pos, ViolenceMult, 30f, false);
+                BubbleViolence(null, null, momentum, ViolenceMult, 30f, false);
             }
 
             if (direction.y != 0 && Mathf.Sign(Bubble.vel.y) == direction.y)
@@ -519,11 +518,11 @@ public class ImpactBubble : Creature
                     // 2.85x speed. Every other vertical bounce keeps 95%.
                     Bubble.vel.y *= -(!bblState.floats || direction.y != 1 ? 0.95f : 2.85f);
 
-                    pos *= 0.15f;
+                    momentum *= 0.15f;
                     ViolenceMult *= 0.15f;
                 }
 
-                BubbleViolence(null, null, pos, ViolenceMult, 30f, false);
+                BubbleViolence(null, null, momentum, ViolenceMult, 30f, false);
             }
         }
 
@@ -550,7 +549,7 @@ public class ImpactBubble : Creature
         // Air scales with radius^0.8. At radius 32 that is 30 * 16 / 40 = 12 times the lung fill
         // for lungsFac 1, so it is effectively a full refill clamped to 1.
         if (ctr is Player player && player.airInLungs < 1f) player.airInLungs = Mathf.Min(1f, player.airInLungs + (30f * Mathf.Pow(Bubble.rad, 0.8f) / (40f * player.slugcatStats.lungsFac)));
-        else if (ctr is AirBreatherCreature ACctr && ACctr.lungs < 1f) ACctr.lungs = Mathf.Min(1f, ACctr.lungs + (30f * Mathf.Pow(Bubble.rad, 0.8f) / ACctr.Template.lungCapacity));
+        else if (ctr is AirBreatherCreature breather && breather.lungs < 1f) breather.lungs = Mathf.Min(1f, breather.lungs + (30f * Mathf.Pow(Bubble.rad, 0.8f) / breather.Template.lungCapacity));
         else if (ctr is VultureGrub vulGrub) vulGrub.lungs = 1f;
         else if (ctr is TubeWorm tubeWorm) tubeWorm.lungs = 1f;
     }
@@ -724,7 +723,7 @@ public class ImpactBubble : Creature
 
         // The attached owner, or failing that the creator, is briefly stunned by its own bubble
         // popping.
-        if (attachedChunk?.owner != null && attachedChunk.owner is Creature attacho) attacho.Stun(10);
+        if (attachedChunk?.owner != null && attachedChunk.owner is Creature attachedOwner) attachedOwner.Stun(10);
         else if (creator?.owner != null && creator.owner is Creature owner) owner.Stun(10);
         room.PlaySound(SoundID.Water_Nut_Swell, Bubble.pos, 2.25f, SfxPitch);
 
@@ -826,11 +825,11 @@ public class ImpactBubble : Creature
                         {
                             ctr.Stun(stun);
 
-                            if (ctr is AirBreatherCreature ACctr)
+                            if (ctr is AirBreatherCreature breather)
                             {
                                 float airAmount = 30f * Mathf.Pow(lastRadius, 0.8f);
-                                airAmount /= ACctr.Template.lungCapacity;
-                                ACctr.lungs = Mathf.Min(1f, ACctr.lungs + (airAmount * airReleaseFac));
+                                airAmount /= breather.Template.lungCapacity;
+                                breather.lungs = Mathf.Min(1f, breather.lungs + (airAmount * airReleaseFac));
                             }
                             else if (ctr is VultureGrub vultureGrub) vultureGrub.lungs = 1f;
                             else if (ctr is TubeWorm tubeWorm) tubeWorm.lungs = 1f;
@@ -838,7 +837,7 @@ public class ImpactBubble : Creature
 
                         // Sapphiric pops also deal damage, except to other bubbles, the creator
                         // and the attached owner.
-                        if (bblState.sapphiric && physicalObject is Creature vCreature && !ExcludeFromPopDamage(vCreature)) vCreature.Violence(Bubble, pushForce * 0.5f, bodyChunk, hitApp, Element, Damage * forceTranslate * 0.8f, 0f);
+                        if (bblState.sapphiric && physicalObject is Creature victim && !ExcludeFromPopDamage(victim)) victim.Violence(Bubble, pushForce * 0.5f, bodyChunk, hitApp, Element, Damage * forceTranslate * 0.8f, 0f);
 
                         break;
                     }
@@ -873,8 +872,8 @@ public class ImpactBubble : Creature
         if (force < 0) force = UnityEngine.Random.Range(6f, 16f);
 
         // Below 10% of max size the emitted bubbles get no velocity, reaching full force at 45%.
-        Vector2 vector = Custom.RNV() * force * Mathf.InverseLerp(0.1f, 0.45f, SizeFac);
-        AirBubble newAirBub = new AirBubble(null, emitPos, vector, false, false)
+        Vector2 emitVel = Custom.RNV() * force * Mathf.InverseLerp(0.1f, 0.45f, SizeFac);
+        AirBubble newAirBub = new AirBubble(null, emitPos, emitVel, false, false)
         {
             age = 600 - UnityEngine.Random.Range(20, UnityEngine.Random.Range(30, 80))
         };

@@ -103,12 +103,12 @@ public class ImpactBubbleState : CreatureState
             {
                 case "maxRad":
                     // If parsing fails, the field keeps its current value.
-                    if (float.TryParse(dataPair[1], out float res))
-                        MaxRadius = res;
+                    if (float.TryParse(dataPair[1], out float maxRad))
+                        MaxRadius = maxRad;
                     break;
                 case "Rad":
-                    if (float.TryParse(dataPair[1], out float ras))
-                        radius = ras;
+                    if (float.TryParse(dataPair[1], out float rad))
+                        radius = rad;
                     break;
                 // Flags are only ever set to true. A missing key keeps the false default.
                 case "canGrow":
@@ -118,8 +118,8 @@ public class ImpactBubbleState : CreatureState
                     detachAfterGrowing = true;
                     break;
                 case "growRate":
-                    if (float.TryParse(dataPair[1], out float rey))
-                        BaseGrowRate = rey;
+                    if (float.TryParse(dataPair[1], out float growRate))
+                        BaseGrowRate = growRate;
                     break;
                 case "reinfl":
                     reinflatable = true;
@@ -146,16 +146,16 @@ public class ImpactBubbleState : CreatureState
                     colorAffectedByWater = true;
                     break;
                 case "R":
-                    if (float.TryParse(dataPair[1], out float rr))
-                        color.r = rr;
+                    if (float.TryParse(dataPair[1], out float red))
+                        color.r = red;
                     break;
                 case "G":
-                    if (float.TryParse(dataPair[1], out float ri))
-                        color.g = ri;
+                    if (float.TryParse(dataPair[1], out float green))
+                        color.g = green;
                     break;
                 case "B":
-                    if (float.TryParse(dataPair[1], out float rk))
-                        color.b = rk;
+                    if (float.TryParse(dataPair[1], out float blue))
+                        color.b = blue;
                     break;
             }
         }
