@@ -407,10 +407,8 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
         // colours of existing creatures.
         if (Winterized && Voided)
         {
-            var color = new HSLColor(Custom.WrappedRandomVariation(260f / 360f, 20f / 360f, 0.33f), UnityEngine.Random.Range(0.5f, 0.6f), Custom.ClampedRandomVariation(0.4f, 0.05f, 0.25f));
-            bodyA = color;
-            var color2 = new HSLColor(color.hue - (20f / 360f), color.saturation / 2, UnityEngine.Random.Range(0.45f, 0.55f));
-            bodyB = color2;
+            bodyA = new HSLColor(Custom.WrappedRandomVariation(260f / 360f, 20f / 360f, 0.33f), UnityEngine.Random.Range(0.5f, 0.6f), Custom.ClampedRandomVariation(0.4f, 0.05f, 0.25f));
+            bodyB = new HSLColor(bodyA.hue - (20f / 360f), bodyA.saturation / 2, UnityEngine.Random.Range(0.45f, 0.55f));
 
             BodyColor = bodyA.rgb;
             AccentColor = bodyB.rgb;
@@ -460,9 +458,7 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
     {
         if (graphicsModule == null)
         {
-            WeaverGraphics WeaverGraphics = new WeaverGraphics(this);
-            GraphicsModule graphicsModule = WeaverGraphics;
-            this.graphicsModule = graphicsModule;
+            graphicsModule = new WeaverGraphics(this);
         }
         graphicsModule.Reset();
     }
@@ -580,19 +576,19 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
             {
                 who = grabbedBy[0].grabber;
 
-                BodyChunk bodyChunk = who.firstChunk;
-                float num = Custom.Dist(Head.pos, bodyChunk.pos);
+                BodyChunk closestChunk = who.firstChunk;
+                float closestDist = Custom.Dist(Head.pos, closestChunk.pos);
                 // Picks the grabber chunk closest to the head as the bite target.
                 for (int i = 1; i < who.bodyChunks.Length; i++)
                 {
-                    if (Custom.DistLess(Head.pos, who.bodyChunks[i].pos, num))
+                    if (Custom.DistLess(Head.pos, who.bodyChunks[i].pos, closestDist))
                     {
-                        num = Vector2.Distance(Head.pos, who.bodyChunks[i].pos);
-                        bodyChunk = who.bodyChunks[i];
+                        closestDist = Vector2.Distance(Head.pos, who.bodyChunks[i].pos);
+                        closestChunk = who.bodyChunks[i];
                     }
                 }
 
-                GetThisShitOffMe(who, bodyChunk);
+                GetThisShitOffMe(who, closestChunk);
             }
         }
         else
@@ -613,19 +609,19 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                     grabbedBitesCount++;
                     biteCooldown = Params.Bite_DelayBetweenGrabbedBites;
 
-                    BodyChunk bodyChunk = who.firstChunk;
-                    float num = Custom.Dist(Head.pos, bodyChunk.pos);
+                    BodyChunk closestChunk = who.firstChunk;
+                    float closestDist = Custom.Dist(Head.pos, closestChunk.pos);
                     for (int i = 1; i < who.bodyChunks.Length; i++)
                     {
-                        if (Custom.DistLess(Head.pos, who.bodyChunks[i].pos, num))
+                        if (Custom.DistLess(Head.pos, who.bodyChunks[i].pos, closestDist))
                         {
-                            num = Vector2.Distance(Head.pos, who.bodyChunks[i].pos);
-                            bodyChunk = who.bodyChunks[i];
+                            closestDist = Vector2.Distance(Head.pos, who.bodyChunks[i].pos);
+                            closestChunk = who.bodyChunks[i];
                         }
                     }
 
                     SocialMemory.GetOrInitiateRelationship(who.abstractCreature.ID).InfluenceTempFear(AI.StressRate * 3);
-                    GetThisShitOffMe(who, bodyChunk);
+                    GetThisShitOffMe(who, closestChunk);
                 }
 
                 // If the bite made the grabber let go, the stun is cleared so it can react at
@@ -835,13 +831,13 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
 
         #region Shield Bubbling
 
-        Vector2 vector;
+        Vector2 dropPos;
         if (Submersion == 0f)
         {
             if (Shield_FinalSize > 0f && UnityEngine.Random.value < Mathf.Lerp(0.005f, 0.0125f, Shield_FinalSize))
             {
-                vector = Bubble.pos + Custom.RNV() * UnityEngine.Random.value * Bubble.rad;
-                WaterDrop(vector, Custom.DirVec(Bubble.pos, vector) * 2f + Custom.DirVec(Bubble.pos, Bubble.pos + new Vector2(0f, 1f)));
+                dropPos = Bubble.pos + Custom.RNV() * UnityEngine.Random.value * Bubble.rad;
+                WaterDrop(dropPos, Custom.DirVec(Bubble.pos, dropPos) * 2f + Custom.DirVec(Bubble.pos, Bubble.pos + new Vector2(0f, 1f)));
             }
         }
         else if (shield_Cooldown < 1)
@@ -1327,14 +1323,14 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
             ShortcutData[] shorties = room.shortcuts;
             for (int i = 0; i < shorties.Length; i++)
             {
-                ShortcutData item = shorties[i];
+                ShortcutData shortcut = shorties[i];
 
-                if (item.shortCutType == ShortcutData.Type.NPCTransportation && item.StartTile != connection.StartTile)
+                if (shortcut.shortCutType == ShortcutData.Type.NPCTransportation && shortcut.StartTile != connection.StartTile)
                 {
-                    pipesInThisRoom.Add(item.StartTile);
+                    pipesInThisRoom.Add(shortcut.StartTile);
                 }
 
-                if (item.shortCutType == ShortcutData.Type.NPCTransportation && item.StartTile == connection.StartTile)
+                if (shortcut.shortCutType == ShortcutData.Type.NPCTransportation && shortcut.StartTile == connection.StartTile)
                 {
                     GoThroughThisPipe = true;
                 }
@@ -1363,36 +1359,36 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
         {
             return;
         }
-        Vector2 vector = Custom.DirVec(FrontChunk.pos, moveTo);
+        Vector2 moveDir = Custom.DirVec(FrontChunk.pos, moveTo);
         if (!Footing)
         {
-            vector *= 0.3f;
+            moveDir *= 0.3f;
         }
 
         float gripWeight = Grip?.grabbed?.TotalMass ?? 0f;
         // Speed falls from 1 at the comfy weight to 0.25 at the max weight; stuckness raises that
         // floor toward 1.
-        float num = Custom.LerpMap(gripWeight, ComfyWeightLimit, MaxWeightLimit, 1f, Mathf.Lerp(0.25f, 1f, IM_FUCKING_STUCK_HELP_ME)) * Mathf.Lerp(0.5f, 1, runSpeed);
+        float speed = Custom.LerpMap(gripWeight, ComfyWeightLimit, MaxWeightLimit, 1f, Mathf.Lerp(0.25f, 1f, IM_FUCKING_STUCK_HELP_ME)) * Mathf.Lerp(0.5f, 1, runSpeed);
         if (IM_FUCKING_STUCK_HELP_ME > 0f)
         {
-            num *= 1f + (IM_FUCKING_STUCK_HELP_ME / 2f);
+            speed *= 1f + (IM_FUCKING_STUCK_HELP_ME / 2f);
         }
-        num *= Mathf.Lerp(Params.Movement_LandSpeed, Params.Movement_SwimSpeed, Submersion);
+        speed *= Mathf.Lerp(Params.Movement_LandSpeed, Params.Movement_SwimSpeed, Submersion);
         if (ModManager.MSC && Submersion > 0f && room.waterObject.viscosity > 0f)
         {
-            num *= Mathf.Lerp(1f, 1.5f, room.waterObject.viscosity * Submersion);
+            speed *= Mathf.Lerp(1f, 1.5f, room.waterObject.viscosity * Submersion);
         }
 
         // On the ground, turning around pushes the front and back chunks apart so the body flips.
-        if (!MoveBackwards && IsTileSolid(1, 0, -1) && (vector.x < -0.5 && Head.pos.x > Back.pos.x + 5f || vector.x > 0.5 && Head.pos.x < Back.pos.x - 5f))
+        if (!MoveBackwards && IsTileSolid(1, 0, -1) && (moveDir.x < -0.5 && Head.pos.x > Back.pos.x + 5f || moveDir.x > 0.5 && Head.pos.x < Back.pos.x - 5f))
         {
-            FrontChunk.vel.x -= (vector.x < 0 ? -1f : 1f) * 1.3f * num;
-            BackChunk.vel.x += (vector.x < 0 ? -1f : 1f) * 0.5f * num;
+            FrontChunk.vel.x -= (moveDir.x < 0 ? -1f : 1f) * 1.3f * speed;
+            BackChunk.vel.x += (moveDir.x < 0 ? -1f : 1f) * 0.5f * speed;
         }
 
-        vector *= num * 1.5f;
-        FrontChunk.vel += vector;
-        BackChunk.vel -= vector * 0.25f;
+        moveDir *= speed * 1.5f;
+        FrontChunk.vel += moveDir;
+        BackChunk.vel -= moveDir * 0.25f;
 
         // Drops through platforms only when the goal is more than 5 units below the front chunk.
         GoThroughFloors = moveTo.y < FrontChunk.pos.y - 5f;
@@ -1401,7 +1397,7 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
     public virtual bool CanMoveStraightToGoal(WorldCoordinate start, WorldCoordinate goal)
     {
         // Tiles with accessibility of 7 or more count as unreachable.
-        if (!goal.TileDefined || (int)room.aimap.getAItile(goal).acc >= 7)
+        if (!goal.TileDefined || room.aimap.getAItile(goal).acc >= AItile.Accessibility.Solid)
         {
             return false;
         }
@@ -1707,9 +1703,9 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                                 continue;
                             }
                             PhysicalObject physicalObject = room.physicalObjects[i][j];
-                            foreach (BodyChunk bodyChunk2 in physicalObject.bodyChunks)
+                            foreach (BodyChunk chunk in physicalObject.bodyChunks)
                             {
-                                if (Custom.DistLess(Head.pos + Head.vel.normalized * Head.rad * 2f, bodyChunk2.pos, bodyChunk2.rad + biteRange + Params.Bite_ExtraReach))
+                                if (Custom.DistLess(Head.pos + Head.vel.normalized * Head.rad * 2f, chunk.pos, chunk.rad + biteRange + Params.Bite_ExtraReach))
                                 {
                                     bool giveImpBuffer = false;
                                     if (!AI.WantsToGrab(physicalObject.abstractPhysicalObject))
@@ -1718,19 +1714,19 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                                         // ends the jump 10 ticks later.
                                         jump_impactBuffer = 10;
                                         giveImpBuffer = true;
-                                        Vector2 vector = Custom.DirVec(bodyChunk2.pos, Head.pos) * 4f;
+                                        Vector2 recoil = Custom.DirVec(chunk.pos, Head.pos) * 4f;
                                         MakeSound(SoundID.Big_Spider_Slash_Creature);
                                         if (physicalObject is Creature otherCreature)
                                         {
-                                            otherCreature.Violence(Head, -vector, bodyChunk2, null, Creature.DamageType.Bite, Params.Bite_Damage, Params.Bite_Stun);
+                                            otherCreature.Violence(Head, -recoil, chunk, null, Creature.DamageType.Bite, Params.Bite_Damage, Params.Bite_Stun);
                                         }
                                         else
                                         {
-                                            bodyChunk2.vel += Vector2.ClampMagnitude(-vector / bodyChunk2.mass, 10f);
+                                            chunk.vel += Vector2.ClampMagnitude(-recoil / chunk.mass, 10f);
                                         }
-                                        Head.vel = vector.normalized * Head.vel.magnitude * UnityEngine.Random.Range(0.5f, 0.75f);
+                                        Head.vel = recoil.normalized * Head.vel.magnitude * UnityEngine.Random.Range(0.5f, 0.75f);
                                     }
-                                    else if (!StandardGrab(bodyChunk2, Head.vel))
+                                    else if (!StandardGrab(chunk, Head.vel))
                                     {
                                         jump_impactBuffer = 10;
                                         giveImpBuffer = true;
@@ -1921,9 +1917,9 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                         continue;
                     }
                     PhysicalObject physicalObject = room.physicalObjects[i][j];
-                    foreach (BodyChunk bodyChunk2 in physicalObject.bodyChunks)
+                    foreach (BodyChunk chunk in physicalObject.bodyChunks)
                     {
-                        if (Custom.DistLess(Head.pos + Head.vel.normalized * Head.rad * 2f, bodyChunk2.pos, bodyChunk2.rad + biteRange + Params.Bite_ExtraReach))
+                        if (Custom.DistLess(Head.pos + Head.vel.normalized * Head.rad * 2f, chunk.pos, chunk.rad + biteRange + Params.Bite_ExtraReach))
                         {
                             // If not ready to bite, AI contact builds toward a bite and charges
                             // mandibles on non-living things.
@@ -1940,22 +1936,22 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                             }
                             if (!AI.WantsToGrab(physicalObject.abstractPhysicalObject))
                             {
-                                Vector2 vector = Custom.DirVec(bodyChunk2.pos, Head.pos) * 4f;
+                                Vector2 recoil = Custom.DirVec(chunk.pos, Head.pos) * 4f;
                                 MakeSound(SoundID.Big_Spider_Slash_Creature);
                                 if (physicalObject is Creature otherCreature)
                                 {
-                                    otherCreature.Violence(Head, -vector, bodyChunk2, null, Creature.DamageType.Bite, Params.Bite_Damage, Params.Bite_Stun);
+                                    otherCreature.Violence(Head, -recoil, chunk, null, Creature.DamageType.Bite, Params.Bite_Damage, Params.Bite_Stun);
                                 }
                                 else
                                 {
-                                    bodyChunk2.vel += Vector2.ClampMagnitude(-vector / bodyChunk2.mass, 10f);
+                                    chunk.vel += Vector2.ClampMagnitude(-recoil / chunk.mass, 10f);
                                 }
-                                Head.vel = vector.normalized * Head.vel.magnitude * UnityEngine.Random.Range(0.5f, 0.75f);
+                                Head.vel = recoil.normalized * Head.vel.magnitude * UnityEngine.Random.Range(0.5f, 0.75f);
                             }
-                            else if (!StandardGrab(bodyChunk2, Head.vel))
+                            else if (!StandardGrab(chunk, Head.vel))
                             {
-                                Vector2 vector = Custom.DirVec(bodyChunk2.pos, Head.pos) * 4f;
-                                Head.vel = vector.normalized * Head.vel.magnitude * UnityEngine.Random.Range(0.5f, 0.75f);
+                                Vector2 recoil = Custom.DirVec(chunk.pos, Head.pos) * 4f;
+                                Head.vel = recoil.normalized * Head.vel.magnitude * UnityEngine.Random.Range(0.5f, 0.75f);
                             }
                             canBite = 0;
                             biteCooldown = 30;
@@ -2034,8 +2030,8 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
         if (room != null)
         {
             // Example: speed 12 gives 4 sparks plus 2–4 more.
-            int num = (int)Custom.LerpMap(vel.magnitude, 6f, 18f, 0f, 8f) + UnityEngine.Random.Range(2, 5);
-            for (int i = num; i > 0; i--)
+            int sparkCount = (int)Custom.LerpMap(vel.magnitude, 6f, 18f, 0f, 8f) + UnityEngine.Random.Range(2, 5);
+            for (int i = sparkCount; i > 0; i--)
             {
                 room.AddObject(new Spark(VisionPoint, BodyDir * 8 + Custom.RNV() * UnityEngine.Random.Range(2f, 4f), AccentColor, null, 30, 60));
             }
@@ -2059,13 +2055,13 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
         if (grabbedObj.TotalMass > MaxWeightLimit)
         {
             var dir = Custom.DirVec(chunk.pos, Head.pos) * (distance - Vector2.Distance(chunk.pos, Head.pos));
-            float num37 = chunk.mass / (Head.mass + chunk.mass);
-            num37 *= Mathf.InverseLerp(ComfyWeightLimit, MaxWeightLimit, grabbedObj.TotalMass);
-            num37 *= .2f * (1f - IM_FUCKING_STUCK_HELP_ME);
-            Head.pos += dir * num37;
-            Head.vel += dir * num37;
-            chunk.pos -= dir * (1f - num37);
-            chunk.vel -= dir * (1f - num37);
+            float headShare = chunk.mass / (Head.mass + chunk.mass);
+            headShare *= Mathf.InverseLerp(ComfyWeightLimit, MaxWeightLimit, grabbedObj.TotalMass);
+            headShare *= .2f * (1f - IM_FUCKING_STUCK_HELP_ME);
+            Head.pos += dir * headShare;
+            Head.vel += dir * headShare;
+            chunk.pos -= dir * (1f - headShare);
+            chunk.vel -= dir * (1f - headShare);
         }
 
         Vector2 outSpawn = Head.pos + BodyDir * distance;
@@ -2198,18 +2194,18 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
 
     public override void Violence(BodyChunk source, Vector2? dirAndMomentum, BodyChunk hitChunk, PhysicalObject.Appendage.Pos hitAppendage, DamageType type, float damage, float stunBonus)//touch issue and combat override
     {
-        if (source?.owner != null && source.owner is Weapon weapon1 && CWT.WeaponData.TryGetValue(weapon1, out CWT.WeaponInfo weapon))
+        if (source?.owner != null && source.owner is Weapon weapon && CWT.WeaponData.TryGetValue(weapon, out CWT.WeaponInfo weaponInfo))
         {
             // A thrown weapon hits the shield once per flight, so it cannot deal damage again on
             // the same throw.
-            if (weapon.BubblesHitDuringFlight.Contains(this))
+            if (weaponInfo.BubblesHitDuringFlight.Contains(this))
             {
                 return;
             }
             if (shield_Active)
             {
-                weapon.BubblesHitDuringFlight.Add(this);
-                weapon.velOnBubbleHit = dirAndMomentum ?? Vector2.zero;
+                weaponInfo.BubblesHitDuringFlight.Add(this);
+                weaponInfo.velOnBubbleHit = dirAndMomentum ?? Vector2.zero;
             }
         }
 
@@ -2380,23 +2376,23 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
 
         if (room.BeingViewed)
         {
-            int num = (int)Mathf.Clamp(damage * 10f, 2f, 12f);
-            if (shouldPop) num += 8;
+            int particleCount = (int)Mathf.Clamp(damage * 10f, 2f, 12f);
+            if (shouldPop) particleCount += 8;
             var ofsPos = source != null ? Vector2.Lerp(Bubble.pos, source.pos, 0.5f) : Bubble.pos;
-            while (num > 0)
+            while (particleCount > 0)
             {
-                num--;
-                Vector2 vector = Bubble.pos + Custom.RNV() * Mathf.Pow(UnityEngine.Random.value, .7f) * Bubble.rad * 3;
-                vector = Vector2.Lerp(vector, ofsPos, UnityEngine.Random.value * .5f);
-                Vector2 vector2 = Custom.DirVec(ofsPos, vector) * dirAndMomentum.magnitude * UnityEngine.Random.Range(0.7f, 1.3f) * 2f;
-                vector2 *= Custom.LerpMap(Custom.Dist(ofsPos, vector), 0f, Bubble.rad * 3f, 1f, 0.2f);
-                if (room.PointSubmerged(vector + vector2))
+                particleCount--;
+                Vector2 particlePos = Bubble.pos + Custom.RNV() * Mathf.Pow(UnityEngine.Random.value, .7f) * Bubble.rad * 3;
+                particlePos = Vector2.Lerp(particlePos, ofsPos, UnityEngine.Random.value * .5f);
+                Vector2 particleVel = Custom.DirVec(ofsPos, particlePos) * dirAndMomentum.magnitude * UnityEngine.Random.Range(0.7f, 1.3f) * 2f;
+                particleVel *= Custom.LerpMap(Custom.Dist(ofsPos, particlePos), 0f, Bubble.rad * 3f, 1f, 0.2f);
+                if (room.PointSubmerged(particlePos + particleVel))
                 {
-                    EmitBubble(vector, vector2.magnitude * UnityEngine.Random.Range(.7f, 1.3f));
+                    EmitBubble(particlePos, particleVel.magnitude * UnityEngine.Random.Range(.7f, 1.3f));
                 }
                 else
                 {
-                    WaterDrop(vector, vector2);
+                    WaterDrop(particlePos, particleVel);
                 }
             }
         }
@@ -2438,7 +2434,7 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                         {
                             continue;
                         }
-                        float num18 = Mathf.InverseLerp(bubbleRange, bubbleRange / 2f, Vector2.Distance(chunk.pos, Bubble.pos) + chunk.rad + Bubble.rad);
+                        float proximity = Mathf.InverseLerp(bubbleRange, bubbleRange / 2f, Vector2.Distance(chunk.pos, Bubble.pos) + chunk.rad + Bubble.rad);
 
                         if (room.physicalObjects[i][j] is Player player)
                         {
@@ -2446,10 +2442,10 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                             addedLungs /= 40f * player.slugcatStats.lungsFac;
                             player.airInLungs = Mathf.Min(1f, player.airInLungs + addedLungs * sizeAtMoment);
                         }
-                        else if (room.physicalObjects[i][j] is AirBreatherCreature artBuur)
+                        else if (room.physicalObjects[i][j] is AirBreatherCreature airBreather)
                         {
-                            float addedLungs = 2000f * (num18 / artBuur.Template.lungCapacity);
-                            artBuur.lungs = Mathf.Min(1f, artBuur.lungs + addedLungs * sizeAtMoment);
+                            float addedLungs = 2000f * (proximity / airBreather.Template.lungCapacity);
+                            airBreather.lungs = Mathf.Min(1f, airBreather.lungs + addedLungs * sizeAtMoment);
                         }
                         else if (room.physicalObjects[i][j] is Leech leech)
                         {
@@ -2457,15 +2453,15 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                             {
                                 leech.HeardSnailClick(Bubble.pos);
                             }
-                            leech.Stun((int)(Params.Shield_BasePopStun * num18 * sizeAtMoment));
+                            leech.Stun((int)(Params.Shield_BasePopStun * proximity * sizeAtMoment));
                         }
                         else if (room.physicalObjects[i][j] is VultureGrub grub)
                         {
                             grub.lungs = 1f;
                         }
-                        else if (room.physicalObjects[i][j] is TubeWorm tubeour)
+                        else if (room.physicalObjects[i][j] is TubeWorm tubeWorm)
                         {
-                            tubeour.lungs = 1f;
+                            tubeWorm.lungs = 1f;
                         }
                         break;
                     }
@@ -2576,18 +2572,18 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                     {
                         creature.Stun(stun);
 
-                        if (creature is AirBreatherCreature artBuur)
+                        if (creature is AirBreatherCreature airBreather)
                         {
-                            float consumedLungs = 2000f * (powerOfThePopMult / artBuur.Template.lungCapacity);
-                            artBuur.lungs = Mathf.Min(1f, artBuur.lungs + consumedLungs * airReleaseFac);
+                            float consumedLungs = 2000f * (powerOfThePopMult / airBreather.Template.lungCapacity);
+                            airBreather.lungs = Mathf.Min(1f, airBreather.lungs + consumedLungs * airReleaseFac);
                         }
                         if (creature is VultureGrub grub)
                         {
                             grub.lungs = 1f;
                         }
-                        if (creature is TubeWorm tubeour)
+                        if (creature is TubeWorm tubeWorm)
                         {
-                            tubeour.lungs = 1f;
+                            tubeWorm.lungs = 1f;
                         }
                     }
 
@@ -2654,9 +2650,9 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
             }
         }
 
-        bool tag = false;
+        bool grabbed = false;
 
-        bool conscious = target is Creature craeture && (target as Creature).Consious;
+        bool conscious = target is Creature targetCreature && targetCreature.Consious;
 
         if (Grip == null && (target is not Player player || player.shortcutDelay < 1))
         {
@@ -2665,7 +2661,7 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
             if (CanUseAbilityAccordingToShield(Params.CanBiteWithProlongedContact) && !CanBite && canBite < 20 && AI.WantsToGrab(target.abstractPhysicalObject))
             {
                 canBite += myChunk == Head.index ? 4 : 3;
-                if (mandibleCharge < 1f && (target is not Creature creature2 || creature2.dead))
+                if (mandibleCharge < 1f && (target is not Creature touchedCreature || touchedCreature.dead))
                 {
                     float chargeRate = bubbles_toSpit < 1 ? 1f / Params.Jump_ChargeRate : Params.Bubbles_ChargeRate / Mathf.Pow(Params.Bubbles_ChargeRate, 2f);
                     mandibleCharge = Mathf.Clamp01(mandibleCharge + 1f / chargeRate);
@@ -2678,7 +2674,7 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                 {
                     room.AddObject(new WaterDrip(Vector2.Lerp(Head.pos, target.bodyChunks[otherChunk].pos, UnityEngine.Random.value), Custom.RNV() * UnityEngine.Random.value * 14f, false));
                 }
-                var vector = Custom.DirVec(Head.pos, target.bodyChunks[otherChunk].pos) * 4f;
+                var biteVel = Custom.DirVec(Head.pos, target.bodyChunks[otherChunk].pos) * 4f;
                 bool tryGrab = true;
                 // AI bites only grab living health creatures when health is below the weight
                 // factor; otherwise it slashes.
@@ -2688,29 +2684,29 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
                 }
                 if (tryGrab)
                 {
-                    if (StandardGrab(target.bodyChunks[otherChunk], vector))
+                    if (StandardGrab(target.bodyChunks[otherChunk], biteVel))
                     {
-                        tag = true;
+                        grabbed = true;
                     }
                 }
                 else
                 {
                     MakeSound(SoundID.Big_Spider_Slash_Creature);
-                    if (target is Creature crature)
+                    if (target is Creature victim)
                     {
-                        crature.Violence(Head, vector, target.bodyChunks[otherChunk], null, Creature.DamageType.Bite, Params.Bite_Damage, Params.Bite_Stun);
+                        victim.Violence(Head, biteVel, target.bodyChunks[otherChunk], null, Creature.DamageType.Bite, Params.Bite_Damage, Params.Bite_Stun);
                     }
                     else
                     {
-                        target.bodyChunks[otherChunk].vel += Vector2.ClampMagnitude(vector / target.bodyChunks[otherChunk].mass, 10f);
+                        target.bodyChunks[otherChunk].vel += Vector2.ClampMagnitude(biteVel / target.bodyChunks[otherChunk].mass, 10f);
                     }
                     if (!jump_ing)
                     {
-                        Head.vel += -vector.normalized * UnityEngine.Random.Range(2f, 3f);
+                        Head.vel += -biteVel.normalized * UnityEngine.Random.Range(2f, 3f);
                     }
                     else
                     {
-                        Head.vel = -vector.normalized * Head.vel.magnitude * UnityEngine.Random.Range(0.5f, 0.75f);
+                        Head.vel = -biteVel.normalized * Head.vel.magnitude * UnityEngine.Random.Range(0.5f, 0.75f);
                     }
                     // A failed bite shortens the rest of the jump to 15 ticks.
                     if (jump_time < Params.Jump_MaxDuration - 15)
@@ -2724,22 +2720,22 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
             else if (!inputWithDiagonals.HasValue || jump_ing ? CanBite && (jump_ing || CanUseAbilityAccordingToShield(Params.CanBiteWithProlongedContact)) : false)
             {
                 MakeSound(SoundID.Big_Spider_Slash_Creature);
-                Vector2 vector = Custom.DirVec(Head.pos, target.bodyChunks[otherChunk].pos) * 4f;
-                if (target is Creature crature)
+                Vector2 biteVel = Custom.DirVec(Head.pos, target.bodyChunks[otherChunk].pos) * 4f;
+                if (target is Creature victim)
                 {
-                    crature.Violence(Head, vector, target.bodyChunks[otherChunk], null, Creature.DamageType.Bite, Params.Bite_Damage, Params.Bite_Stun);
+                    victim.Violence(Head, biteVel, target.bodyChunks[otherChunk], null, Creature.DamageType.Bite, Params.Bite_Damage, Params.Bite_Stun);
                 }
                 else
                 {
-                    target.bodyChunks[otherChunk].vel += Vector2.ClampMagnitude(vector / target.bodyChunks[otherChunk].mass, 10f);
+                    target.bodyChunks[otherChunk].vel += Vector2.ClampMagnitude(biteVel / target.bodyChunks[otherChunk].mass, 10f);
                 }
                 if (!jump_ing)
                 {
-                    Head.vel += -vector.normalized * UnityEngine.Random.Range(2f, 3f);
+                    Head.vel += -biteVel.normalized * UnityEngine.Random.Range(2f, 3f);
                 }
                 else
                 {
-                    Head.vel = -vector.normalized * Head.vel.magnitude * UnityEngine.Random.Range(0.5f, 0.75f);
+                    Head.vel = -biteVel.normalized * Head.vel.magnitude * UnityEngine.Random.Range(0.5f, 0.75f);
                 }
 
                 if (jump_time < Params.Jump_MaxDuration - 15)
@@ -2753,8 +2749,8 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
 
         // Contact dodging only happens with tracked non-prey that cares about this creature and is
         // at least 10% of its mass.
-        if (tag || inputWithDiagonals != null || AI.WantsToGrab(target.abstractPhysicalObject)
-            || AI.TrackerUsedForEntity(target.abstractPhysicalObject) == null || target is Creature creaturezz && creaturezz.Template.CreatureRelationship(Template).intensity <= 0f
+        if (grabbed || inputWithDiagonals != null || AI.WantsToGrab(target.abstractPhysicalObject)
+            || AI.TrackerUsedForEntity(target.abstractPhysicalObject) == null || target is Creature otherCreature && otherCreature.Template.CreatureRelationship(Template).intensity <= 0f
             || target.TotalMass < TotalMass * 0.1f)
         {
             return;
@@ -2762,16 +2758,16 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
 
         if (CanJump)
         {
-            var vector = Custom.DirVec(target.bodyChunks[otherChunk].pos, Head.pos);
-            JumpDodge(vector, 0.1f + 0.4f * bounceSoundVol);
+            var dodgeDir = Custom.DirVec(target.bodyChunks[otherChunk].pos, Head.pos);
+            JumpDodge(dodgeDir, 0.1f + 0.4f * bounceSoundVol);
             // Repeated bounce dodges get quieter and recover over 120 ticks.
             bounceSoundVol = Mathf.Max(0f, bounceSoundVol - 0.2f);
-            target.bodyChunks[otherChunk].vel -= Vector2.ClampMagnitude(vector * 8f * TotalMass / target.bodyChunks[otherChunk].mass, 15f);
+            target.bodyChunks[otherChunk].vel -= Vector2.ClampMagnitude(dodgeDir * 8f * TotalMass / target.bodyChunks[otherChunk].mass, 15f);
         }
 
-        if (AI != null && target is Creature crati && AI.TrackerUsedForEntity(target.abstractPhysicalObject) is not PreyTracker and not AgressionTracker && (crati.Template.CreatureRelationship(this).type == CreatureTemplate.Relationship.Type.Eats || crati.Template.CreatureRelationship(this).type == CreatureTemplate.Relationship.Type.Attacks))
+        if (AI != null && target is Creature hostileCreature && AI.TrackerUsedForEntity(target.abstractPhysicalObject) is not PreyTracker and not AgressionTracker && (hostileCreature.Template.CreatureRelationship(this).type == CreatureTemplate.Relationship.Type.Eats || hostileCreature.Template.CreatureRelationship(this).type == CreatureTemplate.Relationship.Type.Attacks))
         {
-            var relationship = SocialMemory.GetOrInitiateRelationship(crati.abstractCreature.ID);
+            var relationship = SocialMemory.GetOrInitiateRelationship(hostileCreature.abstractCreature.ID);
             if (relationship.tempFear < 0f)
             {
                 relationship.InfluenceTempFear(0.5f);
@@ -2798,19 +2794,19 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
             {
                 // Example: speed 10 at half size gives 5 splash particles.
                 var impNum = (int)Mathf.Clamp(speed * Shield_FinalSize, 2f, 15f);
-                Vector2 vector2 = Bubble.pos + direction.ToVector2() * Bubble.rad * 0.9f;
+                Vector2 impactPos = Bubble.pos + direction.ToVector2() * Bubble.rad * 0.9f;
                 while (impNum > 0)
                 {
                     impNum--;
-                    Vector2 vector4 = vector2 + direction.ToVector2() * Bubble.rad * UnityEngine.Random.Range(-0.4f, 0.4f);
-                    Vector2 vector5 = (-direction.ToVector2() * speed + Custom.RNV() * speed * 0.2f) * 0.8f;
-                    if (room.PointSubmerged(vector4 + vector5))
+                    Vector2 particlePos = impactPos + direction.ToVector2() * Bubble.rad * UnityEngine.Random.Range(-0.4f, 0.4f);
+                    Vector2 particleVel = (-direction.ToVector2() * speed + Custom.RNV() * speed * 0.2f) * 0.8f;
+                    if (room.PointSubmerged(particlePos + particleVel))
                     {
-                        EmitBubble(vector4, vector5.magnitude * UnityEngine.Random.Range(0.7f, 1.3f));
+                        EmitBubble(particlePos, particleVel.magnitude * UnityEngine.Random.Range(0.7f, 1.3f));
                     }
                     else
                     {
-                        WaterDrop(vector4, vector5);
+                        WaterDrop(particlePos, particleVel);
                     }
                 }
             }
@@ -2835,14 +2831,14 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
     public override void SpitOutOfShortCut(IntVector2 pos, Room newRoom, bool spitOutAllSticks)
     {
         base.SpitOutOfShortCut(pos, newRoom, spitOutAllSticks);
-        Vector2 vector = Custom.IntVector2ToVector2(newRoom.ShorcutEntranceHoleDirection(pos));
-        Head.pos = newRoom.MiddleOfTile(pos) + vector * (Head.rad + Back.rad);
+        Vector2 exitDir = Custom.IntVector2ToVector2(newRoom.ShorcutEntranceHoleDirection(pos));
+        Head.pos = newRoom.MiddleOfTile(pos) + exitDir * (Head.rad + Back.rad);
         Back.pos = newRoom.MiddleOfTile(pos);
         Bubble.pos = Vector2.Lerp(Head.pos, Back.pos, 0.5f);
         for (int i = 0; i < bodyChunks.Length; i++)
         {
             bodyChunks[i].lastPos = newRoom.MiddleOfTile(pos);
-            bodyChunks[i].vel = vector * 5f;
+            bodyChunks[i].vel = exitDir * 5f;
         }
         if (BWGraphics != null)
         {
@@ -2851,8 +2847,8 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
             {
                 for (int k = 0; k < BWGraphics.legs.GetLength(1); k++)
                 {
-                    BWGraphics.legs[j, k].pos = Head.pos + vector * (5f + ((float)j) * 2.5f);
-                    BWGraphics.legs[j, k].vel = vector * 5f;
+                    BWGraphics.legs[j, k].pos = Head.pos + exitDir * (5f + j * 2.5f);
+                    BWGraphics.legs[j, k].vel = exitDir * 5f;
                 }
             }
         }
@@ -2967,12 +2963,12 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
         }
         for (int i = 0; i < 4; i++)
         {
-            Vector2 vector = Custom.fourDirections[i].ToVector2() * 20f;
-            if (room.PointSubmerged(DestPos + vector) || room.GetTile(DestPos + vector).AnyBeam || room.GetTile(DestPos + vector).wallbehind)
+            Vector2 offset = Custom.fourDirections[i].ToVector2() * 20f;
+            if (room.PointSubmerged(DestPos + offset) || room.GetTile(DestPos + offset).AnyBeam || room.GetTile(DestPos + offset).wallbehind)
             {
                 return 1f;
             }
-            if (room.PointSubmerged(DestPos + vector * 2f) || room.GetTile(DestPos + vector * 2f).AnyBeam || room.GetTile(DestPos + vector * 2f).wallbehind)
+            if (room.PointSubmerged(DestPos + offset * 2f) || room.GetTile(DestPos + offset * 2f).AnyBeam || room.GetTile(DestPos + offset * 2f).wallbehind)
             {
                 return 2f;
             }
@@ -3011,8 +3007,8 @@ public partial class Weaver : InsectoidCreature, Weapon.INotifyOfFlyingWeapons
 
     public virtual void WaterDrop(Vector2 pos, Vector2 vel)
     {
-        int num = UnityEngine.Random.Range(120, 181);
-        Spark waterSpark = new Spark(pos, vel, currentBubbleColor, null, num, num);
+        int lifetime = UnityEngine.Random.Range(120, 181);
+        Spark waterSpark = new Spark(pos, vel, currentBubbleColor, null, lifetime, lifetime);
         room.AddObject(waterSpark);
     }
 
