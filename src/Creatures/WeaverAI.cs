@@ -188,30 +188,29 @@ namespace BubbleWeavers.Creatures
                         result = 10f;
                         break;
                 }
-                float num = result;
                 if (CurrentPrey != null)
                 {
-                    CreatureTemplate.Relationship relationship = ObjectRelationship(CurrentPrey);
-                    if (relationship.type == CreatureTemplate.Relationship.Type.Antagonizes || relationship.type == CreatureTemplate.Relationship.Type.AgressiveRival)
+                    CreatureTemplate.Relationship preyRelationship = ObjectRelationship(CurrentPrey);
+                    if (preyRelationship.type == CreatureTemplate.Relationship.Type.Antagonizes || preyRelationship.type == CreatureTemplate.Relationship.Type.AgressiveRival)
                     {
                         // Intensity is halved and clamped, so only intensity 2 earns the full
                         // +0.1.
-                        num += 0.1f * Mathf.Clamp01(relationship.intensity / 2f);
+                        result += 0.1f * Mathf.Clamp01(preyRelationship.intensity / 2f);
                     }
                 }
                 if (CurrentThreat != null)
                 {
-                    CreatureTemplate.Relationship relationship2 = ObjectRelationship(CurrentThreat);
-                    if (relationship2.type == CreatureTemplate.Relationship.Type.Uncomfortable || relationship2.type == CreatureTemplate.Relationship.Type.Afraid)
+                    CreatureTemplate.Relationship threatRelationship = ObjectRelationship(CurrentThreat);
+                    if (threatRelationship.type == CreatureTemplate.Relationship.Type.Uncomfortable || threatRelationship.type == CreatureTemplate.Relationship.Type.Afraid)
                     {
-                        num += 0.1f * Mathf.Clamp01(relationship2.intensity / 2f);
+                        result += 0.1f * Mathf.Clamp01(threatRelationship.intensity / 2f);
                     }
                 }
                 if (this.Weaver.speedBoost != 0)
                 {
-                    num *= Custom.LerpMap((float)this.Weaver.speedBoost, -20f, 20f, 0.25f, 1.75f);
+                    result *= Custom.LerpMap(this.Weaver.speedBoost, -20f, 20f, 0.25f, 1.75f);
                 }
-                return num;
+                return result;
             }
         }
 
@@ -444,7 +443,7 @@ namespace BubbleWeavers.Creatures
                 // FollowFriend applies only when neither happened.
                 if (this.behavior != Behavior.Flee && this.behavior != Behavior.EscapeRain)
                 {
-                    bool flag = false;
+                    bool behaviorSetByHeldItem = false;
                     if (this.WantsToGrab(this.Weaver.Grip?.grabbed?.abstractPhysicalObject))
                     {
                         AbstractPhysicalObject absobj = this.Weaver.Grip.grabbed.abstractPhysicalObject;
@@ -455,15 +454,15 @@ namespace BubbleWeavers.Creatures
                                 this.idlePosCounter = 240;
                             }
                             this.behavior = Behavior.PlayTime;
-                            flag = true;
+                            behaviorSetByHeldItem = true;
                         }
                         else if (this.IsEntityFood(absobj))
                         {
                             this.behavior = Behavior.ReturnPrey;
-                            flag = true;
+                            behaviorSetByHeldItem = true;
                         }
                     }
-                    if (!flag && this.AbsAI.lastShouldFollowFollowFriend)
+                    if (!behaviorSetByHeldItem && this.AbsAI.lastShouldFollowFollowFriend)
                     {
                         this.behavior = Behavior.FollowFriend;
                     }
@@ -586,8 +585,8 @@ namespace BubbleWeavers.Creatures
             if (ModManager.MSC && this.Weaver.LickedByPlayer != null && !this.Weaver.LickedByPlayer.dead)
             {
                 this.tracker.SeeCreature(this.Weaver.LickedByPlayer.abstractCreature);
-                SocialMemory.Relationship orInitiateRelationship = this.SocialMemory.GetOrInitiateRelationship(this.Weaver.LickedByPlayer.abstractCreature.ID);
-                orInitiateRelationship.tempFear = Mathf.Lerp(orInitiateRelationship.tempFear, 1f, 0.01f);
+                SocialMemory.Relationship lickerRelationship = this.SocialMemory.GetOrInitiateRelationship(this.Weaver.LickedByPlayer.abstractCreature.ID);
+                lickerRelationship.tempFear = Mathf.Lerp(lickerRelationship.tempFear, 1f, 0.01f);
             }
             // The loop walks backward, so it is unaffected if the food and threat trackers remove
             // reps from the list.
@@ -657,11 +656,11 @@ namespace BubbleWeavers.Creatures
         // Idle Behaviour
         public virtual void IdleBehavior()
         {
-            bool flag = false;
+            bool endedPlaytime = false;
             if (this.playtimeIdle)
             {
                 this.playtimeIdle = false;
-                flag = true;
+                endedPlaytime = true;
             }
             if (!this.AbsAI.WantToMigrate)
             {
@@ -691,7 +690,7 @@ namespace BubbleWeavers.Creatures
                     this.idlePosCounter -= 4;
                 }
                 // Go to the idle position if the timer expires or if we're in a bad spot
-                if (flag || this.idlePosCounter < 1 || this.idlePos == default(WorldCoordinate) || !this.idlePos.TileDefined || (!this.IsIdleSpotDesirable(this.idlePos) && this.IsIdleSpotDesirable(this.tempIdlePos)))
+                if (endedPlaytime || this.idlePosCounter < 1 || this.idlePos == default(WorldCoordinate) || !this.idlePos.TileDefined || (!this.IsIdleSpotDesirable(this.idlePos) && this.IsIdleSpotDesirable(this.tempIdlePos)))
                 {
                     // Reset the idle timer
                     this.idlePosCounter = UnityEngine.Random.Range(800, 1600);
@@ -754,7 +753,7 @@ namespace BubbleWeavers.Creatures
                 // Number of bubbles per spit, 1 to 3. Intensity above 1 is first reduced by 1, so
                 // 1.5 gives Lerp(1,4,0.5)=2.5, truncated to 2. An intensity of exactly 1 or 2 would
                 // give 4, so the count is held at 3.
-                float spit = (float)Mathf.Min(3, (int)Mathf.Lerp(1, 4, (preyRelationship.intensity - (preyRelationship.intensity > 1f ? 1 : 0))));
+                float spit = Mathf.Min(3, (int)Mathf.Lerp(1, 4, (preyRelationship.intensity - (preyRelationship.intensity > 1f ? 1 : 0))));
                 // Spit only when the target is roughly ahead (cosine above 0.2).
                 if (Vector2.Dot(directionTo, Weaver.BodyDir) > 0.2f)
                 {
@@ -797,11 +796,11 @@ namespace BubbleWeavers.Creatures
         public virtual void KeepawayDestination(AbstractPhysicalObject obj)
         {
             if (obj.realizedObject == null) return;
-            Vector2 vector = this.Weaver.MainBodyChunkOfObject(obj.realizedObject).pos;
+            Vector2 targetPos = this.Weaver.MainBodyChunkOfObject(obj.realizedObject).pos;
             // The candidate lies half a visual radius away from the target, jittered by up to a
             // quarter radius. The kept position changes only when a candidate scores lower.
-            Vector2 test = this.Weaver.Bubble.pos + Custom.DirVec(vector, this.Weaver.Bubble.pos) * (this.Weaver.Template.visualRadius / 2) + Custom.RNV() * (this.Weaver.Template.visualRadius / 4) * UnityEngine.Random.value;
-            if (this.KeepawayPosScore(test, vector) < this.KeepawayPosScore(this.keepawayPos, vector))
+            Vector2 test = this.Weaver.Bubble.pos + Custom.DirVec(targetPos, this.Weaver.Bubble.pos) * (this.Weaver.Template.visualRadius / 2) + Custom.RNV() * (this.Weaver.Template.visualRadius / 4) * UnityEngine.Random.value;
+            if (this.KeepawayPosScore(test, targetPos) < this.KeepawayPosScore(this.keepawayPos, targetPos))
             {
                 this.keepawayPos = test;
             }
@@ -825,30 +824,30 @@ namespace BubbleWeavers.Creatures
         /// </summary>
         public virtual float KeepawayPosScore(Vector2 test, Vector2 targetPos)
         {
-            WorldCoordinate w = this.Weaver.room.GetWorldCoordinate(test);
-            if (!this.Pathfinder.CoordinateReachableAndGetbackable(w) || !this.Weaver.room.VisualContact(test, targetPos) || !this.Weaver.CanTraverseOverTile(test))
+            WorldCoordinate testCoord = this.Weaver.room.GetWorldCoordinate(test);
+            if (!this.Pathfinder.CoordinateReachableAndGetbackable(testCoord) || !this.Weaver.room.VisualContact(test, targetPos) || !this.Weaver.CanTraverseOverTile(test))
             {
                 return float.MaxValue;
             }
-            float num = Mathf.Abs(200f - Vector2.Distance(test, targetPos));
-            num += Vector2.Distance(test, this.Weaver.Bubble.pos) / 5f;
+            float score = Mathf.Abs(200f - Vector2.Distance(test, targetPos));
+            score += Vector2.Distance(test, this.Weaver.Bubble.pos) / 5f;
             if (!this.PointIsSubmerged(test))
             {
-                num -= this.Weaver.DistToNearbyClimbableTerrain(test) * 25f;
+                score -= this.Weaver.DistToNearbyClimbableTerrain(test) * 25f;
             }
             else
             {
-                num -= 50f;
+                score -= 50f;
             }
-            if (this.TileInEnclosedArea(w.Tile))
+            if (this.TileInEnclosedArea(testCoord.Tile))
             {
-                num += 100f;
+                score += 100f;
             }
-            if (!this.Weaver.room.IsPositionInsideBoundries(w.Tile))
+            if (!this.Weaver.room.IsPositionInsideBoundries(testCoord.Tile))
             {
-                num += 1000f;
+                score += 1000f;
             }
-            return num;
+            return score;
         }
 
         public virtual bool WouldPreferSpittingBubbles(PhysicalObject target, Vector2 targetPos)
@@ -860,9 +859,9 @@ namespace BubbleWeavers.Creatures
             float termdist = SureToGetPreyDistance;
             // termdist is 12 here, so the minimum spit distance is 6 to 12 px, depending on a
             // horizontal offset biased 15% toward 12.
-            float num = Mathf.Lerp(Mathf.Abs(this.Weaver.Bubble.pos.x - targetPos.x), termdist, 0.15f);
-            bool flag = this.Weaver.CanSpit && this.Weaver.jump_charge <= 0f && (!this.Weaver.shield_CanRegen || this.Weaver.Shield_FinalSize > 0.5f) && (!this.Weaver.Params.Bubbles_MustBeAnnoyedToUse || this.StressedOutWith(this.CurrentPrey)) && Vector2.Distance(this.Weaver.Bubble.pos, targetPos) > Custom.LerpMap(num, 0f, termdist, termdist / 2f, termdist);
-            return flag;
+            float biasedXDist = Mathf.Lerp(Mathf.Abs(this.Weaver.Bubble.pos.x - targetPos.x), termdist, 0.15f);
+            bool canSpit = this.Weaver.CanSpit && this.Weaver.jump_charge <= 0f && (!this.Weaver.shield_CanRegen || this.Weaver.Shield_FinalSize > 0.5f) && (!this.Weaver.Params.Bubbles_MustBeAnnoyedToUse || this.StressedOutWith(this.CurrentPrey)) && Vector2.Distance(this.Weaver.Bubble.pos, targetPos) > Custom.LerpMap(biasedXDist, 0f, termdist, termdist / 2f, termdist);
+            return canSpit;
         }
 
         public virtual bool WillingToJump(Vector2 targetPos)
@@ -914,16 +913,16 @@ namespace BubbleWeavers.Creatures
 
         public virtual void PlaytimeBehavior()
         {
-            bool flag = false;
+            bool startedPlaytime = false;
             if (!this.playtimeIdle && this.behavior == Behavior.PlayTime)
             {
                 this.playtimeIdle = true;
-                flag = true;
+                startedPlaytime = true;
             }
             if (this.AbsAI.WantToMigrate == true) return;
             // Decrement idle position timer
             this.idlePosCounter--;
-            bool flag2 = false;
+            bool seekNeighborRoom = false;
 
             // Calculate idle position
             WorldCoordinate test = new WorldCoordinate
@@ -938,21 +937,21 @@ namespace BubbleWeavers.Creatures
             {
                 // Water level is converted from pixels to tiles (20 px each). In safe water, play
                 // spots are sampled below the surface, or above it when the water is inverted.
-                int num = (int)(Weaver.room.FloatWaterLevel(UnityEngine.Random.Range(0f, Weaver.room.PixelWidth)) / 20f);
-                num = !Weaver.room.waterInverted ? UnityEngine.Random.Range((int)(Weaver.room.TileHeight * 0.1f), num - 1) : UnityEngine.Random.Range(num + 1, Weaver.room.TileHeight);
-                test.y = num;
+                int tileY = (int)(Weaver.room.FloatWaterLevel(UnityEngine.Random.Range(0f, Weaver.room.PixelWidth)) / 20f);
+                tileY = !Weaver.room.waterInverted ? UnityEngine.Random.Range((int)(Weaver.room.TileHeight * 0.1f), tileY - 1) : UnityEngine.Random.Range(tileY + 1, Weaver.room.TileHeight);
+                test.y = tileY;
             }
             else if (!this.creature.world.singleRoomWorld)
             {
                 // With no safe water the weaver looks for a more attractive neighbour room
                 // instead, except in single-room worlds.
-                flag2 = true;
+                seekNeighborRoom = true;
             }
             if (this.IsIdleSpotDesirable(test) && PointIsSubmerged(Weaver.room.MiddleOfTile(test)))
             {
                 this.tempIdlePos = test;
             }
-            if (flag2)
+            if (seekNeighborRoom)
             {
                 AbsAI.MoveToMoreAttractiveNeighborRoom();
             } else if (this.idlePos != default(WorldCoordinate) && this.idlePos.TileDefined)
@@ -961,7 +960,7 @@ namespace BubbleWeavers.Creatures
             }
 
             // Go to the idle position if the timer expires or if we're in a bad spot
-            if (flag || this.idlePosCounter < 1 || this.idlePos == default(WorldCoordinate) || !this.idlePos.TileDefined || (!this.IsIdleSpotDesirable(this.idlePos) && this.IsIdleSpotDesirable(this.tempIdlePos)))
+            if (startedPlaytime || this.idlePosCounter < 1 || this.idlePos == default(WorldCoordinate) || !this.idlePos.TileDefined || (!this.IsIdleSpotDesirable(this.idlePos) && this.IsIdleSpotDesirable(this.tempIdlePos)))
             {
                 // Reset the idle timer
                 this.idlePosCounter = UnityEngine.Random.Range(160, 321);
@@ -979,14 +978,14 @@ namespace BubbleWeavers.Creatures
                 this.tempIdlePos.y = UnityEngine.Random.Range(0, Weaver.room.TileHeight);
                 if (this.Weaver.RoomHasSafeWater)
                 {
-                    int num = (int)(Weaver.room.FloatWaterLevel(UnityEngine.Random.Range(0f, Weaver.room.PixelWidth)) / 20f);
+                    int waterLevel = (int)(Weaver.room.FloatWaterLevel(UnityEngine.Random.Range(0f, Weaver.room.PixelWidth)) / 20f);
                     if (!Weaver.room.waterInverted)
                     {
-                        this.tempIdlePos.y = UnityEngine.Random.Range(0, num);
+                        this.tempIdlePos.y = UnityEngine.Random.Range(0, waterLevel);
                     }
                     else
                     {
-                        this.tempIdlePos.y = UnityEngine.Random.Range(num, Weaver.room.TileHeight);
+                        this.tempIdlePos.y = UnityEngine.Random.Range(waterLevel, Weaver.room.TileHeight);
                     }
                 }
             }
@@ -1006,29 +1005,29 @@ namespace BubbleWeavers.Creatures
             {
                 return float.MaxValue;
             }
-            float num = 1000f / Mathf.Max(1f, this.Weaver.room.aimap.getTerrainProximity(testPos) - 1f);
+            float score = 1000f / Mathf.Max(1f, this.Weaver.room.aimap.getTerrainProximity(testPos) - 1f);
 
             if (this.Weaver.room.aimap.getAItile(testPos).narrowSpace)
             {
-                num += 600f;
+                score += 600f;
             }
             if (this.TileInEnclosedArea(testPos.Tile))
             {
-                num += 400f;
+                score += 400f;
             }
             if (!(this.Weaver.room.aimap.getTerrainProximity(testPos) > 1))
             {
-                num += 150f;
+                score += 150f;
             }
-            num -= this.threatTracker.ThreatOfTile(testPos, false) * 500f;
+            score -= this.threatTracker.ThreatOfTile(testPos, false) * 500f;
             for (int i = 0; i < this.prevIdlePositions.Count; i++)
             {
-                num += Mathf.Pow(Mathf.InverseLerp(80f, 5f, this.prevIdlePositions[i].Tile.FloatDist(testPos.Tile)), 2f) * Custom.LerpMap((float)(this.prevIdlePositions.Count - 1 - i), 0f, 8f, 70f, 15f);
+                score += Mathf.Pow(Mathf.InverseLerp(80f, 5f, this.prevIdlePositions[i].Tile.FloatDist(testPos.Tile)), 2f) * Custom.LerpMap(this.prevIdlePositions.Count - 1 - i, 0f, 8f, 70f, 15f);
             }
-            num += Mathf.Max(0f, this.creature.pos.Tile.FloatDist(testPos.Tile) - 40f) / 20f;
-            num += Mathf.Clamp(Mathf.Abs(800f - this.Weaver.room.aimap.getAItile(testPos).visibility), 300f, 1000f) / 30f;
-            num -= Mathf.Max(this.Weaver.room.aimap.getAItile(testPos).smoothedFloorAltitude, 6) * 2f;
-            return num;
+            score += Mathf.Max(0f, this.creature.pos.Tile.FloatDist(testPos.Tile) - 40f) / 20f;
+            score += Mathf.Clamp(Mathf.Abs(800f - this.Weaver.room.aimap.getAItile(testPos).visibility), 300f, 1000f) / 30f;
+            score -= Mathf.Max(this.Weaver.room.aimap.getAItile(testPos).smoothedFloorAltitude, 6) * 2f;
+            return score;
         }
 
         /// <summary>
@@ -1042,12 +1041,12 @@ namespace BubbleWeavers.Creatures
             {
                 return false;
             }
-            Vector2 testPos2 = this.Weaver.room.MiddleOfTile(testPos);
-            if (!this.Weaver.TileAccessibleAndNotOverAir(testPos2, Weaver.Template) && this.Weaver.DistToNearbyClimbableTerrain(testPos2) is not 1 and not 2)
+            Vector2 tileCenter = this.Weaver.room.MiddleOfTile(testPos);
+            if (!this.Weaver.TileAccessibleAndNotOverAir(tileCenter, Weaver.Template) && this.Weaver.DistToNearbyClimbableTerrain(tileCenter) is not 1 and not 2)
             {
                 return false;
             }
-            return !ModManager.MSC || !this.PointIsSubmerged(testPos2) || !this.Weaver.room.waterObject.WaterIsLethal || this.creature.lavaImmune;
+            return !ModManager.MSC || !this.PointIsSubmerged(tileCenter) || !this.Weaver.room.waterObject.WaterIsLethal || this.creature.lavaImmune;
         }
 
         public override PathCost TravelPreference(MovementConnection connection, PathCost cost)
@@ -1082,13 +1081,12 @@ namespace BubbleWeavers.Creatures
             {
                 cost.resistance += 2f;
             }
-            AImap aimap = this.Weaver.room.aimap;
             if (!connection.destinationCoord.NodeDefined && !this.Weaver.room.IsPositionInsideBoundries(connection.DestTile))
             {
                 // Try your damn hardest not to leave the fucking room.
                 cost = new PathCost(cost.resistance + 1000f, PathCost.Legality.Unallowed);
             }
-            else if (aimap.getAItile(connection.DestTile).acc == AItile.Accessibility.Air && this.Weaver.DistToNearbyClimbableTerrain(this.Weaver.room.MiddleOfTile(connection.DestTile)) > 2f)
+            else if (this.Weaver.room.aimap.getAItile(connection.DestTile).acc == AItile.Accessibility.Air && this.Weaver.DistToNearbyClimbableTerrain(this.Weaver.room.MiddleOfTile(connection.DestTile)) > 2f)
             {
                 // Open air more than 2 tiles from climbable terrain is also Unallowed.
                 cost = new PathCost(cost.resistance + 1000f, PathCost.Legality.Unallowed);
@@ -1155,15 +1153,15 @@ namespace BubbleWeavers.Creatures
 
         public virtual bool TileInEnclosedArea(IntVector2 testTile)
         {
-            int num = 0;
+            int solidCount = 0;
             // A tile is enclosed when at least two of the four tiles two steps away are solid, for
             // example solid both above and below.
             for (int i = 0; i < 4; i++)
             {
                 if (this.Weaver.room.GetTile(testTile + Custom.fourDirections[i] * 2).Solid)
                 {
-                    num++;
-                    if (num > 1)
+                    solidCount++;
+                    if (solidCount > 1)
                     {
                         return true;
                     }
@@ -1300,38 +1298,38 @@ namespace BubbleWeavers.Creatures
             AbstractCreature absCtr = dynamRelat.trackerRep.representedCreature;
             SocialMemory.Relationship socialMemoryRel = this.SocialMemory.GetOrInitiateRelationship(absCtr.ID);
 
-            BubbleWeavers.Trackers.BWTrackCreatureState bWTrackCreatureState = dynamRelat.state as BubbleWeavers.Trackers.BWTrackCreatureState;
+            BubbleWeavers.Trackers.BWTrackCreatureState trackedState = dynamRelat.state as BubbleWeavers.Trackers.BWTrackCreatureState;
             // State fields are refreshed only while in visual contact. Out of sight they keep
             // their last seen values, so mass, weapons and consciousness can be stale.
             if (dynamRelat.trackerRep.VisualContact)
             {
-                bWTrackCreatureState.alive = absCtr.state.alive;
-                if (State.DeadFriendIDs.Contains(absCtr.ID) && bWTrackCreatureState.alive)
+                trackedState.alive = absCtr.state.alive;
+                if (State.DeadFriendIDs.Contains(absCtr.ID) && trackedState.alive)
                 {
                     State.DeadFriendIDs.Remove(absCtr.ID);
                 }
-                bWTrackCreatureState.tileDist = this.creature.pos.Tile.FloatDist(dynamRelat.trackerRep.BestGuessForPosition().Tile);
-                bWTrackCreatureState.closeBy = bWTrackCreatureState.tileDist <= this.Weaver.Params.AI_TileDistTooCloseForComfort;
+                trackedState.tileDist = this.creature.pos.Tile.FloatDist(dynamRelat.trackerRep.BestGuessForPosition().Tile);
+                trackedState.closeBy = trackedState.tileDist <= this.Weaver.Params.AI_TileDistTooCloseForComfort;
 
                 if (absCtr.realizedCreature != null)
                 {
                     Creature realizedCreature = absCtr.realizedCreature;
-                    bWTrackCreatureState.consious = realizedCreature.Consious;
-                    bWTrackCreatureState.totalMass = realizedCreature.TotalMass;
-                    bWTrackCreatureState.weaponsHeld = 0;
+                    trackedState.consious = realizedCreature.Consious;
+                    trackedState.totalMass = realizedCreature.TotalMass;
+                    trackedState.weaponsHeld = 0;
                     if (realizedCreature.grasps != null)
                     {
                         for (int j = 0; j < realizedCreature.grasps.Length; j++)
                         {
                             PhysicalObject grabbed = realizedCreature.grasps[j]?.grabbed;
-                            if (grabbed != null && grabbed is Weapon) { bWTrackCreatureState.weaponsHeld++; }
+                            if (grabbed != null && grabbed is Weapon) { trackedState.weaponsHeld++; }
                         }
                     }
                 }
             }
-            else if (bWTrackCreatureState.closeBy && dynamRelat.trackerRep.TicksSinceSeen > 800)
+            else if (trackedState.closeBy && dynamRelat.trackerRep.TicksSinceSeen > 800)
             {
-                bWTrackCreatureState.closeBy = false;
+                trackedState.closeBy = false;
             }
             CreatureTemplate.Relationship staticRel = this.StaticRelationship(absCtr);
             CreatureTemplate.Relationship dynamicRel = staticRel;
@@ -1348,28 +1346,28 @@ namespace BubbleWeavers.Creatures
                 dynamicRel.type = CreatureTemplate.Relationship.Type.Eats;
                 dynamicRel.intensity = Math.Min(2f, dynamicRel.intensity + 0.4f);
             }
-            if (bWTrackCreatureState.consious)
+            if (trackedState.consious)
             {
                 // Add temp fear if big
-                if (bWTrackCreatureState.totalMass > Weaver.MaxWeightLimit)
+                if (trackedState.totalMass > Weaver.MaxWeightLimit)
                 {
                     // A shield halves the stress gained from creatures heavier than the weaver can
                     // carry.
                     socialMemoryRel.InfluenceTempFear(Weaver.shield_Active ? this.StressRate / 2 : this.StressRate);
                 }
                 // Add temp fear if targets grasping weapons near us
-                if (IsOtherCreatureHostile(absCtr) && bWTrackCreatureState.weaponsHeld > 0)
+                if (IsOtherCreatureHostile(absCtr) && trackedState.weaponsHeld > 0)
                 {
-                    float weaponFear = bWTrackCreatureState.weaponsHeld;
+                    float weaponFear = trackedState.weaponsHeld;
                     // weaponFear counts held weapons. Two spears give 2, and this becomes 1 if the
                     // shield is up or the holder is light.
-                    if (Weaver.shield_Active || bWTrackCreatureState.totalMass <= Weaver.ComfyWeightLimit) { weaponFear /= 2; }
+                    if (Weaver.shield_Active || trackedState.totalMass <= Weaver.ComfyWeightLimit) { weaponFear /= 2; }
                     socialMemoryRel.InfluenceTempFear(StressRate * weaponFear);
                 }
             }
             if (absCtr.state.dead)
             {
-                if (bWTrackCreatureState.totalMass > Weaver.MaxWeightLimit)
+                if (trackedState.totalMass > Weaver.MaxWeightLimit)
                 {
                     // A dead creature too heavy to carry is ignored outright, whatever the static
                     // relationship said.
@@ -1391,28 +1389,28 @@ namespace BubbleWeavers.Creatures
                 {
                     socialMemoryRel.InfluenceTempFear(-socialMemoryRel.tempFear);
                 }
-                if (bWTrackCreatureState.TooStressful)
+                if (trackedState.TooStressful)
                 {
-                    bWTrackCreatureState.TooStressful = false;
+                    trackedState.TooStressful = false;
                 }
             }
             else
             {
                 if (dynamicRel.type != CreatureTemplate.Relationship.Type.Pack)
                 {
-                    if (bWTrackCreatureState.closeBy)
+                    if (trackedState.closeBy)
                     {
                         if (socialMemoryRel.tempFear < 1f)
                         {
                             // Closer means faster fear gain. 10 tiles gives 1x StressRate, 3 tiles
                             // gives 3x, and seeing it adds 2 more. Gain stops once tempFear
                             // reaches 1.
-                            float num = Custom.LerpMap(bWTrackCreatureState.tileDist, 10f, 3f, 1f, 3f);
+                            float stressMultiplier = Custom.LerpMap(trackedState.tileDist, 10f, 3f, 1f, 3f);
                             if (dynamRelat.trackerRep.VisualContact)
                             {
-                                num += 2f;
+                                stressMultiplier += 2f;
                             }
-                            socialMemoryRel.InfluenceTempFear(this.StressRate * num);
+                            socialMemoryRel.InfluenceTempFear(this.StressRate * stressMultiplier);
                         }
                     }
                     else if (socialMemoryRel.tempFear != 0f && dynamRelat.trackerRep.TicksSinceSeen > 400)
@@ -1423,9 +1421,9 @@ namespace BubbleWeavers.Creatures
                     }
                     // rivalFleeDist marks an active retreat from a rival. It resets once the
                     // weaver is far enough away, or once it has lost sight for 120 ticks.
-                    if (bWTrackCreatureState.rivalFleeDist > 0f && (bWTrackCreatureState.tileDist > bWTrackCreatureState.rivalFleeDist || (dynamRelat.trackerRep.TicksSinceSeen > 120 && !this.Weaver.room.VisualContact(this.creature.pos, dynamRelat.trackerRep.BestGuessForPosition()))))
+                    if (trackedState.rivalFleeDist > 0f && (trackedState.tileDist > trackedState.rivalFleeDist || (dynamRelat.trackerRep.TicksSinceSeen > 120 && !this.Weaver.room.VisualContact(this.creature.pos, dynamRelat.trackerRep.BestGuessForPosition()))))
                     {
-                        bWTrackCreatureState.rivalFleeDist = 0f;
+                        trackedState.rivalFleeDist = 0f;
                     }
                     if (dynamicRel.type == CreatureTemplate.Relationship.Type.AgressiveRival)
                     {
@@ -1434,12 +1432,12 @@ namespace BubbleWeavers.Creatures
                         // attack in progress is not cut off. tempFear below 0.45 gives
                         // StayOutOfWay and above it gives Afraid. The flee distance is set one
                         // tile past the comfort distance so the retreat has an exit point.
-                        if (this.Weaver.jump_charge == 0f && this.Weaver.bubble_counter < 1 && (bWTrackCreatureState.tileDist < this.Weaver.Params.AI_TileDistTooCloseForComfort / 2f || bWTrackCreatureState.rivalFleeDist > 0f))
+                        if (this.Weaver.jump_charge == 0f && this.Weaver.bubble_counter < 1 && (trackedState.tileDist < this.Weaver.Params.AI_TileDistTooCloseForComfort / 2f || trackedState.rivalFleeDist > 0f))
                         {
                             dynamicRel.type = ((socialMemoryRel.tempFear < 0.45f) ? CreatureTemplate.Relationship.Type.StayOutOfWay : CreatureTemplate.Relationship.Type.Afraid);
-                            if (bWTrackCreatureState.rivalFleeDist == 0f)
+                            if (trackedState.rivalFleeDist == 0f)
                             {
-                                bWTrackCreatureState.rivalFleeDist = this.Weaver.Params.AI_TileDistTooCloseForComfort + 1;
+                                trackedState.rivalFleeDist = this.Weaver.Params.AI_TileDistTooCloseForComfort + 1;
                             }
                         }
                     }
@@ -1455,19 +1453,19 @@ namespace BubbleWeavers.Creatures
                 // Fear adds up to +1 intensity on a quadratic curve. tempFear 0.45 adds 0.25 and
                 // 0.9 or more adds 1. For Ignores this subtracts instead, so fear makes an ignored
                 // creature matter even less.
-                float num3 = Mathf.Pow(Mathf.InverseLerp(0f, 0.9f, socialMemoryRel.tempFear), 2f);
+                float fearBonus = Mathf.Pow(Mathf.InverseLerp(0f, 0.9f, socialMemoryRel.tempFear), 2f);
                 if (dynamicRel.type == CreatureTemplate.Relationship.Type.Ignores)
                 {
-                    num3 *= -1f;
+                    fearBonus *= -1f;
                 }
-                dynamicRel.intensity += num3;
+                dynamicRel.intensity += fearBonus;
                 dynamicRel.intensity = Mathf.Clamp(dynamicRel.intensity, 0f, 2f);
                 // The stress threshold rises with fear itself. tempFear 0.6 gives a threshold of
                 // 0.585, so it is TooStressful. tempFear 0.5 gives 0.5625, so it is not. The
                 // lowest fear that trips it is about 0.58.
-                float num4 = Mathf.LerpUnclamped(0.45f, 0.9f, socialMemoryRel.tempFear * 0.5f);
-                bWTrackCreatureState.TooStressful = (socialMemoryRel.tempFear >= num4);
-                if (bWTrackCreatureState.TooStressful)
+                float stressThreshold = Mathf.LerpUnclamped(0.45f, 0.9f, socialMemoryRel.tempFear * 0.5f);
+                trackedState.TooStressful = (socialMemoryRel.tempFear >= stressThreshold);
+                if (trackedState.TooStressful)
                 {
                     // When stressed, relationships move up one step toward confrontation: Eats to
                     // Antagonizes, StayOutOfWay to Afraid, Uncomfortable to AgressiveRival. Other
@@ -1491,8 +1489,8 @@ namespace BubbleWeavers.Creatures
                 }
                 // Below the bleedout threshold, but above the regen minimum, the weaver stops
                 // chasing anything and keeps out of the way. Intensity is pulled halfway toward 1.
-                bool flag = this.Weaver.Params.Health_FleesWhenAtBleedout && this.State.health < this.Weaver.Params.Health_BleedoutThreshold && this.State.health > this.Weaver.Params.Health_MinHPNeededForRegen;
-                if (flag && ((IUseARelationshipTracker)this).ModuleToTrackRelationship(dynamicRel) is PreyTracker or AgressionTracker)
+                bool bleedingOut = this.Weaver.Params.Health_FleesWhenAtBleedout && this.State.health < this.Weaver.Params.Health_BleedoutThreshold && this.State.health > this.Weaver.Params.Health_MinHPNeededForRegen;
+                if (bleedingOut && ((IUseARelationshipTracker)this).ModuleToTrackRelationship(dynamicRel) is PreyTracker or AgressionTracker)
                 {
                     dynamicRel = new CreatureTemplate.Relationship(CreatureTemplate.Relationship.Type.StayOutOfWay, Mathf.Lerp(dynamicRel.intensity, 1f, 0.5f));
                 }
@@ -1606,10 +1604,10 @@ namespace BubbleWeavers.Creatures
             // else keeps out of its way, unless the rival is nearly dead.
             if (dynamicRel.type == CreatureTemplate.Relationship.Type.AgressiveRival && this.StaticRelationship(absCtr).type == CreatureTemplate.Relationship.Type.AgressiveRival)
             {
-                if (bWTrackCreatureState.rivalStopCounter < 1200)
+                if (trackedState.rivalStopCounter < 1200)
                 {
-                    bWTrackCreatureState.rivalStopCounter++;
-                    dynamicRel.intensity *= 0.5f + Mathf.InverseLerp(1200f, 0f, bWTrackCreatureState.rivalStopCounter) / 2;
+                    trackedState.rivalStopCounter++;
+                    dynamicRel.intensity *= 0.5f + Mathf.InverseLerp(1200f, 0f, trackedState.rivalStopCounter) / 2;
                 }
                 else if (CurrentPrey != null && CurrentPrey != absCtr && (behavior == Behavior.Hunt || behavior == Behavior.AtTheirFuckingLimit))
                 {
@@ -1732,9 +1730,9 @@ namespace BubbleWeavers.Creatures
             float fov = Vector2.Dot(this.Weaver.BodyDir, Custom.DirVec(this.Weaver.Head.pos, lookAtPoint));
             if (fov < 0f)
             {
-                float num2 = Mathf.Min(1f, Mathf.Abs(fov) * 2f);
-                num2 = Mathf.Pow(num2, 1.4f) * 0.8f;
-                visScore *= 1f - num2;
+                float visionPenalty = Mathf.Min(1f, Mathf.Abs(fov) * 2f);
+                visionPenalty = Mathf.Pow(visionPenalty, 1.4f) * 0.8f;
+                visScore *= 1f - visionPenalty;
             }
             return visScore;
         }
@@ -1776,21 +1774,21 @@ namespace BubbleWeavers.Creatures
                 for (int i = 0; i < this.relationshipTracker.relationships.Count; i++)
                 {
                     if (noise.sourceObject == null) { break; }
-                    Creature creature = null;
-                    Creature creature2 = noise.sourceObject as Creature;
-                    if (creature2 != null)
+                    Creature noiseMaker = null;
+                    Creature sourceCreature = noise.sourceObject as Creature;
+                    if (sourceCreature != null)
                     {
-                        creature = creature2;
+                        noiseMaker = sourceCreature;
                     }
                     else
                     {
                         Weapon weapon = noise.sourceObject as Weapon;
                         if (weapon != null && weapon.thrownBy != null)
                         {
-                            creature = weapon.thrownBy;
+                            noiseMaker = weapon.thrownBy;
                         }
                     }
-                    if (creature == null || this.relationshipTracker.relationships[i].trackerRep?.representedCreature?.realizedCreature == null || this.relationshipTracker.relationships[i].trackerRep.representedCreature.realizedCreature != creature) { continue; }
+                    if (noiseMaker == null || this.relationshipTracker.relationships[i].trackerRep?.representedCreature?.realizedCreature == null || this.relationshipTracker.relationships[i].trackerRep.representedCreature.realizedCreature != noiseMaker) { continue; }
                     int ticksSinceSeen = this.relationshipTracker.relationships[i].trackerRep.TicksSinceSeen;
                     if (ticksSinceSeen < 240 && Custom.DistLess(Weaver.Head.pos, noise.pos, 300f))
                     {
@@ -1803,14 +1801,14 @@ namespace BubbleWeavers.Creatures
             // makes the weaver dodge.
             if (noise.strength >= 8000f && !this.VisualContact(noise.pos, 0f))
             {
-                bool flag = true;
+                bool shouldDodge = true;
                 if (noise.sourceObject != null)
                 {
                     for (int j = 0; j < this.preyTracker.TotalTrackedPrey; j++)
                     {
                         if (this.preyTracker.GetTrackedPrey(j).representedCreature?.realizedCreature != null && this.preyTracker.GetTrackedPrey(j).representedCreature.realizedCreature == noise.sourceObject)
                         {
-                            flag = false;
+                            shouldDodge = false;
                             break;
                         }
                     }
@@ -1818,16 +1816,16 @@ namespace BubbleWeavers.Creatures
                     {
                         if (this.itemFoodTracker.GetTrackedFood(k).representedItem?.realizedObject != null && this.itemFoodTracker.GetTrackedFood(k).representedItem.realizedObject == noise.sourceObject)
                         {
-                            flag = false;
+                            shouldDodge = false;
                             break;
                         }
                     }
                     if (this.agressionTracker.highestAgressionTarget?.crit?.representedCreature?.realizedCreature != null && this.agressionTracker.highestAgressionTarget.crit.representedCreature.realizedCreature == noise.sourceObject)
                     {
-                        flag = false;
+                        shouldDodge = false;
                     }
                 }
-                if (flag)
+                if (shouldDodge)
                 {
                     Weaver.JumpDodge(Custom.DirVec(Weaver.Bubble.pos, noise.pos), 1f);
                 }
@@ -1884,100 +1882,99 @@ namespace BubbleWeavers.Creatures
             }
 
             bool causerIsKin = ConsidersAsKin(CAUSER) && !ConsidersAsKin(VICTIM); // For witnessing people backstabbing friends
-            float num;
+            float weight;
             switch (ID.value)
             {
                 case "Theft":
                     // Theft weight is halfway between 0.1 × item intensity and 0.1. Intensity 2
                     // gives 0.15. Kin stealing from kin gives 0.
-                    num = (causerIsKin ? 0f : Mathf.Lerp(0.1f * ObjectRelationship(involvedItem.abstractPhysicalObject).intensity, 0.1f, 0.5f));
+                    weight = (causerIsKin ? 0f : Mathf.Lerp(0.1f * ObjectRelationship(involvedItem.abstractPhysicalObject).intensity, 0.1f, 0.5f));
                     break;
                 case "NonLethalAttackAttempt":
-                    num = (causerIsKin ? 0f : 0.2f);
+                    weight = (causerIsKin ? 0f : 0.2f);
                     break;
                 case "NonLethalAttack":
-                    num = 0.4f;
+                    weight = 0.4f;
                     break;
                 case "LethalAttackAttempt":
-                    num = (causerIsKin ? 0f : 0.6f);
+                    weight = (causerIsKin ? 0f : 0.6f);
                     break;
                 case "LethalAttack":
-                    num = 1.2f;
+                    weight = 1.2f;
                     break;
                 default:
-                    num = 0f;
+                    weight = 0f;
                     break;
             }
-            float num2 = num;
-            if (num2 == 0f)
+            if (weight == 0f)
             {
                 return;
             }
             if (victimIsMe)
             {
-                num2 /= 2f;
+                weight /= 2f;
             }
             if (VICTIM.dead)
             {
-                num2 /= 4f;
+                weight /= 4f;
             }
             // Attacks on something the weaver fears, or that is too heavy for it, earn gratitude
             // instead of dislike.
-            bool flag = this.TrackerUsedForEntity(VICTIM.abstractCreature) is ThreatTracker || this.TrackerUsedForEntity(VICTIM.abstractCreature) is ItemThreatTracker || VICTIM.TotalMass > this.Weaver.MaxWeightLimit;
+            bool afraidOfVictim = this.TrackerUsedForEntity(VICTIM.abstractCreature) is ThreatTracker || this.TrackerUsedForEntity(VICTIM.abstractCreature) is ItemThreatTracker || VICTIM.TotalMass > this.Weaver.MaxWeightLimit;
 
             if (victimIsMe) // Causer is causing victim (us) anxiety
             {
-                this.WeaverRelationChange(-num2, CAUSER.abstractCreature, flag);
+                this.WeaverRelationChange(-weight, CAUSER.abstractCreature, afraidOfVictim);
                 return;
             }
             
-            if (flag) // Causer is attacking something that frightens us
+            if (afraidOfVictim) // Causer is attacking something that frightens us
             {
-                float num3 = 0.1f;
+                float gratitude = 0.1f;
                 if (this.threatTracker.GetThreatCreature(VICTIM.abstractCreature) != null)
                 {
                     float visualRadius = this.Weaver.Template.visualRadius;
                     // The gratitude grows when the threat was close (up to +0.7), already feared
                     // (+0.4), or holding this weaver (+1, with an attack counting as full weight).
-                    num3 += 0.7f * Mathf.InverseLerp(visualRadius, visualRadius / 4f, Vector2.Distance(Weaver.Bubble.pos, VICTIM.DangerPos));
+                    gratitude += 0.7f * Mathf.InverseLerp(visualRadius, visualRadius / 4f, Vector2.Distance(Weaver.Bubble.pos, VICTIM.DangerPos));
                     if (victimRepresentation.dynamicRelationship.currentRelationship.type == CreatureTemplate.Relationship.Type.Afraid)
                     {
-                        num3 += 0.4f;
+                        gratitude += 0.4f;
                     }
                 }
-                bool flag2 = false;
+                bool victimHoldingMe = false;
                 for (int i = 0; i < VICTIM.grasps.Length; i++)
                 {
-                    if (flag2)
+                    if (victimHoldingMe)
                     {
                         break;
                     }
                     if (VICTIM.grasps[i] != null && VICTIM.grasps[i].grabbed == Weaver)
                     {
-                        flag2 = true;
+                        victimHoldingMe = true;
                     }
                 }
-                if (flag2)
+                if (victimHoldingMe)
                 {
                     if (ID == SocialEventRecognizer.EventID.NonLethalAttack || ID == SocialEventRecognizer.EventID.LethalAttack)
                     {
-                        num2 = 1f;
+                        weight = 1f;
                     }
-                    num3 += 1f;
+                    gratitude += 1f;
                 }
-                this.WeaverRelationChange(Mathf.Pow(num2, 0.5f) * num3, CAUSER.abstractCreature, true);
+                this.WeaverRelationChange(Mathf.Pow(weight, 0.5f) * gratitude, CAUSER.abstractCreature, true);
                 return;
             }
             
             if (victimRepresentation.dynamicRelationship.currentRelationship.type == CreatureTemplate.Relationship.Type.Pack) //Causer is attacking our friends
             {
-                WeaverRelationChange(-num2 * 0.5f * victimRepresentation.dynamicRelationship.currentRelationship.intensity, CAUSER.abstractCreature);
+                WeaverRelationChange(-weight * 0.5f * victimRepresentation.dynamicRelationship.currentRelationship.intensity, CAUSER.abstractCreature);
                 return;
             }
             
             if (this.ConsidersAsKin(VICTIM)) // Causer is attacking our kin
             {
-                WeaverRelationChange(-num2 * 0.25f * victimRepresentation.dynamicRelationship.currentRelationship.intensity, CAUSER.abstractCreature, false);
+                WeaverRelationChange(-weight * 0.25f * victimRepresentation.dynamicRelationship.currentRelationship.intensity, CAUSER.abstractCreature, false);
                 return;
             }
         }
@@ -1989,27 +1986,27 @@ namespace BubbleWeavers.Creatures
         /// </summary>
         public virtual void WeaverRelationChange(float change, AbstractCreature relCtr, bool afraidOfVictim = false)
         {
-            SocialMemory.Relationship orInitiateRelationship = this.SocialMemory.GetOrInitiateRelationship(relCtr.ID);
-            if (orInitiateRelationship.tempLike != 0f && UnityEngine.Mathf.Sign(orInitiateRelationship.tempLike) == UnityEngine.Mathf.Sign(change))
+            SocialMemory.Relationship relationship = this.SocialMemory.GetOrInitiateRelationship(relCtr.ID);
+            if (relationship.tempLike != 0f && UnityEngine.Mathf.Sign(relationship.tempLike) == UnityEngine.Mathf.Sign(change))
             {
-                orInitiateRelationship.InfluenceLike(orInitiateRelationship.tempLike);
-                orInitiateRelationship.tempLike = 0f;
+                relationship.InfluenceLike(relationship.tempLike);
+                relationship.tempLike = 0f;
             }
-            orInitiateRelationship.InfluenceTempLike(change * 0.5f);
-            orInitiateRelationship.InfluenceLike(change * 0.5f);
-            if (orInitiateRelationship.tempFear != orInitiateRelationship.fear && UnityEngine.Mathf.Sign(-change) == UnityEngine.Mathf.Sign(orInitiateRelationship.tempFear - orInitiateRelationship.fear))
+            relationship.InfluenceTempLike(change * 0.5f);
+            relationship.InfluenceLike(change * 0.5f);
+            if (relationship.tempFear != relationship.fear && UnityEngine.Mathf.Sign(-change) == UnityEngine.Mathf.Sign(relationship.tempFear - relationship.fear))
             {
                 if (-change < 0f)
                 {
-                    orInitiateRelationship.fear = UnityEngine.Mathf.Max(orInitiateRelationship.fear - change / 3f, orInitiateRelationship.tempFear);
+                    relationship.fear = UnityEngine.Mathf.Max(relationship.fear - change / 3f, relationship.tempFear);
                 }
                 else
                 {
-                    orInitiateRelationship.fear = UnityEngine.Mathf.Min(orInitiateRelationship.fear - change / 3f, orInitiateRelationship.tempFear);
+                    relationship.fear = UnityEngine.Mathf.Min(relationship.fear - change / 3f, relationship.tempFear);
                 }
             }
-            orInitiateRelationship.InfluenceTempFear(-change / 3f);
-            orInitiateRelationship.InfluenceKnow(UnityEngine.Mathf.Abs(change) * 0.25f);
+            relationship.InfluenceTempFear(-change / 3f);
+            relationship.InfluenceKnow(UnityEngine.Mathf.Abs(change) * 0.25f);
 
             PlayerState playerState = relCtr.state as PlayerState;
             if (playerState != null)
@@ -2286,17 +2283,17 @@ namespace BubbleWeavers.Creatures
             AIModule aimodule = this.TrackerUsedForEntity(absPlr);
             if (aimodule is PreyTracker || aimodule is AgressionTracker || this.StaticRelationship(absPlr).type == CreatureTemplate.Relationship.Type.Uncomfortable)
             {
-                float num = base.DynamicRelationship(absPlr).intensity;
+                float aggression = base.DynamicRelationship(absPlr).intensity;
                 if (base.DynamicRelationship(absPlr).type == CreatureTemplate.Relationship.Type.Uncomfortable)
                 {
-                    num /= 2;
+                    aggression /= 2;
                 }
                 SocialMemory.Relationship relationship = this.SocialMemory.GetRelationship(absPlr.ID);
                 if (relationship == null || relationship.tempFear < 0.45f)
                 {
-                    num /= 2;
+                    aggression /= 2;
                 }
-                return num;
+                return aggression;
             }
             return 0f;
         }
