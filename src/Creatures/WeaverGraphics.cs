@@ -40,13 +40,13 @@ public class WeaverGraphics : GraphicsModule
         this.bodyParts[0] = this.tailEnd;
         this.bodyParts[1] = this.mandibles[0];
         this.bodyParts[2] = this.mandibles[1];
-        int num = 3;
+        int bodyPartIndex = 3;
         for (int l = 0; l < this.legs.GetLength(0); l++)
         {
             for (int m = 0; m < this.legs.GetLength(1); m++)
             {
-                this.bodyParts[num] = this.legs[l, m];
-                num++;
+                this.bodyParts[bodyPartIndex] = this.legs[l, m];
+                bodyPartIndex++;
             }
         }
         this.legFooting = new bool[this.legs.Length];
@@ -181,25 +181,25 @@ public class WeaverGraphics : GraphicsModule
         this.lastMandiblesCharge = this.mandiblesCharge;
         // mandibleCharge below 0.1 gives 0 and above 0.7 gives 1; for example 0.4 maps to 0.5.
         this.mandiblesCharge = Mathf.InverseLerp(0.1f, 0.7f, this.BW.mandibleCharge);
-        Vector2 vector = RWCustom.Custom.DirVec(this.BW.Back.pos, this.BW.Head.pos);
-        BodyChunk bodyChunk = (this.BW.Grip != null) ? this.BW.Grip.grabbedChunk : null;
+        Vector2 headDir = RWCustom.Custom.DirVec(this.BW.Back.pos, this.BW.Head.pos);
+        BodyChunk grabbedChunk = (this.BW.Grip != null) ? this.BW.Grip.grabbedChunk : null;
         for (int i = 0; i < this.mandibles.Length; i++)
         {
             this.mandibles[i].Update();
             // As the charge rises the anchor pulls back from 10 units ahead of the head onto the
             // head itself, and the allowed distance grows from 10 to 20, so the mandibles spread
             // open.
-            this.mandibles[i].ConnectToPoint(this.BW.Head.pos + (vector * 10f) * (1f - this.mandiblesCharge), 10f + 10f * this.mandiblesCharge, false, 0f, this.BW.Head.vel, 0.3f, 0.05f);
+            this.mandibles[i].ConnectToPoint(this.BW.Head.pos + (headDir * 10f) * (1f - this.mandiblesCharge), 10f + 10f * this.mandiblesCharge, false, 0f, this.BW.Head.vel, 0.3f, 0.05f);
             // Each mandible starts on its own side (-1 or +1) and is pulled toward the body flip;
             // at full charge the flip term is inverted, so charged mandibles splay the opposite
             // way.
-            float p = Mathf.Lerp(i == 0 ? -1f : 1f, this.bodyFlip * (1f - 2f * this.mandiblesCharge), Mathf.Abs(this.bodyFlip * (1f - 2f * this.mandiblesCharge)) * 0.85f);
-            this.mandibles[i].vel += Vector2.Lerp((vector + (Custom.PerpendicularVector(vector) * p * Mathf.Lerp(2.2f, 1.1f, Mathf.Abs(this.bodyFlip)))).normalized * (1f - this.mandiblesCharge), (this.BW.Head.pos + (Custom.PerpendicularVector(vector) * p + vector * Mathf.Lerp(2f, 0.5f, this.BW.mandibleCharge)).normalized * 20f - this.mandibles[i].pos) / 7f, this.mandiblesCharge);
-            if (bodyChunk != null)
+            float sideFlip = Mathf.Lerp(i == 0 ? -1f : 1f, this.bodyFlip * (1f - 2f * this.mandiblesCharge), Mathf.Abs(this.bodyFlip * (1f - 2f * this.mandiblesCharge)) * 0.85f);
+            this.mandibles[i].vel += Vector2.Lerp((headDir + (Custom.PerpendicularVector(headDir) * sideFlip * Mathf.Lerp(2.2f, 1.1f, Mathf.Abs(this.bodyFlip)))).normalized * (1f - this.mandiblesCharge), (this.BW.Head.pos + (Custom.PerpendicularVector(headDir) * sideFlip + headDir * Mathf.Lerp(2f, 0.5f, this.BW.mandibleCharge)).normalized * 20f - this.mandibles[i].pos) / 7f, this.mandiblesCharge);
+            if (grabbedChunk != null)
             {
                 // A grabbed chunk pulls both mandibles halfway onto it each tick and damps their
                 // speed, so they visibly clamp the prey.
-                this.mandibles[i].pos = Vector2.Lerp(this.mandibles[i].pos, bodyChunk.pos, 0.5f);
+                this.mandibles[i].pos = Vector2.Lerp(this.mandibles[i].pos, grabbedChunk.pos, 0.5f);
                 this.mandibles[i].vel *= 0.7f;
             }
             if (this.BW.Consious)
@@ -211,32 +211,32 @@ public class WeaverGraphics : GraphicsModule
 
     public virtual void BodyflipAndLegsUpdate()
     {
-        Vector2 b = RWCustom.Custom.PerpendicularVector(this.BW.Head.pos, this.BW.Back.pos);
+        Vector2 bodyPerp = RWCustom.Custom.PerpendicularVector(this.BW.Head.pos, this.BW.Back.pos);
         // The average is a running halfway blend seeded with the bubble position, so later legs
         // weigh more (the last leg counts 1/2, the first 1/256); it only needs a rough side of the
         // body for the flip.
-        Vector2 vector = this.BW.Bubble.pos;
+        Vector2 legsDir = this.BW.Bubble.pos;
         for (int i = 0; i < this.legs.GetLength(0); i++)
         {
             for (int j = 0; j < this.legs.GetLength(1); j++)
             {
-                vector = Vector2.Lerp(vector, this.legs[i, j].pos, 0.5f);
+                legsDir = Vector2.Lerp(legsDir, this.legs[i, j].pos, 0.5f);
             }
         }
-        vector = RWCustom.Custom.DirVec(this.BW.Bubble.pos, vector);
-        float num = Vector2.Dot(vector, this.BW.BodyDir);
+        legsDir = RWCustom.Custom.DirVec(this.BW.Bubble.pos, legsDir);
+        float axisAlignment = Vector2.Dot(legsDir, this.BW.BodyDir);
         // Squaring the dot product means legs along the body axis leave the flip near 0, while
         // legs off to one side push it toward -1 or +1.
-        num = Mathf.Pow(Mathf.Abs(num), 2f);
-        if (Vector2.Dot(vector, -b) > Vector2.Dot(vector, b))
+        axisAlignment = Mathf.Pow(Mathf.Abs(axisAlignment), 2f);
+        if (Vector2.Dot(legsDir, -bodyPerp) > Vector2.Dot(legsDir, bodyPerp))
         {
-            this.bodyFlip = RWCustom.Custom.LerpAndTick(this.bodyFlip, num - 1f, 0.075f, 0.05f);
+            this.bodyFlip = RWCustom.Custom.LerpAndTick(this.bodyFlip, axisAlignment - 1f, 0.075f, 0.05f);
         }
         else
         {
-            this.bodyFlip = RWCustom.Custom.LerpAndTick(this.bodyFlip, 1f - num, 0.075f, 0.05f);
+            this.bodyFlip = RWCustom.Custom.LerpAndTick(this.bodyFlip, 1f - axisAlignment, 0.075f, 0.05f);
         }
-        float num2 = 0f;
+        float wallFlip = 0f;
         if (this.BW.Consious)
         {
             // v is an offset to one side of the head; the probes look one and two offsets away.
@@ -246,11 +246,11 @@ public class WeaverGraphics : GraphicsModule
                 // A solid tile on one side biases the flip toward that side; the near probe weighs
                 // 0.8 and the far one 0.4, and the opposite side subtracts the same amounts so
                 // walls on both sides cancel.
-                num2 += 0.8f;
+                wallFlip += 0.8f;
             }
             else if (this.BW.room.GetTile(this.BW.Head.pos + v * 2f).Solid)
             {
-                num2 += 0.4f;
+                wallFlip += 0.4f;
             }
             else if (!BW.CanTraverseOverTile(new Vector2(0, 0)))
             {
@@ -258,39 +258,39 @@ public class WeaverGraphics : GraphicsModule
                 // of the solid-tile weights above.
                 if (this.BW.TileAccessibleAndNotOverAir(this.BW.Head.pos + v, this.BW.Template))
                 {
-                    num2 += 0.4f;
+                    wallFlip += 0.4f;
                 }
                 else if (this.BW.TileAccessibleAndNotOverAir(this.BW.Head.pos + v * 2f, this.BW.Template))
                 {
-                    num2 += 0.8f;
+                    wallFlip += 0.8f;
                 }
             }
             if (this.BW.room.GetTile(this.BW.Head.pos - v).Solid)
             {
-                num2 -= 0.8f;
+                wallFlip -= 0.8f;
             }
             else if (this.BW.room.GetTile(this.BW.Head.pos - v * 2f).Solid)
             {
-                num2 -= 0.4f;
+                wallFlip -= 0.4f;
             }
             else if (!BW.CanTraverseOverTile(new Vector2(0, 0)))
             {
                 if (this.BW.TileAccessibleAndNotOverAir(this.BW.Head.pos - v, this.BW.Template))
                 {
-                    num2 -= 0.4f;
+                    wallFlip -= 0.4f;
                 }
                 else if (this.BW.TileAccessibleAndNotOverAir(this.BW.Head.pos - v * 2f, this.BW.Template))
                 {
-                    num2 -= 0.8f;
+                    wallFlip -= 0.8f;
                 }
             }
         }
-        if (num2 != 0f)
+        if (wallFlip != 0f)
         {
-            this.bodyFlip = RWCustom.Custom.LerpAndTick(this.bodyFlip, num2, 0.07f, 0.05f);
+            this.bodyFlip = RWCustom.Custom.LerpAndTick(this.bodyFlip, wallFlip, 0.07f, 0.05f);
         }
-        float num3 = RWCustom.Custom.AimFromOneVectorToAnother(this.BW.Back.pos, this.BW.Head.pos);
-        int num4 = 0;
+        float bodyAngle = RWCustom.Custom.AimFromOneVectorToAnother(this.BW.Back.pos, this.BW.Head.pos);
+        int legIndex = 0;
         // Footing is rebuilt from scratch each tick; a leg counts only if it passes the full test
         // at the end of this loop.
         this.legFooting = new bool[this.legs.Length];
@@ -298,25 +298,25 @@ public class WeaverGraphics : GraphicsModule
         {
             for (int l = 0; l < this.legs.GetLength(1); l++)
             {
-                float num5 = Mathf.InverseLerp(0f, (float)(this.legs.GetLength(1) - 1), (float)l);
+                float frontToBack = Mathf.InverseLerp(0f, this.legs.GetLength(1) - 1, l);
                 // Each leg's step phase is offset by a quarter of runCycle, so with 8 legs the
-                // cycle staggers; num6 runs 0 to 1 and marks how far into its swing this leg is.
-                float num6 = 0.5f + 0.5f * Mathf.Sin((this.BW.runCycle + (float)num4 * 0.25f) * 3.1415927f);
-                // Front legs (num5 = 0) add their full direction and back legs add none, so
+                // cycle staggers; stepPhase runs 0 to 1 and marks how far into its swing this leg is.
+                float stepPhase = 0.5f + 0.5f * Mathf.Sin((this.BW.runCycle + legIndex * 0.25f) * 3.1415927f);
+                // Front legs (frontToBack = 0) add their full direction and back legs add none, so
                 // spikesDir leans toward where the front legs are.
-                this.spikesDir += RWCustom.Custom.DirVec(this.BW.Head.pos, this.legs[k, l].pos) * (1f - num5);
+                this.spikesDir += RWCustom.Custom.DirVec(this.BW.Head.pos, this.legs[k, l].pos) * (1f - frontToBack);
                 this.legFlips[k, l, 1] = this.legFlips[k, l, 0];
                 // Step direction and knee flip only change while the leg is actually moving more
                 // than 2 units per tick, so standing legs do not twitch.
-                if (UnityEngine.Random.value < num6 * 0.5f && !RWCustom.Custom.DistLess(this.legs[k, l].lastPos, this.legs[k, l].pos, 2f))
+                if (UnityEngine.Random.value < stepPhase * 0.5f && !RWCustom.Custom.DistLess(this.legs[k, l].lastPos, this.legs[k, l].pos, 2f))
                 {
-                    if (UnityEngine.Random.value < num6)
+                    if (UnityEngine.Random.value < stepPhase)
                     {
                         this.legFlips[k, l, 0] = RWCustom.Custom.LerpAndTick(this.legFlips[k, l, 0], Mathf.Lerp(k == 0 ? -1f : 1f, this.bodyFlip, Mathf.Abs(this.bodyFlip)), 0.01f, UnityEngine.Random.value / 6f);
                     }
-                    if (UnityEngine.Random.value < num6)
+                    if (UnityEngine.Random.value < stepPhase)
                     {
-                        this.legsTravelDirs[k, l] = Vector2.Lerp(this.legsTravelDirs[k, l], this.BW.travelDir, Mathf.Pow(UnityEngine.Random.value, 1f - (0.9f * num6)));
+                        this.legsTravelDirs[k, l] = Vector2.Lerp(this.legsTravelDirs[k, l], this.BW.travelDir, Mathf.Pow(UnityEngine.Random.value, 1f - (0.9f * stepPhase)));
                     }
                 }
                 if (!this.BW.Consious && UnityEngine.Random.value < this.BW.deathConvulsions)
@@ -334,22 +334,22 @@ public class WeaverGraphics : GraphicsModule
                 {
                     this.legs[k, l].mode = Limb.Mode.Dangle;
                 }
-                // When num3 is exactly 0 the side sign comes from k instead; otherwise the fan
+                // When bodyAngle is exactly 0 the side sign comes from k instead; otherwise the fan
                 // angle takes the opposite sign of the body's aim angle.
-                Vector2 vector2 = RWCustom.Custom.DegToVec(num3 + Mathf.Lerp(40f, 160f, num5) * ((num3 != 0f) ? (-Mathf.Sign(num3)) : ((k == 0) ? 1f : -1f)));
-                Vector2 vector3 = this.BW.Head.pos + (Vector2)Vector3.Slerp(this.legsTravelDirs[k, l], vector2, 0.1f) * this.legLength * 0.85f * Mathf.Pow(num6, 0.5f);
+                Vector2 fanDir = RWCustom.Custom.DegToVec(bodyAngle + Mathf.Lerp(40f, 160f, frontToBack) * ((bodyAngle != 0f) ? (-Mathf.Sign(bodyAngle)) : ((k == 0) ? 1f : -1f)));
+                Vector2 stepTarget = this.BW.Head.pos + (Vector2)Vector3.Slerp(this.legsTravelDirs[k, l], fanDir, 0.1f) * this.legLength * 0.85f * Mathf.Pow(stepPhase, 0.5f);
                 // Two ConnectToPoint calls keep the foot within one leg length of both the step
                 // target and the head, so the leg cannot stretch off the body.
-                this.legs[k, l].ConnectToPoint(vector3, this.legLength, false, 0f, this.BW.Head.vel, 0.1f, 0f);
+                this.legs[k, l].ConnectToPoint(stepTarget, this.legLength, false, 0f, this.BW.Head.vel, 0.1f, 0f);
                 this.legs[k, l].ConnectToPoint(this.BW.Head.pos, this.legLength, false, 0f, this.BW.Head.vel, 0.1f, 0f);
-                // Near the bottom of its cycle (num6 < 0.1), while dangling, or for the dead leg,
+                // Near the bottom of its cycle (stepPhase < 0.1), while dangling, or for the dead leg,
                 // the foot just drifts toward a hanging point and falls instead of seeking a grip.
-                if (this.legsDangleCounter > 0 || num6 < 0.1f || (this.deadLeg.x == k && this.deadLeg.y == l))
+                if (this.legsDangleCounter > 0 || stepPhase < 0.1f || (this.deadLeg.x == k && this.deadLeg.y == l))
                 {
-                    Vector2 target = vector3 + vector2 * this.legLength * 0.5f;
+                    Vector2 target = stepTarget + fanDir * this.legLength * 0.5f;
                     if (!this.BW.Consious)
                     {
-                        target = vector3 + this.legsTravelDirs[k, l] * this.legLength * 0.5f;
+                        target = stepTarget + this.legsTravelDirs[k, l] * this.legLength * 0.5f;
                     }
                     this.legs[k, l].vel = Vector2.Lerp(this.legs[k, l].vel, target - this.legs[k, l].pos, 0.05f);
                     this.legs[k, l].vel.y -= 0.4f;
@@ -360,7 +360,7 @@ public class WeaverGraphics : GraphicsModule
                 }
                 else
                 {
-                    Vector2 vector4 = vector3 + vector2 * this.legLength;
+                    Vector2 gripTarget = stepTarget + fanDir * this.legLength;
                     for (int m = 0; m < this.legs.GetLength(0); m++)
                     {
                         for (int n = 0; n < this.legs.GetLength(1); n++)
@@ -368,18 +368,18 @@ public class WeaverGraphics : GraphicsModule
                             // Pushes this foot's target off any other leg's target within 10% of a
                             // leg length so two feet do not grab the same spot; legs sharing a
                             // side or a row index are not compared.
-                            if (m != k && n != l && RWCustom.Custom.DistLess(vector4, this.legs[m, n].absoluteHuntPos, this.legLength * 0.1f))
+                            if (m != k && n != l && RWCustom.Custom.DistLess(gripTarget, this.legs[m, n].absoluteHuntPos, this.legLength * 0.1f))
                             {
-                                vector4 = this.legs[m, n].absoluteHuntPos + RWCustom.Custom.DirVec(this.legs[m, n].absoluteHuntPos, vector4) * this.legLength * 0.1f;
+                                gripTarget = this.legs[m, n].absoluteHuntPos + RWCustom.Custom.DirVec(this.legs[m, n].absoluteHuntPos, gripTarget) * this.legLength * 0.1f;
                             }
                         }
                     }
-                    float num7 = 1.2f;
+                    float gripReachFactor = 1.2f;
                     if (!this.legs[k, l].reachedSnapPosition)
                     {
-                        this.legs[k, l].FindGrip(this.BW.room, vector3, vector3, this.legLength * num7, vector4, -2, -2, true);
+                        this.legs[k, l].FindGrip(this.BW.room, stepTarget, stepTarget, this.legLength * gripReachFactor, gripTarget, -2, -2, true);
                     }
-                    else if (!RWCustom.Custom.DistLess(vector3, this.legs[k, l].absoluteHuntPos, this.legLength * num7 * Mathf.Pow(1f - num6, 0.2f)))
+                    else if (!RWCustom.Custom.DistLess(stepTarget, this.legs[k, l].absoluteHuntPos, this.legLength * gripReachFactor * Mathf.Pow(1f - stepPhase, 0.2f)))
                     {
                         this.legs[k, l].mode = Limb.Mode.Dangle;
                     }
@@ -391,7 +391,7 @@ public class WeaverGraphics : GraphicsModule
                 {
                     this.legFooting[k * this.legs.GetLength(1) + l] = true;
                 }
-                num4++;
+                legIndex++;
             }
         }
 
@@ -400,12 +400,12 @@ public class WeaverGraphics : GraphicsModule
     public virtual void ScaleUpdate()
     {
         Vector2 bodyDir = this.BW.BodyDir;
-        float num = RWCustom.Custom.VecToDeg(bodyDir);
+        float bodyAngle = RWCustom.Custom.VecToDeg(bodyDir);
         for (int i = 0; i < this.scales.Length; i++)
         {
             Vector2 gravity = this.ScaleDir(i) * 0.6f;
-            Vector2 b = RWCustom.Custom.RotateAroundOrigo(this.scaleSpecs[i, 1], num);
-            Vector2 vector = Vector2.Lerp(b, -bodyDir, 0.2f);
+            Vector2 specDir = RWCustom.Custom.RotateAroundOrigo(this.scaleSpecs[i, 1], bodyAngle);
+            Vector2 drift = Vector2.Lerp(specDir, -bodyDir, 0.2f);
             for (int j = 0; j < this.scales[i].GetLength(0); j++)
             {
                 this.scales[i][j, 1] = this.scales[i][j, 0];
@@ -416,59 +416,59 @@ public class WeaverGraphics : GraphicsModule
                 // them.
                 if (this.scales[i].GetLength(0) > 4)
                 {
-                    var sharedPhysics = scratchTerrainCollisionData.Set(scales[i][j, 0], scales[i][j, 1], scales[i][j, 2], 1f, new IntVector2(0, 0), BW.GoThroughFloors);
-                    sharedPhysics = SharedPhysics.HorizontalCollision(this.BW.room, sharedPhysics);
-                    sharedPhysics = SharedPhysics.VerticalCollision(this.BW.room, sharedPhysics);
-                    sharedPhysics = SharedPhysics.SlopesVertically(this.BW.room, sharedPhysics);
-                    this.scales[i][j, 0] = sharedPhysics.pos;
-                    this.scales[i][j, 2] = sharedPhysics.vel;
+                    var collisionData = scratchTerrainCollisionData.Set(scales[i][j, 0], scales[i][j, 1], scales[i][j, 2], 1f, new IntVector2(0, 0), BW.GoThroughFloors);
+                    collisionData = SharedPhysics.HorizontalCollision(this.BW.room, collisionData);
+                    collisionData = SharedPhysics.VerticalCollision(this.BW.room, collisionData);
+                    collisionData = SharedPhysics.SlopesVertically(this.BW.room, collisionData);
+                    this.scales[i][j, 0] = collisionData.pos;
+                    this.scales[i][j, 2] = collisionData.vel;
                 }
                 // Pull along ScaleDir is strongest at the root (4 at j = 0) and fades to 0 by j =
                 // 8, so the root sets the frill direction and the tip flows freely.
-                this.scales[i][j, 2] += gravity * RWCustom.Custom.LerpMap((float)j, 0f, 8f, 4f, 0f, 0.5f);
+                this.scales[i][j, 2] += gravity * RWCustom.Custom.LerpMap(j, 0f, 8f, 4f, 0f, 0.5f);
                 // Only the back half of the chain feels the body-relative drift; for 3 segments
                 // the ramp is 0 at j = 1 and 1 at j = 2, adding up to 2 units.
-                this.scales[i][j, 2] += vector * Mathf.InverseLerp((float)(this.scales[i].GetLength(0) / 2), (float)(this.scales[i].GetLength(0) - 1), (float)j) * 2f;
+                this.scales[i][j, 2] += drift * Mathf.InverseLerp(this.scales[i].GetLength(0) / 2, this.scales[i].GetLength(0) - 1, j) * 2f;
                 if (j == 0)
                 {
-                    Vector2 v = this.ScaleAttachPos(i, 1f);
+                    Vector2 attachPos = this.ScaleAttachPos(i, 1f);
                     // The root is pulled to twice the segment length from its attach point; after
                     // a shield pop the pull is up to 60% stronger, so frills snap outward.
-                    Vector2 a = RWCustom.Custom.DirVec(this.scales[i][j, 0], v) * (Vector2.Distance(this.scales[i][j, 0], v) - this.scaleSpecs[i, 0].y * 2f);
+                    Vector2 rootPull = RWCustom.Custom.DirVec(this.scales[i][j, 0], attachPos) * (Vector2.Distance(this.scales[i][j, 0], attachPos) - this.scaleSpecs[i, 0].y * 2f);
                     if (BW.shield_JustPoppedVisualCues > 0f)
                     {
-                        a *= 1f + BW.shield_JustPoppedVisualCues * 0.6f;
+                        rootPull *= 1f + BW.shield_JustPoppedVisualCues * 0.6f;
                     }
-                    this.scales[i][j, 2] += a;
-                    this.scales[i][j, 0] += a;
+                    this.scales[i][j, 2] += rootPull;
+                    this.scales[i][j, 0] += rootPull;
                 }
                 else
                 {
                     // Half of the stretch is applied to each neighbour in opposite directions,
                     // keeping segments about one length apart without shifting the chain's center.
-                    Vector2 a2 = RWCustom.Custom.DirVec(this.scales[i][j, 0], this.scales[i][j - 1, 0]) * (Vector2.Distance(this.scales[i][j, 0], this.scales[i][j - 1, 0]) - this.scaleSpecs[i, 0].y) * 0.5f;
+                    Vector2 stretch = RWCustom.Custom.DirVec(this.scales[i][j, 0], this.scales[i][j - 1, 0]) * (Vector2.Distance(this.scales[i][j, 0], this.scales[i][j - 1, 0]) - this.scaleSpecs[i, 0].y) * 0.5f;
                     if (BW.shield_JustPoppedVisualCues > 0f)
                     {
-                        a2 *= 1f + BW.shield_JustPoppedVisualCues * 0.3f;
+                        stretch *= 1f + BW.shield_JustPoppedVisualCues * 0.3f;
                     }
-                    this.scales[i][j, 2] += a2;
-                    this.scales[i][j, 0] += a2;
-                    this.scales[i][j - 1, 2] -= a2;
-                    this.scales[i][j - 1, 0] -= a2;
+                    this.scales[i][j, 2] += stretch;
+                    this.scales[i][j, 0] += stretch;
+                    this.scales[i][j - 1, 2] -= stretch;
+                    this.scales[i][j - 1, 0] -= stretch;
                 }
                 if (j > 1)
                 {
                     // Pushes apart segments two and three apart so the chain resists folding back
                     // on itself.
-                    Vector2 a3 = RWCustom.Custom.DirVec(this.scales[i][j, 0], this.scales[i][j - 2, 0]) * 2f;
-                    this.scales[i][j, 2] -= a3;
-                    this.scales[i][j - 2, 2] += a3;
+                    Vector2 pushTwoBack = RWCustom.Custom.DirVec(this.scales[i][j, 0], this.scales[i][j - 2, 0]) * 2f;
+                    this.scales[i][j, 2] -= pushTwoBack;
+                    this.scales[i][j - 2, 2] += pushTwoBack;
                 }
                 if (j > 2)
                 {
-                    Vector2 a4 = RWCustom.Custom.DirVec(this.scales[i][j, 0], this.scales[i][j - 3, 0]) * 1f;
-                    this.scales[i][j, 2] -= a4;
-                    this.scales[i][j - 3, 2] += a4;
+                    Vector2 pushThreeBack = RWCustom.Custom.DirVec(this.scales[i][j, 0], this.scales[i][j - 3, 0]) * 1f;
+                    this.scales[i][j, 2] -= pushThreeBack;
+                    this.scales[i][j - 3, 2] += pushThreeBack;
                 }
             }
         }
@@ -533,41 +533,41 @@ public class WeaverGraphics : GraphicsModule
     {
         // Frills shift against 75% of the body flip so they lean away from the side the body turns
         // to.
-        float num = Mathf.Lerp(this.lastFlip, this.bodyFlip, timeStacker) * 0.75f;
-        Vector2 vector = Vector2.Lerp(this.BW.Head.lastPos, this.BW.Head.pos, timeStacker);
-        Vector2 a = Vector2.Lerp(this.BW.Back.lastPos, this.BW.Back.pos, timeStacker);
-        vector += RWCustom.Custom.RNV() * UnityEngine.Random.value * this.BW.Head.rad * Mathf.Lerp(this.lastMandiblesCharge, this.mandiblesCharge, timeStacker);
-        a += RWCustom.Custom.RNV() * UnityEngine.Random.value * this.BW.Back.rad * Mathf.Lerp(this.lastMandiblesCharge, this.mandiblesCharge, timeStacker);
+        float flipOffset = Mathf.Lerp(this.lastFlip, this.bodyFlip, timeStacker) * 0.75f;
+        Vector2 headPos = Vector2.Lerp(this.BW.Head.lastPos, this.BW.Head.pos, timeStacker);
+        Vector2 rearPos = Vector2.Lerp(this.BW.Back.lastPos, this.BW.Back.pos, timeStacker);
+        headPos += RWCustom.Custom.RNV() * UnityEngine.Random.value * this.BW.Head.rad * Mathf.Lerp(this.lastMandiblesCharge, this.mandiblesCharge, timeStacker);
+        rearPos += RWCustom.Custom.RNV() * UnityEngine.Random.value * this.BW.Back.rad * Mathf.Lerp(this.lastMandiblesCharge, this.mandiblesCharge, timeStacker);
         // scaleStuckPositions.y in -1..1 places the frill along the body: -1 at the back, +1 at
         // 70% of the way to the head.
-        Vector2 a2 = Vector2.Lerp(a, vector, Mathf.InverseLerp(-1f, 1f, this.scaleStuckPositions[S].y) * 0.7f);
-        Vector2 b = RWCustom.Custom.DirVec(a2, this.BW.Head.pos);
-        a = Vector2.Lerp(this.tailEnd.lastPos, this.tailEnd.pos, timeStacker);
+        Vector2 bodyPoint = Vector2.Lerp(rearPos, headPos, Mathf.InverseLerp(-1f, 1f, this.scaleStuckPositions[S].y) * 0.7f);
+        Vector2 toHead = RWCustom.Custom.DirVec(bodyPoint, this.BW.Head.pos);
+        rearPos = Vector2.Lerp(this.tailEnd.lastPos, this.tailEnd.pos, timeStacker);
         // Frills with y from -0.5 to -1 slide up to a quarter of the way toward the tail end.
         float t = Mathf.InverseLerp(-0.5f, -1f, this.scaleStuckPositions[S].y);
-        a2 = Vector2.Lerp(a2, a, t * 0.25f);
+        bodyPoint = Vector2.Lerp(bodyPoint, rearPos, t * 0.25f);
         // The sideways offset is zero at y = -1, 0 and 1 (sin squared), largest at y = ±0.5, and
         // at most 3.5 units per unit of x minus flip.
-        return a2 + RWCustom.Custom.PerpendicularVector(b) * (this.scaleStuckPositions[S].x - num) * Mathf.Pow(Mathf.Clamp01(Mathf.Sin(this.scaleStuckPositions[S].y * 3.1415927f)), 2f) * 3.5f;
+        return bodyPoint + RWCustom.Custom.PerpendicularVector(toHead) * (this.scaleStuckPositions[S].x - flipOffset) * Mathf.Pow(Mathf.Clamp01(Mathf.Sin(this.scaleStuckPositions[S].y * 3.1415927f)), 2f) * 3.5f;
     }
 
     public Vector2 ScaleDir(int S)
     {
-        Vector2 b = this.BW.Head.pos + RWCustom.Custom.RNV() * UnityEngine.Random.value * this.BW.Head.rad * this.mandiblesCharge;
-        Vector2 a = this.BW.Back.pos + RWCustom.Custom.RNV() * UnityEngine.Random.value * this.BW.Back.rad * this.mandiblesCharge;
-        Vector2 a2 = Vector2.Lerp(a, b, Mathf.InverseLerp(-1f, 1f, this.scaleStuckPositions[S].y) * 0.7f);
-        Vector2 a3 = RWCustom.Custom.DirVec(a2, this.BW.Head.pos);
+        Vector2 headPos = this.BW.Head.pos + RWCustom.Custom.RNV() * UnityEngine.Random.value * this.BW.Head.rad * this.mandiblesCharge;
+        Vector2 backPos = this.BW.Back.pos + RWCustom.Custom.RNV() * UnityEngine.Random.value * this.BW.Back.rad * this.mandiblesCharge;
+        Vector2 bodyPoint = Vector2.Lerp(backPos, headPos, Mathf.InverseLerp(-1f, 1f, this.scaleStuckPositions[S].y) * 0.7f);
+        Vector2 frameDir = RWCustom.Custom.DirVec(bodyPoint, this.BW.Head.pos);
         float t = Mathf.InverseLerp(-0.5f, -1f, this.scaleStuckPositions[S].y);
-        a3 = Vector3.Slerp(a3, RWCustom.Custom.DirVec(this.tailEnd.pos, a2), t);
-        Vector2 v = this.ScaleAttachPos(S, 1f);
-        Vector2 a4 = RWCustom.Custom.DirVec(a2, v) / 2f - this.spikesDir * this.scaleStuckPositions[S].y;
-        Vector2 vector = a4.normalized;
-        vector = RWCustom.Custom.RotateAroundOrigo(vector, RWCustom.Custom.VecToDeg(a3));
+        frameDir = Vector3.Slerp(frameDir, RWCustom.Custom.DirVec(this.tailEnd.pos, bodyPoint), t);
+        Vector2 attachPos = this.ScaleAttachPos(S, 1f);
+        Vector2 rawDir = RWCustom.Custom.DirVec(bodyPoint, attachPos) / 2f - this.spikesDir * this.scaleStuckPositions[S].y;
+        Vector2 dir = rawDir.normalized;
+        dir = RWCustom.Custom.RotateAroundOrigo(dir, RWCustom.Custom.VecToDeg(frameDir));
         // Stretching x in the body frame before rotating back widens the frill spread with
         // breathing and mandible charge.
-        vector.x *= 1f + 3f * this.scaleStuckPositions[S].y * (0.5f + 0.5f * Mathf.Sin(this.breathCounter / 10f)) + 3f * this.mandiblesCharge;
-        vector = RWCustom.Custom.RotateAroundOrigo(vector, -RWCustom.Custom.VecToDeg(a3));
-        return vector.normalized;
+        dir.x *= 1f + 3f * this.scaleStuckPositions[S].y * (0.5f + 0.5f * Mathf.Sin(this.breathCounter / 10f)) + 3f * this.mandiblesCharge;
+        dir = RWCustom.Custom.RotateAroundOrigo(dir, -RWCustom.Custom.VecToDeg(frameDir));
+        return dir.normalized;
     }
 
     public override void InitiateSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam)
@@ -641,11 +641,11 @@ public class WeaverGraphics : GraphicsModule
         {
             // Winter tints body, black and mandibles toward a lightened palette colour read from
             // pixel (16, 2) of the palette texture, and feet turn white.
-            Color color = Color.Lerp(palette.texture.GetPixel(16, 2), Color.white, 0.4f);
-            this.BodyColor = Color.Lerp(this.BodyColor, color, 0.7f);
-            this.BlackColor = Color.Lerp(this.BlackColor, color, 0.2f);
+            Color winterColor = Color.Lerp(palette.texture.GetPixel(16, 2), Color.white, 0.4f);
+            this.BodyColor = Color.Lerp(this.BodyColor, winterColor, 0.7f);
+            this.BlackColor = Color.Lerp(this.BlackColor, winterColor, 0.2f);
             this.FeetColor = Color.white;
-            this.MandibleBaseColor = color;
+            this.MandibleBaseColor = winterColor;
         }
         this.RefreshColors(sLeaser, rCam);
         this.RefreshScaleColors(sLeaser, rCam);
@@ -672,17 +672,17 @@ public class WeaverGraphics : GraphicsModule
         {
             return;
         }
-        float num = Mathf.Lerp(this.lastFlip, this.bodyFlip, timeStacker);
-        Vector2 vector = Vector2.Lerp(this.BW.Head.lastPos, this.BW.Head.pos, timeStacker);
+        float flip = Mathf.Lerp(this.lastFlip, this.bodyFlip, timeStacker);
+        Vector2 headPos = Vector2.Lerp(this.BW.Head.lastPos, this.BW.Head.pos, timeStacker);
         // lastDarkness starts at -1, so the first draw always counts as changed and every colour
         // refresh runs once.
         lastDarkness = darkness;
-        this.darkness = rCam.room.Darkness(vector);
+        this.darkness = rCam.room.Darkness(headPos);
         if (this.darkness > 0.5f)
         {
             // Above 0.5, darkness is reduced by up to half of local light exposure, so lamps
             // partly reveal the creature.
-            this.darkness = Mathf.Lerp(this.darkness, 0f, rCam.room.LightSourceExposure(vector) * 0.5f);
+            this.darkness = Mathf.Lerp(this.darkness, 0f, rCam.room.LightSourceExposure(headPos) * 0.5f);
         }
         float mandibleCharge = Mathf.Lerp(this.lastMandiblesCharge, this.mandiblesCharge, timeStacker);
         if (darkness != lastDarkness)
@@ -703,74 +703,74 @@ public class WeaverGraphics : GraphicsModule
         {
             this.RefreshBubbleColor(sLeaser, rCam);
         }
-        Vector2 a = Vector2.Lerp(this.BW.Back.lastPos, this.BW.Back.pos, timeStacker) + RWCustom.Custom.RNV() * UnityEngine.Random.value * 3.5f * mandibleCharge;
-        Vector2 vector2 = RWCustom.Custom.DirVec(a, vector);
-        Vector2 a2 = RWCustom.Custom.PerpendicularVector(vector2);
-        Vector2 vector3 = Vector2.Lerp(this.tailEnd.lastPos, this.tailEnd.pos, timeStacker);
+        Vector2 backPos = Vector2.Lerp(this.BW.Back.lastPos, this.BW.Back.pos, timeStacker) + RWCustom.Custom.RNV() * UnityEngine.Random.value * 3.5f * mandibleCharge;
+        Vector2 bodyDir = RWCustom.Custom.DirVec(backPos, headPos);
+        Vector2 bodyPerp = RWCustom.Custom.PerpendicularVector(bodyDir);
+        Vector2 tailPos = Vector2.Lerp(this.tailEnd.lastPos, this.tailEnd.pos, timeStacker);
         float breathCounter = Mathf.Lerp(this.lastBreathCounter, this.breathCounter, timeStacker);
-        sLeaser.sprites[this.HeadSprite].x = vector.x - camPos.x;
-        sLeaser.sprites[this.HeadSprite].y = vector.y - camPos.y;
-        sLeaser.sprites[this.HeadSprite].rotation = RWCustom.Custom.VecToDeg(vector2);
-        Vector2 a3 = vector + vector2;
-        float num2 = 0f;
+        sLeaser.sprites[this.HeadSprite].x = headPos.x - camPos.x;
+        sLeaser.sprites[this.HeadSprite].y = headPos.y - camPos.y;
+        sLeaser.sprites[this.HeadSprite].rotation = RWCustom.Custom.VecToDeg(bodyDir);
+        Vector2 lastMeshPos = headPos + bodyDir;
+        float lastWidth = 0f;
         TriangleMesh triangleMesh = sLeaser.sprites[this.MeshSprite] as TriangleMesh;
         for (int i = 0; i < triangleMesh.vertices.Length / 4; i++)
         {
-            float t = Mathf.InverseLerp(0f, 6f, (float)i);
-            Vector2 vector4 = RWCustom.Custom.Bezier(vector + vector2 * 3f, a, vector3, a, t);
+            float t = Mathf.InverseLerp(0f, 6f, i);
+            Vector2 meshPos = RWCustom.Custom.Bezier(headPos + bodyDir * 3f, backPos, tailPos, backPos, t);
             // Width runs 2.5 at the ends to about 15 in the middle (sin of sqrt t peaks at t =
             // 0.25), breathing ±1, times bodyThickness.
-            float num3 = Mathf.Lerp(2.5f, 15f + Mathf.Sin(breathCounter / 10f), Mathf.Sin(Mathf.Pow(t, 0.5f) * 3.1415927f)) * this.bodyThickness;
-            Vector2 a4 = RWCustom.Custom.PerpendicularVector(vector4, a3);
+            float width = Mathf.Lerp(2.5f, 15f + Mathf.Sin(breathCounter / 10f), Mathf.Sin(Mathf.Pow(t, 0.5f) * 3.1415927f)) * this.bodyThickness;
+            Vector2 meshPerp = RWCustom.Custom.PerpendicularVector(meshPos, lastMeshPos);
             // The first two vertices of each quad reuse the previous segment's end and width so
             // adjacent quads share edges without gaps.
-            triangleMesh.MoveVertice(i * 4, (a3 + vector4) / 2f - a4 * (num3 + num2) / 2f - camPos);
-            triangleMesh.MoveVertice(i * 4 + 1, (a3 + vector4) / 2f + a4 * (num3 + num2) / 2f - camPos);
-            triangleMesh.MoveVertice(i * 4 + 2, vector4 - a4 * num3 - camPos);
-            triangleMesh.MoveVertice(i * 4 + 3, vector4 + a4 * num3 - camPos);
-            a3 = vector4;
-            num2 = num3;
+            triangleMesh.MoveVertice(i * 4, (lastMeshPos + meshPos) / 2f - meshPerp * (width + lastWidth) / 2f - camPos);
+            triangleMesh.MoveVertice(i * 4 + 1, (lastMeshPos + meshPos) / 2f + meshPerp * (width + lastWidth) / 2f - camPos);
+            triangleMesh.MoveVertice(i * 4 + 2, meshPos - meshPerp * width - camPos);
+            triangleMesh.MoveVertice(i * 4 + 3, meshPos + meshPerp * width - camPos);
+            lastMeshPos = meshPos;
+            lastWidth = width;
         }
         for (int j = 0; j < this.legs.GetLength(0); j++)
         {
             for (int k = 0; k < this.legs.GetLength(1); k++)
             {
-                float t2 = Mathf.InverseLerp(0f, (float)(this.legs.GetLength(1) - 1), (float)k);
-                Vector2 vector5 = Vector2.Lerp(vector, a, 0.3f);
+                float frontToBack = Mathf.InverseLerp(0f, this.legs.GetLength(1) - 1, k);
+                Vector2 legRoot = Vector2.Lerp(headPos, backPos, 0.3f);
                 // Leg roots spread ±3 units sideways, less when the body is flipped, and run from
                 // 10 ahead to 6 behind the hip point front to back.
-                vector5 += a2 * ((j == 0) ? (-1f) : 1f) * 3f * (1f - Mathf.Abs(num));
-                vector5 += vector2 * Mathf.Lerp(10f, -6f, t2);
-                Vector2 vector6 = Vector2.Lerp(this.legs[j, k].lastPos, this.legs[j, k].pos, timeStacker);
-                float num4 = Mathf.Lerp(this.legFlips[j, k, 1], this.legFlips[j, k, 0], timeStacker);
-                Vector2 vector7 = RWCustom.Custom.InverseKinematic(vector5, vector6, this.legLength * 0.7f, this.legLength * 0.7f, num4);
+                legRoot += bodyPerp * ((j == 0) ? (-1f) : 1f) * 3f * (1f - Mathf.Abs(flip));
+                legRoot += bodyDir * Mathf.Lerp(10f, -6f, frontToBack);
+                Vector2 footPos = Vector2.Lerp(this.legs[j, k].lastPos, this.legs[j, k].pos, timeStacker);
+                float kneeFlip = Mathf.Lerp(this.legFlips[j, k, 1], this.legFlips[j, k, 0], timeStacker);
+                Vector2 kneePos = RWCustom.Custom.InverseKinematic(legRoot, footPos, this.legLength * 0.7f, this.legLength * 0.7f, kneeFlip);
                 // When the body is side-on the knee bends toward the midpoint, with more bend the
                 // shorter the leg is stretched.
-                vector7 = Vector2.Lerp(vector7, (vector5 + vector6) * 0.5f - a2 * num * RWCustom.Custom.LerpMap(Vector2.Distance(vector5, vector6), 0f, this.legLength * 1.3f, this.legLength * 0.7f, 0f, 3f), Mathf.Abs(num));
-                Vector2 vector8 = Vector2.Lerp(vector5, vector7, 0.5f);
-                Vector2 vector9 = Vector2.Lerp(vector7, vector6, 0.5f);
-                float num5 = this.legLength / 8f;
-                Vector2 a5 = Vector2.Lerp(vector8, vector9, 0.5f);
-                vector8 = a5 + RWCustom.Custom.DirVec(a5, vector8) * num5;
-                vector9 = a5 + RWCustom.Custom.DirVec(a5, vector9) * num5;
-                sLeaser.sprites[this.LegSprite(j, k, 0)].x = vector5.x - camPos.x;
-                sLeaser.sprites[this.LegSprite(j, k, 0)].y = vector5.y - camPos.y;
-                sLeaser.sprites[this.LegSprite(j, k, 0)].rotation = RWCustom.Custom.AimFromOneVectorToAnother(vector5, vector8);
+                kneePos = Vector2.Lerp(kneePos, (legRoot + footPos) * 0.5f - bodyPerp * flip * RWCustom.Custom.LerpMap(Vector2.Distance(legRoot, footPos), 0f, this.legLength * 1.3f, this.legLength * 0.7f, 0f, 3f), Mathf.Abs(flip));
+                Vector2 upperJoint = Vector2.Lerp(legRoot, kneePos, 0.5f);
+                Vector2 lowerJoint = Vector2.Lerp(kneePos, footPos, 0.5f);
+                float jointSpread = this.legLength / 8f;
+                Vector2 jointsMid = Vector2.Lerp(upperJoint, lowerJoint, 0.5f);
+                upperJoint = jointsMid + RWCustom.Custom.DirVec(jointsMid, upperJoint) * jointSpread;
+                lowerJoint = jointsMid + RWCustom.Custom.DirVec(jointsMid, lowerJoint) * jointSpread;
+                sLeaser.sprites[this.LegSprite(j, k, 0)].x = legRoot.x - camPos.x;
+                sLeaser.sprites[this.LegSprite(j, k, 0)].y = legRoot.y - camPos.y;
+                sLeaser.sprites[this.LegSprite(j, k, 0)].rotation = RWCustom.Custom.AimFromOneVectorToAnother(legRoot, upperJoint);
                 // The extra 3, 2 and 1 units on leg part lengths overlap the joints to hide seams.
-                sLeaser.sprites[this.LegSprite(j, k, 0)].scaleY = (Vector2.Distance(vector5, vector8) + 3f) / sLeaser.sprites[this.LegSprite(j, k, 0)].element.sourcePixelSize.y;
+                sLeaser.sprites[this.LegSprite(j, k, 0)].scaleY = (Vector2.Distance(legRoot, upperJoint) + 3f) / sLeaser.sprites[this.LegSprite(j, k, 0)].element.sourcePixelSize.y;
                 // The knee flip sign mirrors the leg sprites; the later /4 shrinks all three
                 // parts' width to a quarter.
-                sLeaser.sprites[this.LegSprite(j, k, 0)].scaleX = -Mathf.Sign(num4) * 1.5f * legsThickness;
-                sLeaser.sprites[this.LegSprite(j, k, 1)].x = vector8.x - camPos.x;
-                sLeaser.sprites[this.LegSprite(j, k, 1)].y = vector8.y - camPos.y;
-                sLeaser.sprites[this.LegSprite(j, k, 1)].rotation = RWCustom.Custom.AimFromOneVectorToAnother(vector8, vector9);
-                sLeaser.sprites[this.LegSprite(j, k, 1)].scaleY = (Vector2.Distance(vector8, vector9) + 2f) / sLeaser.sprites[this.LegSprite(j, k, 1)].element.sourcePixelSize.y;
-                sLeaser.sprites[this.LegSprite(j, k, 1)].scaleX = -Mathf.Sign(num4) * 1.4f * legsThickness;
-                sLeaser.sprites[this.LegSprite(j, k, 2)].scaleX = -Mathf.Sign(num4) * 1.2f * legsThickness;
-                sLeaser.sprites[this.LegSprite(j, k, 2)].x = vector9.x - camPos.x;
-                sLeaser.sprites[this.LegSprite(j, k, 2)].y = vector9.y - camPos.y;
-                sLeaser.sprites[this.LegSprite(j, k, 2)].rotation = RWCustom.Custom.AimFromOneVectorToAnother(vector9, vector6);
-                sLeaser.sprites[this.LegSprite(j, k, 2)].scaleY = (Vector2.Distance(vector9, vector6) + 1f) / sLeaser.sprites[this.LegSprite(j, k, 2)].element.sourcePixelSize.y;
+                sLeaser.sprites[this.LegSprite(j, k, 0)].scaleX = -Mathf.Sign(kneeFlip) * 1.5f * legsThickness;
+                sLeaser.sprites[this.LegSprite(j, k, 1)].x = upperJoint.x - camPos.x;
+                sLeaser.sprites[this.LegSprite(j, k, 1)].y = upperJoint.y - camPos.y;
+                sLeaser.sprites[this.LegSprite(j, k, 1)].rotation = RWCustom.Custom.AimFromOneVectorToAnother(upperJoint, lowerJoint);
+                sLeaser.sprites[this.LegSprite(j, k, 1)].scaleY = (Vector2.Distance(upperJoint, lowerJoint) + 2f) / sLeaser.sprites[this.LegSprite(j, k, 1)].element.sourcePixelSize.y;
+                sLeaser.sprites[this.LegSprite(j, k, 1)].scaleX = -Mathf.Sign(kneeFlip) * 1.4f * legsThickness;
+                sLeaser.sprites[this.LegSprite(j, k, 2)].scaleX = -Mathf.Sign(kneeFlip) * 1.2f * legsThickness;
+                sLeaser.sprites[this.LegSprite(j, k, 2)].x = lowerJoint.x - camPos.x;
+                sLeaser.sprites[this.LegSprite(j, k, 2)].y = lowerJoint.y - camPos.y;
+                sLeaser.sprites[this.LegSprite(j, k, 2)].rotation = RWCustom.Custom.AimFromOneVectorToAnother(lowerJoint, footPos);
+                sLeaser.sprites[this.LegSprite(j, k, 2)].scaleY = (Vector2.Distance(lowerJoint, footPos) + 1f) / sLeaser.sprites[this.LegSprite(j, k, 2)].element.sourcePixelSize.y;
                 sLeaser.sprites[this.LegSprite(j, k, 0)].scaleX /= 4f;
                 sLeaser.sprites[this.LegSprite(j, k, 1)].scaleX /= 4f;
                 sLeaser.sprites[this.LegSprite(j, k, 2)].scaleX /= 4f;
@@ -778,39 +778,38 @@ public class WeaverGraphics : GraphicsModule
         }
         for (int l = 0; l < this.mandibles.Length; l++)
         {
-            float num6 = Mathf.Lerp((l == 0) ? 1f : -1f, num, Mathf.Pow(Mathf.Abs(num), 2f));
-            Vector2 vector10 = vector + vector2 * 2f + a2 * num6 * -2f;
-            Vector2 a6 = Vector2.Lerp(this.mandibles[l].lastPos, this.mandibles[l].pos, timeStacker) + RWCustom.Custom.RNV() * UnityEngine.Random.value * 4f * mandibleCharge;
-            Vector2 vector11 = RWCustom.Custom.InverseKinematic(vector10, a6, 13f, 12f, num6);
-            sLeaser.sprites[this.MandibleSprite(l, 0)].x = vector10.x - camPos.x;
-            sLeaser.sprites[this.MandibleSprite(l, 0)].y = vector10.y - camPos.y;
-            sLeaser.sprites[this.MandibleSprite(l, 0)].rotation = RWCustom.Custom.AimFromOneVectorToAnother(vector10, vector11);
-            sLeaser.sprites[this.MandibleSprite(l, 0)].scaleY = Vector2.Distance(vector10, vector11) / sLeaser.sprites[this.MandibleSprite(l, 0)].element.sourcePixelSize.y;
-            sLeaser.sprites[this.MandibleSprite(l, 0)].scaleX = -Mathf.Sign(num6);
-            FSprite fsprite = sLeaser.sprites[this.MandibleSprite(l, 0)];
-            fsprite.scaleX /= 4f;
-            Vector2 a7 = RWCustom.Custom.PerpendicularVector(vector11, a6);
-            float d = 4.6f * Mathf.Sign(num6) * Mathf.Lerp(0.5f, 1f, Mathf.Abs(num6));
-            (sLeaser.sprites[this.MandibleSprite(l, 1)] as CustomFSprite).MoveVertice(0, a6 + a7 * d - camPos);
-            (sLeaser.sprites[this.MandibleSprite(l, 1)] as CustomFSprite).MoveVertice(1, a6 - a7 * d - camPos);
-            d = Mathf.Lerp(d, 2.5f * Mathf.Sign(num6), 0.5f);
-            (sLeaser.sprites[this.MandibleSprite(l, 1)] as CustomFSprite).MoveVertice(2, vector11 - a7 * d - camPos);
-            (sLeaser.sprites[this.MandibleSprite(l, 1)] as CustomFSprite).MoveVertice(3, vector11 + a7 * d - camPos);
+            float mandibleFlip = Mathf.Lerp((l == 0) ? 1f : -1f, flip, Mathf.Pow(Mathf.Abs(flip), 2f));
+            Vector2 mandibleRoot = headPos + bodyDir * 2f + bodyPerp * mandibleFlip * -2f;
+            Vector2 mandibleTip = Vector2.Lerp(this.mandibles[l].lastPos, this.mandibles[l].pos, timeStacker) + RWCustom.Custom.RNV() * UnityEngine.Random.value * 4f * mandibleCharge;
+            Vector2 mandibleJoint = RWCustom.Custom.InverseKinematic(mandibleRoot, mandibleTip, 13f, 12f, mandibleFlip);
+            sLeaser.sprites[this.MandibleSprite(l, 0)].x = mandibleRoot.x - camPos.x;
+            sLeaser.sprites[this.MandibleSprite(l, 0)].y = mandibleRoot.y - camPos.y;
+            sLeaser.sprites[this.MandibleSprite(l, 0)].rotation = RWCustom.Custom.AimFromOneVectorToAnother(mandibleRoot, mandibleJoint);
+            sLeaser.sprites[this.MandibleSprite(l, 0)].scaleY = Vector2.Distance(mandibleRoot, mandibleJoint) / sLeaser.sprites[this.MandibleSprite(l, 0)].element.sourcePixelSize.y;
+            sLeaser.sprites[this.MandibleSprite(l, 0)].scaleX = -Mathf.Sign(mandibleFlip);
+            sLeaser.sprites[this.MandibleSprite(l, 0)].scaleX /= 4f;
+            Vector2 mandiblePerp = RWCustom.Custom.PerpendicularVector(mandibleJoint, mandibleTip);
+            float halfWidth = 4.6f * Mathf.Sign(mandibleFlip) * Mathf.Lerp(0.5f, 1f, Mathf.Abs(mandibleFlip));
+            (sLeaser.sprites[this.MandibleSprite(l, 1)] as CustomFSprite).MoveVertice(0, mandibleTip + mandiblePerp * halfWidth - camPos);
+            (sLeaser.sprites[this.MandibleSprite(l, 1)] as CustomFSprite).MoveVertice(1, mandibleTip - mandiblePerp * halfWidth - camPos);
+            halfWidth = Mathf.Lerp(halfWidth, 2.5f * Mathf.Sign(mandibleFlip), 0.5f);
+            (sLeaser.sprites[this.MandibleSprite(l, 1)] as CustomFSprite).MoveVertice(2, mandibleJoint - mandiblePerp * halfWidth - camPos);
+            (sLeaser.sprites[this.MandibleSprite(l, 1)] as CustomFSprite).MoveVertice(3, mandibleJoint + mandiblePerp * halfWidth - camPos);
         }
         for (int m = 0; m < this.scales.Length; m++)
         {
-            Vector2 vector12 = this.ScaleAttachPos(m, timeStacker);
+            Vector2 prevScalePos = this.ScaleAttachPos(m, timeStacker);
             for (int n = 0; n < this.scales[m].GetLength(0); n++)
             {
-                Vector2 vector13 = Vector2.Lerp(this.scales[m][n, 1], this.scales[m][n, 0], timeStacker);
-                float t3 = Mathf.InverseLerp(0f, (float)(this.scales[m].GetLength(0) - 1), (float)n);
+                Vector2 scalePos = Vector2.Lerp(this.scales[m][n, 1], this.scales[m][n, 0], timeStacker);
+                float alongChain = Mathf.InverseLerp(0f, this.scales[m].GetLength(0) - 1, n);
                 // Each frill segment is drawn from the previous point to this one, so the chain
                 // renders as joined strips.
-                sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].SetPosition(vector12 - camPos);
-                sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].rotation = RWCustom.Custom.AimFromOneVectorToAnother(vector12, vector13);
-                sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].scaleY = Vector2.Distance(vector13, vector12) / sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].element.sourcePixelSize.y;
-                sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].scaleX = Mathf.Lerp(0.6f, 1f, Mathf.Pow(t3, 0.6f));
-                vector12 = vector13;
+                sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].SetPosition(prevScalePos - camPos);
+                sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].rotation = RWCustom.Custom.AimFromOneVectorToAnother(prevScalePos, scalePos);
+                sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].scaleY = Vector2.Distance(scalePos, prevScalePos) / sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].element.sourcePixelSize.y;
+                sLeaser.sprites[this.FirstScaleSprite + (int)this.scales[m][n, 3].x].scaleX = Mathf.Lerp(0.6f, 1f, Mathf.Pow(alongChain, 0.6f));
+                prevScalePos = scalePos;
             }
         }
         sLeaser.sprites[this.BubbleSprite].isVisible = BW.shield_Active;
@@ -820,24 +819,24 @@ public class WeaverGraphics : GraphicsModule
         }
         if (BW.shield_Active)
         {
-            sLeaser.sprites[this.BubbleSprite].SetPosition(Vector2.Lerp(vector, a, 0.5f) - camPos);
+            sLeaser.sprites[this.BubbleSprite].SetPosition(Vector2.Lerp(headPos, backPos, 0.5f) - camPos);
             // Bubble alpha falls with darkness (to 25% at full dark) and with submersion, reaching
             // a quarter when fully underwater.
             sLeaser.sprites[this.BubbleSprite].alpha = (1f - (darkness * 0.75f)) * RWCustom.Custom.LerpMap(BW.Submersion, 0.5f, 1f, 1f, 0.25f);
-            float num7 = this.BW.Bubble.rad / 6f;
-            float num8 = Mathf.Lerp(this.shield_lastAmbientSquash, this.shield_AmbientSquash, timeStacker);
-            num8 = 0.07f * Mathf.Sin(num8 * 3.1415927f);
-            float num9 = Mathf.Lerp(this.shield_lastBoioioing, this.shield_Boioioing, timeStacker) / 10f;
-            float num10 = BW.shield_Inflate;
+            float bubbleScale = this.BW.Bubble.rad / 6f;
+            float squash = Mathf.Lerp(this.shield_lastAmbientSquash, this.shield_AmbientSquash, timeStacker);
+            squash = 0.07f * Mathf.Sin(squash * 3.1415927f);
+            float wobble = Mathf.Lerp(this.shield_lastBoioioing, this.shield_Boioioing, timeStacker) / 10f;
+            float inflate = BW.shield_Inflate;
             // Squash and wobble raise scaleX and lower scaleY by the same factors, so the bubble
             // deforms while keeping roughly its size; inflate 0 hides it.
-            sLeaser.sprites[this.BubbleSprite].scaleX = num7 * (1f + num8) * (1f + num9) * num10;
-            sLeaser.sprites[this.BubbleSprite].scaleY = num7 * (1f - num8) * (1f - num9) * num10;
+            sLeaser.sprites[this.BubbleSprite].scaleX = bubbleScale * (1f + squash) * (1f + wobble) * inflate;
+            sLeaser.sprites[this.BubbleSprite].scaleY = bubbleScale * (1f - squash) * (1f - wobble) * inflate;
             if (Void)
             {
                 sLeaser.sprites[this.DistortionSprite].SetPosition(BW.Bubble.pos - camPos);
-                sLeaser.sprites[this.DistortionSprite].scaleX = num7 * (1f + num8) * (1f + num9) * num10 * 2f;
-                sLeaser.sprites[this.DistortionSprite].scaleY = num7 * (1f - num8) * (1f - num9) * num10 * 2f;
+                sLeaser.sprites[this.DistortionSprite].scaleX = bubbleScale * (1f + squash) * (1f + wobble) * inflate * 2f;
+                sLeaser.sprites[this.DistortionSprite].scaleY = bubbleScale * (1f - squash) * (1f - wobble) * inflate * 2f;
                 sLeaser.sprites[this.DistortionSprite].alpha = BW.Shield_FinalSize * 0.5f;
             }
         }
@@ -847,71 +846,71 @@ public class WeaverGraphics : GraphicsModule
     {
         // Every sprite, bubble included, gets body colour first; later loops and refreshes
         // overwrite parts with their own colours.
-        Color a = Color.Lerp(this.BodyColor, this.BlackColor, this.darkness);
+        Color shadedBodyColor = Color.Lerp(this.BodyColor, this.BlackColor, this.darkness);
         for (int i = 0; i < sLeaser.sprites.Length; i++)
         {
-            sLeaser.sprites[i].color = a;
+            sLeaser.sprites[i].color = shadedBodyColor;
         }
-        Color color = Sapphiric ? FeetColor : Color.Lerp(this.FeetColor, this.BlackColor, this.darkness);
+        Color shadedFeetColor = Sapphiric ? FeetColor : Color.Lerp(this.FeetColor, this.BlackColor, this.darkness);
         // Sapphiric feet skip darkening and use a factor of 2, so the leg tip colour is pushed
         // beyond the foot colour (Lerp is clamped at 1).
-        float num = Sapphiric ? 2f : 0.5f;
+        float feetBlend = Sapphiric ? 2f : 0.5f;
         for (int j = 0; j < this.legs.GetLength(0); j++)
         {
             for (int k = 0; k < this.legs.GetLength(1); k++)
             {
-                (sLeaser.sprites[this.LegSprite(j, k, 0)] as VertexColorSprite).verticeColors[3] = a;
-                (sLeaser.sprites[this.LegSprite(j, k, 0)] as VertexColorSprite).verticeColors[2] = a;
-                (sLeaser.sprites[this.LegSprite(j, k, 0)] as VertexColorSprite).verticeColors[1] = a;
-                (sLeaser.sprites[this.LegSprite(j, k, 0)] as VertexColorSprite).verticeColors[0] = a;
-                (sLeaser.sprites[this.LegSprite(j, k, 1)] as VertexColorSprite).verticeColors[3] = a;
-                (sLeaser.sprites[this.LegSprite(j, k, 1)] as VertexColorSprite).verticeColors[2] = a;
-                (sLeaser.sprites[this.LegSprite(j, k, 1)] as VertexColorSprite).verticeColors[1] = Color.Lerp(a, color, num / 4f);
-                (sLeaser.sprites[this.LegSprite(j, k, 1)] as VertexColorSprite).verticeColors[0] = Color.Lerp(a, color, num / 4f);
-                (sLeaser.sprites[this.LegSprite(j, k, 2)] as VertexColorSprite).verticeColors[3] = Color.Lerp(a, color, num / 4f);
-                (sLeaser.sprites[this.LegSprite(j, k, 2)] as VertexColorSprite).verticeColors[2] = Color.Lerp(a, color, num / 4f);
-                (sLeaser.sprites[this.LegSprite(j, k, 2)] as VertexColorSprite).verticeColors[1] = Color.Lerp(a, color, num);
-                (sLeaser.sprites[this.LegSprite(j, k, 2)] as VertexColorSprite).verticeColors[0] = Color.Lerp(a, color, num);
+                (sLeaser.sprites[this.LegSprite(j, k, 0)] as VertexColorSprite).verticeColors[3] = shadedBodyColor;
+                (sLeaser.sprites[this.LegSprite(j, k, 0)] as VertexColorSprite).verticeColors[2] = shadedBodyColor;
+                (sLeaser.sprites[this.LegSprite(j, k, 0)] as VertexColorSprite).verticeColors[1] = shadedBodyColor;
+                (sLeaser.sprites[this.LegSprite(j, k, 0)] as VertexColorSprite).verticeColors[0] = shadedBodyColor;
+                (sLeaser.sprites[this.LegSprite(j, k, 1)] as VertexColorSprite).verticeColors[3] = shadedBodyColor;
+                (sLeaser.sprites[this.LegSprite(j, k, 1)] as VertexColorSprite).verticeColors[2] = shadedBodyColor;
+                (sLeaser.sprites[this.LegSprite(j, k, 1)] as VertexColorSprite).verticeColors[1] = Color.Lerp(shadedBodyColor, shadedFeetColor, feetBlend / 4f);
+                (sLeaser.sprites[this.LegSprite(j, k, 1)] as VertexColorSprite).verticeColors[0] = Color.Lerp(shadedBodyColor, shadedFeetColor, feetBlend / 4f);
+                (sLeaser.sprites[this.LegSprite(j, k, 2)] as VertexColorSprite).verticeColors[3] = Color.Lerp(shadedBodyColor, shadedFeetColor, feetBlend / 4f);
+                (sLeaser.sprites[this.LegSprite(j, k, 2)] as VertexColorSprite).verticeColors[2] = Color.Lerp(shadedBodyColor, shadedFeetColor, feetBlend / 4f);
+                (sLeaser.sprites[this.LegSprite(j, k, 2)] as VertexColorSprite).verticeColors[1] = Color.Lerp(shadedBodyColor, shadedFeetColor, feetBlend);
+                (sLeaser.sprites[this.LegSprite(j, k, 2)] as VertexColorSprite).verticeColors[0] = Color.Lerp(shadedBodyColor, shadedFeetColor, feetBlend);
             }
         }
     }
 
     public virtual void RefreshScaleColors(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam)
     {
-        Color a = Color.Lerp(this.BodyColor, this.BlackColor, this.darkness);
+        Color shadedBodyColor = Color.Lerp(this.BodyColor, this.BlackColor, this.darkness);
         for (int i = 0; i < this.scales.Length; i++)
         {
             for (int j = 0; j < this.scales[i].GetLength(0); j++)
             {
-                int num = this.FirstScaleSprite + (int)this.scales[i][j, 3].x;
-                Color b = Sapphiric ? Color.Lerp(a, this.BlackColor, 0.5f) : this.AccentColor;
-                b = Color.Lerp(b, this.BlackColor, this.darkness * 0.5f);
-                float d = Mathf.InverseLerp(0f, (float)(this.scales[i].GetLength(0) - 1), (float)j);
-                float t = Mathf.InverseLerp(0f, (float)(this.scales[i].GetLength(0) - 1), (float)(j + 1));
+                int spriteIndex = this.FirstScaleSprite + (int)this.scales[i][j, 3].x;
+                Color frillColor = Sapphiric ? Color.Lerp(shadedBodyColor, this.BlackColor, 0.5f) : this.AccentColor;
+                frillColor = Color.Lerp(frillColor, this.BlackColor, this.darkness * 0.5f);
+                float startT = Mathf.InverseLerp(0f, this.scales[i].GetLength(0) - 1, j);
+                float t = Mathf.InverseLerp(0f, this.scales[i].GetLength(0) - 1, j + 1);
                 // Right after a shield pop the accent fades out of the frills, scaled back by
                 // shield_JustPoppedVisualCues.
-                float t2 = 1f - BW.shield_JustPoppedVisualCues;
-                (sLeaser.sprites[num] as VertexColorSprite).verticeColors[3] = Color.Lerp(a, b, Mathf.Pow(d, 1.33f) * t2);
-                (sLeaser.sprites[num] as VertexColorSprite).verticeColors[2] = Color.Lerp(a, b, Mathf.Pow(d, 1.33f) * t2);
-                (sLeaser.sprites[num] as VertexColorSprite).verticeColors[1] = Color.Lerp(a, b, Mathf.Pow(t, 1.33f) * t2);
-                (sLeaser.sprites[num] as VertexColorSprite).verticeColors[0] = Color.Lerp(a, b, Mathf.Pow(t, 1.33f) * t2);
+                float accentStrength = 1f - BW.shield_JustPoppedVisualCues;
+                (sLeaser.sprites[spriteIndex] as VertexColorSprite).verticeColors[3] = Color.Lerp(shadedBodyColor, frillColor, Mathf.Pow(startT, 1.33f) * accentStrength);
+                (sLeaser.sprites[spriteIndex] as VertexColorSprite).verticeColors[2] = Color.Lerp(shadedBodyColor, frillColor, Mathf.Pow(startT, 1.33f) * accentStrength);
+                (sLeaser.sprites[spriteIndex] as VertexColorSprite).verticeColors[1] = Color.Lerp(shadedBodyColor, frillColor, Mathf.Pow(t, 1.33f) * accentStrength);
+                (sLeaser.sprites[spriteIndex] as VertexColorSprite).verticeColors[0] = Color.Lerp(shadedBodyColor, frillColor, Mathf.Pow(t, 1.33f) * accentStrength);
             }
         }
     }
 
     public virtual void RefreshMandibleColors(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float mandibleCharge)
     {
-        Color color = Color.Lerp(this.MandibleBaseColor, this.BlackColor, this.darkness * 0.5f);
+        Color baseColor = Color.Lerp(this.MandibleBaseColor, this.BlackColor, this.darkness * 0.5f);
         for (int i = 0; i < this.mandibles.Length; i++)
         {
-            (sLeaser.sprites[this.MandibleSprite(i, 0)] as VertexColorSprite).verticeColors[3] = color;
-            (sLeaser.sprites[this.MandibleSprite(i, 0)] as VertexColorSprite).verticeColors[2] = color;
-            (sLeaser.sprites[this.MandibleSprite(i, 0)] as VertexColorSprite).verticeColors[1] = Color.Lerp(color, this.AccentColor, mandibleCharge * 0.33f);
-            (sLeaser.sprites[this.MandibleSprite(i, 0)] as VertexColorSprite).verticeColors[0] = Color.Lerp(color, this.AccentColor, mandibleCharge * 0.33f);
-            (sLeaser.sprites[this.MandibleSprite(i, 1)] as CustomFSprite).verticeColors[3] = Color.Lerp(color, this.AccentColor, mandibleCharge * 0.33f);
-            (sLeaser.sprites[this.MandibleSprite(i, 1)] as CustomFSprite).verticeColors[2] = Color.Lerp(color, this.AccentColor, mandibleCharge * 0.33f);
-            (sLeaser.sprites[this.MandibleSprite(i, 1)] as CustomFSprite).verticeColors[1] = Color.Lerp(color, this.AccentColor, mandibleCharge * 0.5f + 0.5f);
-            (sLeaser.sprites[this.MandibleSprite(i, 1)] as CustomFSprite).verticeColors[0] = Color.Lerp(color, this.AccentColor, mandibleCharge * 0.5f + 0.5f);
+            (sLeaser.sprites[this.MandibleSprite(i, 0)] as VertexColorSprite).verticeColors[3] = baseColor;
+            (sLeaser.sprites[this.MandibleSprite(i, 0)] as VertexColorSprite).verticeColors[2] = baseColor;
+            (sLeaser.sprites[this.MandibleSprite(i, 0)] as VertexColorSprite).verticeColors[1] = Color.Lerp(baseColor, this.AccentColor, mandibleCharge * 0.33f);
+            (sLeaser.sprites[this.MandibleSprite(i, 0)] as VertexColorSprite).verticeColors[0] = Color.Lerp(baseColor, this.AccentColor, mandibleCharge * 0.33f);
+            (sLeaser.sprites[this.MandibleSprite(i, 1)] as CustomFSprite).verticeColors[3] = Color.Lerp(baseColor, this.AccentColor, mandibleCharge * 0.33f);
+            (sLeaser.sprites[this.MandibleSprite(i, 1)] as CustomFSprite).verticeColors[2] = Color.Lerp(baseColor, this.AccentColor, mandibleCharge * 0.33f);
+            (sLeaser.sprites[this.MandibleSprite(i, 1)] as CustomFSprite).verticeColors[1] = Color.Lerp(baseColor, this.AccentColor, mandibleCharge * 0.5f + 0.5f);
+            (sLeaser.sprites[this.MandibleSprite(i, 1)] as CustomFSprite).verticeColors[0] = Color.Lerp(baseColor, this.AccentColor, mandibleCharge * 0.5f + 0.5f);
         }
     }
 
@@ -932,23 +931,23 @@ public class WeaverGraphics : GraphicsModule
 
     public virtual void Boioioing(BodyChunk source, Vector2 dirAndMomentum)
     {
-        float num = dirAndMomentum.magnitude;
+        float momentum = dirAndMomentum.magnitude;
         if (source?.owner != null)
         {
             // Heavier sources wobble the bubble more, up to 3 times at mass 10 and above.
-            num *= RWCustom.Custom.LerpMap(source.owner.TotalMass, 0f, 10f, 1f, 3f);
+            momentum *= RWCustom.Custom.LerpMap(source.owner.TotalMass, 0f, 10f, 1f, 3f);
         }
         // Any hit with a vertical component pushes the wobble positive, and only purely horizontal
         // hits push it negative.
         if (dirAndMomentum.normalized.y != 0f)
         {
-            this.shield_Boioioing += num;
-            this.shield_BoioioingSpeed += num / 10f;
+            this.shield_Boioioing += momentum;
+            this.shield_BoioioingSpeed += momentum / 10f;
         }
         else
         {
-            this.shield_Boioioing -= num;
-            this.shield_BoioioingSpeed -= num / 10f;
+            this.shield_Boioioing -= momentum;
+            this.shield_BoioioingSpeed -= momentum / 10f;
         }
         this.shield_Boioioing = Mathf.Clamp(this.shield_Boioioing, -15f, 15f);
     }
