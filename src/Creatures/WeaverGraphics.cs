@@ -301,7 +301,7 @@ public class WeaverGraphics : GraphicsModule
                 float frontToBack = Mathf.InverseLerp(0f, this.legs.GetLength(1) - 1, l);
                 // Each leg's step phase is offset by a quarter of runCycle, so with 8 legs the
                 // cycle staggers; stepPhase runs 0 to 1 and marks how far into its swing this leg is.
-                float stepPhase = 0.5f + 0.5f * Mathf.Sin((this.BW.runCycle + legIndex * 0.25f) * 3.1415927f);
+                float stepPhase = 0.5f + 0.5f * Mathf.Sin((this.BW.runCycle + legIndex * 0.25f) * Mathf.PI);
                 // Front legs (frontToBack = 0) add their full direction and back legs add none, so
                 // spikesDir leans toward where the front legs are.
                 this.spikesDir += RWCustom.Custom.DirVec(this.BW.Head.pos, this.legs[k, l].pos) * (1f - frontToBack);
@@ -548,7 +548,7 @@ public class WeaverGraphics : GraphicsModule
         bodyPoint = Vector2.Lerp(bodyPoint, rearPos, t * 0.25f);
         // The sideways offset is zero at y = -1, 0 and 1 (sin squared), largest at y = ±0.5, and
         // at most 3.5 units per unit of x minus flip.
-        return bodyPoint + RWCustom.Custom.PerpendicularVector(toHead) * (this.scaleStuckPositions[S].x - flipOffset) * Mathf.Pow(Mathf.Clamp01(Mathf.Sin(this.scaleStuckPositions[S].y * 3.1415927f)), 2f) * 3.5f;
+        return bodyPoint + RWCustom.Custom.PerpendicularVector(toHead) * (this.scaleStuckPositions[S].x - flipOffset) * Mathf.Pow(Mathf.Clamp01(Mathf.Sin(this.scaleStuckPositions[S].y * Mathf.PI)), 2f) * 3.5f;
     }
 
     public Vector2 ScaleDir(int S)
@@ -720,7 +720,7 @@ public class WeaverGraphics : GraphicsModule
             Vector2 meshPos = RWCustom.Custom.Bezier(headPos + bodyDir * 3f, backPos, tailPos, backPos, t);
             // Width runs 2.5 at the ends to about 15 in the middle (sin of sqrt t peaks at t =
             // 0.25), breathing ±1, times bodyThickness.
-            float width = Mathf.Lerp(2.5f, 15f + Mathf.Sin(breathCounter / 10f), Mathf.Sin(Mathf.Pow(t, 0.5f) * 3.1415927f)) * this.bodyThickness;
+            float width = Mathf.Lerp(2.5f, 15f + Mathf.Sin(breathCounter / 10f), Mathf.Sin(Mathf.Pow(t, 0.5f) * Mathf.PI)) * this.bodyThickness;
             Vector2 meshPerp = RWCustom.Custom.PerpendicularVector(meshPos, lastMeshPos);
             // The first two vertices of each quad reuse the previous segment's end and width so
             // adjacent quads share edges without gaps.
@@ -825,7 +825,7 @@ public class WeaverGraphics : GraphicsModule
             sLeaser.sprites[this.BubbleSprite].alpha = (1f - (darkness * 0.75f)) * RWCustom.Custom.LerpMap(BW.Submersion, 0.5f, 1f, 1f, 0.25f);
             float bubbleScale = this.BW.Bubble.rad / 6f;
             float squash = Mathf.Lerp(this.shield_lastAmbientSquash, this.shield_AmbientSquash, timeStacker);
-            squash = 0.07f * Mathf.Sin(squash * 3.1415927f);
+            squash = 0.07f * Mathf.Sin(squash * Mathf.PI);
             float wobble = Mathf.Lerp(this.shield_lastBoioioing, this.shield_Boioioing, timeStacker) / 10f;
             float inflate = BW.shield_Inflate;
             // Squash and wobble raise scaleX and lower scaleY by the same factors, so the bubble
@@ -954,7 +954,7 @@ public class WeaverGraphics : GraphicsModule
 
     public Weaver BW => base.owner as Weaver;
 
-    public WeaverAI SRSAI => BW?.AI;
+    public WeaverAI AI => BW?.AI;
 
     public float bodyFlip;
 
